@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class ZoneBorderFiller : ZoneBorderPlane
+{ 
+    public ZoneBorderElement Part;
+    public float MoveInsideDistance = 1f;
+    /// <summary>
+    /// Leaves the size unchanged.
+    /// </summary>
+    public override void SetSize(Vector3 _min, Vector3 _max)
+    {
+    }
+}
