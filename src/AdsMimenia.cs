@@ -1,4 +1,5 @@
 using UnityEngine;
+using ML.Engine.Utility;
 
 /// <summary>
 /// Base for reward video providers. Only one instance is active, reached through the static

@@ -82,7 +82,7 @@ public class Airplane : Vehicle
         Player.OnLoaded += OnLoad;
     }
 
-    private void Destroy()
+    private void OnDestroy()
     {
         Player.OnLoaded -= OnLoad;
     }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Mimenia.SDK;
 using Mimenia.SDK.Items;
+using ML.Engine.Utility;
 using UnityEngine;
 
 public class AreaInfoBySize : AreaInfoController

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Tools;

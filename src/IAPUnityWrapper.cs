@@ -5,6 +5,7 @@ using UnityEngine.Purchasing.Extension;
 using UnityEngine.Purchasing.Security;
 using UnityEngine.Store;
 using Debug = UnityEngine.Debug;
+using Config = Mimenia.SDK.Config;
 
 using Mimenia.SDK;
 using Mimenia.SDK.IAP;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Mimenia.SDK.Tools;
 
 /// <summary>
 /// Shows the Id attribute picking a UnitDatabase entry id in the inspector.

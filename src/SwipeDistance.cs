@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using Firebase.RemoteConfig;
-using Mimenia.JsonFx.Json;
 using Mimenia.SDK;
-using Mimenia.SDK.Data;
 using Mimenia.SDK.Entities;
 using UnityEngine;
 using Object = System.Object;
@@ -89,8 +86,8 @@ public static class SwipeDistance
                 }
                 else
                 {
-                    // A new entry stores the raw offset without the times-100 scale.
-                    SlideDistance.Add(entityId, offset);
+                    // A new entry starts at the offset times 100.
+                    SlideDistance.Add(entityId, offset * 100);
                 }
 
             }

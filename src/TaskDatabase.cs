@@ -5,6 +5,7 @@ using UnityEngine;
 using Mimenia.SDK;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.Tools;
+using ML.Engine.Utility;
 
 
 /// <summary>

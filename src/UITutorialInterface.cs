@@ -4,7 +4,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using JetBrains.Annotations;
-using kTools;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Rendering;

@@ -16,7 +16,7 @@ public class UnitData: DatabaseEntry
 
     public override EntryTypes Type
     {
-        get { return Type; }
+        get { return EntryTypes.Unit; }
     }
 
 	public override string GetCategoryKey()

@@ -395,7 +395,7 @@ namespace Mimenia.SDK.BannerRouter
             foreach(LoadedFile lf in fs) {
                 int weight = lf.GetIntValue(FileParam.WEIGHT);
                 w += weight;
-                if(ctrf == null || w <= random) ctrf = lf;
+                if(ctrf == null || w > random) ctrf = lf;
                 if(w > random) break;
             }
             return ctrf;

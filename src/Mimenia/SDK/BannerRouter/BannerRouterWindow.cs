@@ -1,7 +1,6 @@
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Networking;
 using Mimenia.SDK.Tools;
-using Mimenia.SDK.Unity;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -25,8 +24,9 @@ namespace Mimenia.SDK.BannerRouter {
 
         public override void OnShow() {
             base.OnShow();
+            BannerRouter.Updated+=UpdateBanners;
+            LoadBanner();
             bannerButton.init(myFile);
-            // Assumes LoadBanner has already set myFile; a null file here throws.
             BannerRouter.SetEvent(RouterEvent.SHOWB,myFile.check);
             if(infoText!=null)
                 infoText.text=BannerRouter.instance.InstallRewardRubies.ToString();

@@ -59,6 +59,7 @@ namespace Mimenia.SDK.Plugins
 
 		private void Start()
 		{
+			Deserialize();
 			// The SDK is initialised before events are hooked and the first ad is requested.
 			MobileAds.Initialize(BundleManager.GoogleAdsID);			
 			SubscribeEvents();

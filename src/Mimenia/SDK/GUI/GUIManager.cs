@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Mimenia.SDK.GUI
+{
+	/// <summary>
+	/// The GUI canvas: makes each window once, opens windows and runs queued actions once no window of
+	/// the kinds asked is open.
+	/// </summary>
+	public class GUIManager : MonoBehaviour
+	{
+		public static GUIManager Instance { get; private set; }
+		public static GUIManager Instanse => Instance;
+
+		public Canvas Canvas { get; private set; }
+
+		readonly Dictionary<Type, WindowBase> windows = new Dictionary<Type, WindowBase>();
+		readonly List<(Action action, bool popups, bool menus, bool manual)> queue = new List<(Action, bool, bool, bool)>();
+
+		void Awake()
+		{
+			Instance = this;
+			Canvas = GetComponent<Canvas>();
+		}
+
+		internal void Register(WindowBase w)
+		{
+			windows[w.GetType()] = w;
+		}
+
+		/// <summary>
+		/// The single window of type T; the first call makes it under the canvas (see Build), runs its
+		/// Awake and leaves it hidden until Open.
+		/// </summary>
+		public T GetWindow<T>() where T : WindowBase
+		{
+			if (windows.TryGetValue(typeof(T), out var found) && found)
+			{
+				return (T)found;
+			}
+
+			var w = (T)Make(typeof(T), typeof(T).Name, transform, 0);
+			Register(w);
+			w.gameObject.SetActive(true);
+			if (!w.IsOpened)
+			{
+				w.gameObject.SetActive(false);
+			}
+
+			return w;
+		}
+
+		public T OpenWindow<T>() where T : WindowBase
+		{
+			var w = GetWindow<T>();
+			w.Open();
+			return w;
+		}
+
+		/// <summary>
+		/// True while an open window is not left out: a true flag leaves out popups, menus or
+		/// ManualCloseOnly windows. The HUD is never counted.
+		/// </summary>
+		public bool AnyWindowsOpened(bool skipPopups, bool skipMenus, bool skipManualCloseOnly)
+		{
+			foreach (var w in WindowBase.Opened)
+			{
+				if (!(skipPopups && w.Settings.HasFlag(WindowSettings.Popup) || skipMenus && w.Settings.HasFlag(WindowSettings.Menu)
+				      || skipManualCloseOnly && w.Settings.HasFlag(WindowSettings.ManualCloseOnly)))
+				{
+					return true;
+				}
+			}
+
+			return false;
+		}
+
+		/// <summary>
+		/// Queues the action; queued actions run in order, one a frame, each once AnyWindowsOpened with
+		/// its flags is false.
+		/// </summary>
+		public void CallInQueue(Action a, bool skipPopups = false, bool skipMenus = false, bool skipManualCloseOnly = false)
+		{
+			queue.Add((a, skipPopups, skipMenus, skipManualCloseOnly));
+		}
+
+		void Update()
+		{
+			if (queue.Count == 0 || AnyWindowsOpened(queue[0].popups, queue[0].menus, queue[0].manual))
+			{
+				return;
+			}
+
+			var a = queue[0].action;
+			queue.RemoveAt(0);
+			a();
+		}
+
+		/// <summary>
+		/// Makes the plainest prefab of T: an object with a RectTransform under parent, T on it, and each
+		/// null serialized Component or GameObject field of the game's own components filled with a new
+		/// child named after the field (fields named ...Prefab get an inactive one), nested two deep;
+		/// then Resources/Inspector/&lt;type&gt; is applied with JsonUtility if present.
+		/// </summary>
+		public static T Build<T>(string name, Transform parent, bool active = true) where T : Component
+		{
+			var c = (T)Make(typeof(T), name, parent, 0);
+			c.gameObject.SetActive(active);
+			return c;
+		}
+
+		public static T Need<T>(Component c) where T : Component
+		{
+			var x = c.GetComponent<T>();
+			return x ? x : c.gameObject.AddComponent<T>();
+		}
+
+		static Component Make(Type type, string name, Transform parent, int depth)
+		{
+			var go = new GameObject(name, typeof(RectTransform));
+			go.SetActive(false);
+			go.transform.SetParent(parent, false);
+			var c = type.IsAssignableFrom(typeof(RectTransform)) ? go.transform : go.AddComponent(type);
+			if (type.Assembly != typeof(GUIManager).Assembly)
+			{
+				return c;
+			}
+
+			for (var t = type; depth < 3 && t != typeof(MonoBehaviour); t = t.BaseType)
+			{
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					var ft = f.FieldType;
+					if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && !(f.GetValue(c) as Object)
+					    && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract))
+					{
+						var k = Make(ft == typeof(GameObject) ? typeof(Transform) : ft, f.Name, go.transform, depth + 1);
+						k.gameObject.SetActive(!f.Name.EndsWith("Prefab"));
+						f.SetValue(c, ft == typeof(GameObject) ? k.gameObject : (object)k);
+					}
+				}
+			}
+
+			var json = Resources.Load<TextAsset>("Inspector/" + type.Name);
+			if (json != null)
+			{
+				JsonUtility.FromJsonOverwrite(json.text, c);
+			}
+
+			return c;
+		}
+	}
+}

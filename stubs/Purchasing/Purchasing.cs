@@ -1,0 +1,267 @@
+// Stand-in for Unity IAP (UnityEngine.Purchasing): plain billing; a purchase is unpaid unless a test sets StoreStandIn.Paying.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using UnityEngine.Purchasing.Extension;
+
+namespace UnityEngine.Purchasing
+{
+	/// Test-side switch and price table of the stand-in store.
+	public static class StoreStandIn
+	{
+		public static bool Paying;
+		public static string Currency = "USD";
+		public static decimal DefaultPrice = 0.99m;
+		public static readonly Dictionary<string, decimal> Prices = new Dictionary<string, decimal>();
+	}
+
+	public enum ProductType { Consumable }
+	public enum AppStore { NotSpecified, GooglePlay, XiaomiMiPay }
+	public enum PurchaseProcessingResult { Complete, Pending }
+	public enum PurchaseFailureReason { UserCancelled }
+	public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+
+	public static class AppleAppStore { public const string Name = "AppleAppStore"; }
+	public static class AmazonApps { public const string Name = "AmazonAppStore"; }
+	public static class GooglePlay { public const string Name = "GooglePlay"; }
+	public static class XiaomiMiPay { public const string Name = "XiaomiMiPay"; }
+
+	/// A product's id per store name.
+	public class IDs : IEnumerable<KeyValuePair<string, string>>
+	{
+		readonly Dictionary<string, string> ids = new Dictionary<string, string>();
+
+		public void Add(string id, params string[] stores)
+		{
+			foreach (var store in stores)
+				ids[store] = id;
+		}
+
+		public IEnumerator<KeyValuePair<string, string>> GetEnumerator() => ids.GetEnumerator();
+
+		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+	}
+
+	public class ProductDefinition
+	{
+		public string id;
+		public ProductType type;
+	}
+
+	public class ProductMetadata
+	{
+		public decimal localizedPrice;
+		public string localizedPriceString, localizedTitle, localizedDescription, isoCurrencyCode;
+	}
+
+	public class Product
+	{
+		public ProductDefinition definition;
+		public ProductMetadata metadata;
+		public bool availableToPurchase;
+		public string receipt, transactionID;
+	}
+
+	public class ProductCollection
+	{
+		public Product[] all;
+	}
+
+	public class PurchaseEventArgs
+	{
+		public Product purchasedProduct;
+	}
+
+	public interface IStoreListener
+	{
+		void OnInitialized(IStoreController controller, IExtensionProvider extensions);
+		void OnInitializeFailed(InitializationFailureReason error);
+		PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
+		void OnPurchaseFailed(Product product, PurchaseFailureReason reason);
+	}
+
+	public interface IStoreController
+	{
+		ProductCollection products { get; }
+		void InitiatePurchase(Product product);
+	}
+
+	public interface IExtensionProvider
+	{
+		T GetExtension<T>() where T : IStoreExtension;
+	}
+
+	public interface IAppleExtensions : IStoreExtension
+	{
+		void RegisterPurchaseDeferredListener(Action<Product> callback);
+	}
+
+	public interface ISamsungAppsExtensions : IStoreExtension { }
+	public interface IMoolahExtension : IStoreExtension { }
+	public interface IMicrosoftExtensions : IStoreExtension { }
+	public interface IUnityChannelExtensions : IStoreExtension { }
+
+	public interface IGooglePlayConfiguration : IStoreConfiguration
+	{
+		void SetPublicKey(string key);
+	}
+
+	public interface IUnityChannelConfiguration : IStoreConfiguration
+	{
+		bool fetchReceiptPayloadOnPurchase { get; set; }
+	}
+
+	/// The store module of this build: on this desktop no store is specified.
+	public class StandardPurchasingModule
+	{
+		static readonly StandardPurchasingModule instance = new StandardPurchasingModule();
+
+		public AppStore appStore => AppStore.NotSpecified;
+
+		public static StandardPurchasingModule Instance() => instance;
+	}
+
+	public class ConfigurationBuilder : IGooglePlayConfiguration, IUnityChannelConfiguration
+	{
+		internal readonly List<ProductDefinition> products = new List<ProductDefinition>();
+		internal string publicKey;
+
+		public bool fetchReceiptPayloadOnPurchase { get; set; }
+
+		public static ConfigurationBuilder Instance(StandardPurchasingModule module) => new ConfigurationBuilder();
+
+		public T Configure<T>() where T : IStoreConfiguration => (T)(IStoreConfiguration)this;
+
+		public void SetPublicKey(string key)
+		{
+			publicKey = key;
+		}
+
+		public ConfigurationBuilder AddProduct(string id, ProductType type, IDs storeIDs)
+		{
+			products.Add(new ProductDefinition { id = id, type = type });
+			return this;
+		}
+	}
+
+	public static class UnityPurchasing
+	{
+		/// Reports OnInitialized with the builder's products, priced from StoreStandIn.Prices.
+		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
+		{
+			if (builder.products.Count == 0)
+			{
+				listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
+				return;
+			}
+			var store = new StandInStore(listener, builder.products);
+			listener.OnInitialized(store, store);
+		}
+	}
+
+	class StandInStore : IStoreController, IExtensionProvider, IAppleExtensions, ISamsungAppsExtensions, IMoolahExtension, IMicrosoftExtensions, IUnityChannelExtensions
+	{
+		readonly IStoreListener listener;
+
+		public ProductCollection products { get; } = new ProductCollection();
+
+		public StandInStore(IStoreListener listener, List<ProductDefinition> definitions)
+		{
+			this.listener = listener;
+			products.all = definitions.ConvertAll(Priced).ToArray();
+		}
+
+		static Product Priced(ProductDefinition definition)
+		{
+			if (!StoreStandIn.Prices.TryGetValue(definition.id, out decimal price))
+				price = StoreStandIn.DefaultPrice;
+			return new Product
+			{
+				definition = definition,
+				availableToPurchase = true,
+				metadata = new ProductMetadata
+				{
+					localizedPrice = price,
+					localizedPriceString = price.ToString("0.00", CultureInfo.InvariantCulture) + " " + StoreStandIn.Currency,
+					localizedTitle = definition.id,
+					localizedDescription = string.Empty,
+					isoCurrencyCode = StoreStandIn.Currency
+				}
+			};
+		}
+
+		public T GetExtension<T>() where T : IStoreExtension => (T)(IStoreExtension)this;
+
+		public void RegisterPurchaseDeferredListener(Action<Product> callback)
+		{
+			// No purchase is ever deferred here (there is no parental approval), so the callback is never due.
+		}
+
+		/// Paying: ProcessPurchase with a receipt and transaction id; else OnPurchaseFailed(UserCancelled).
+		public void InitiatePurchase(Product product)
+		{
+			if (!StoreStandIn.Paying)
+			{
+				listener.OnPurchaseFailed(product, PurchaseFailureReason.UserCancelled);
+				return;
+			}
+			product.transactionID = Guid.NewGuid().ToString("N");
+			product.receipt = JsonUtility.ToJson(new UnifiedReceipt { Store = "fake", TransactionID = product.transactionID, Payload = string.Empty });
+			listener.ProcessPurchase(new PurchaseEventArgs { purchasedProduct = product });
+		}
+	}
+
+	[Serializable]
+	public class UnifiedReceipt
+	{
+		public string Store, TransactionID, Payload;
+	}
+
+	[Serializable]
+	public class UnityChannelPurchaseReceipt
+	{
+		public string storeSpecificId, transactionId, orderQueryToken;
+	}
+}
+
+namespace UnityEngine.Purchasing.Extension
+{
+	public interface IStoreExtension { }
+	public interface IStoreConfiguration { }
+}
+
+namespace UnityEngine.Purchasing.Security
+{
+	public interface IPurchaseReceipt { }
+	public class GooglePlayReceipt : IPurchaseReceipt { }
+	public class UnityChannelReceipt : IPurchaseReceipt { }
+	public class AppleInAppPurchaseReceipt : IPurchaseReceipt { }
+
+	public class IAPSecurityException : Exception
+	{
+		public IAPSecurityException(string message) : base(message) { }
+	}
+
+	/// Checks receipts against the store keys; no key is held here, so every receipt is refused.
+	public class CrossPlatformValidator
+	{
+		public CrossPlatformValidator(byte[] googlePublicKey, byte[] appleRootCert, string appBundleId) { }
+
+		public IPurchaseReceipt[] Validate(string unityIAPReceipt)
+		{
+			throw new IAPSecurityException("No store key is held, so the receipt cannot be validated");
+		}
+	}
+
+	/// Generated key holders: they hold no key.
+	public static class GooglePlayTangle
+	{
+		public static byte[] Data() => Array.Empty<byte>();
+	}
+
+	public static class AppleTangle
+	{
+		public static byte[] Data() => Array.Empty<byte>();
+	}
+}

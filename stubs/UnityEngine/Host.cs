@@ -1,0 +1,287 @@
+// Stand-in for the Unity engine (UnityEngine): plain, so the game's scripts run outside Unity.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+	/// The frame loop: what the engine does each frame, driven by the example and the tests.
+	public static class Host
+	{
+		static bool started;
+
+		/// Runs every [RuntimeInitializeOnLoadMethod] of the loaded assemblies once (again after Reset).
+		public static void Start()
+		{
+			if (started) return;
+			started = true;
+			var all = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).ToList();
+			foreach (var n in all.SelectMany(a => a.GetReferencedAssemblies()).ToList())
+				try { all.Add(Assembly.Load(n)); } catch (IOException) { }
+			var ms = from a in all.Distinct()
+					 where a.GetReferencedAssemblies().Any(n => n.Name == "Stubs")
+					 from t in a.GetTypes()
+					 from m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+					 let r = m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()
+					 where r != null
+					 orderby r.loadType == RuntimeInitializeLoadType.BeforeSceneLoad ? 0 : 1
+					 select m;
+			foreach (var m in ms.ToList())
+				try { m.Invoke(null, null); }
+				catch (TargetInvocationException x) { Debug.LogException(x.InnerException); }
+		}
+
+		public static void Frame(float dt = 1 / 30f)
+		{
+			Start();
+			Time.Advance(dt);
+			Input.Step();
+			var bs = Live();
+			foreach (var b in bs) if (Ok(b) && !b.started) { b.started = true; Msg.Call(b, "Start"); }
+			foreach (var b in bs) if (Ok(b) && b.started) Msg.Call(b, "Update");
+			Co.Tick(false);
+			foreach (var b in Live()) if (Ok(b) && b.started) Msg.Call(b, "LateUpdate");
+			Co.Tick(true);
+			foreach (var d in Object.doomed.ToArray())
+				if (d.t <= Time.time) { Object.doomed.Remove(d); if (d.o) d.o.Kill(); }
+		}
+
+		public static void Run(float seconds, float dt = 1 / 30f)
+		{
+			for (int i = (int)Math.Ceiling(seconds / dt - 1e-3); i > 0; i--) Frame(dt);
+		}
+
+		/// Destroys every object at once and forgets the frame loop's state (between tests).
+		public static void Reset()
+		{
+			foreach (var g in GameObject.all.ToArray()) if (g.transform.parent == null) g.Kill();
+			GameObject.all.Clear();
+			Co.all.Clear();
+			Object.doomed.Clear();
+			Time.Zero();
+			Input.Clear();
+			PlayerPrefs.d = null;
+			started = false;
+		}
+
+		/// Sends OnApplicationPause(paused) and OnApplicationFocus(!paused) to every active behaviour.
+		public static void Pause(bool paused)
+		{
+			foreach (var b in Live()) if (Ok(b)) { Msg.Call(b, "OnApplicationPause", paused); Msg.Call(b, "OnApplicationFocus", !paused); }
+		}
+
+		static Behaviour[] Live() => GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.comps).OfType<Behaviour>().ToArray();
+		static bool Ok(Behaviour b) => !b.dead && b.isActiveAndEnabled;
+	}
+
+	public class YieldInstruction { }
+	public sealed class WaitForEndOfFrame : YieldInstruction { }
+	public sealed class WaitForSeconds : YieldInstruction { internal float t; public WaitForSeconds(float s) => t = s; }
+	public abstract class CustomYieldInstruction : IEnumerator
+	{
+		public abstract bool keepWaiting { get; }
+		public object Current => null;
+		public bool MoveNext() => keepWaiting;
+		public void Reset() { }
+	}
+
+	/// A running coroutine: its owner, its enumerator and what it waits for.
+	public sealed class Coroutine : YieldInstruction
+	{
+		internal MonoBehaviour owner;
+		internal IEnumerator e;
+		internal string method;
+		internal object w;
+		internal float until;
+		internal int f;
+		internal bool done;
+	}
+
+	static class Co
+	{
+		internal static readonly List<Coroutine> all = new();
+		internal static Coroutine Start(MonoBehaviour o, IEnumerator e, string m)
+		{
+			var c = new Coroutine { owner = o, e = e, method = m };
+			all.Add(c);
+			Step(c);
+			return c;
+		}
+		internal static void Stop(Func<Coroutine, bool> p) { foreach (var c in all.Where(p).ToArray()) { c.done = true; all.Remove(c); } }
+		internal static void StopAll(Behaviour o) => Stop(c => c.owner == (object)o);
+
+		static void Step(Coroutine c)
+		{
+			bool more;
+			try { more = c.e.MoveNext(); }
+			catch (Exception x) { Debug.LogException(x); more = false; }
+			if (c.done) return;
+			if (!more) { c.done = true; all.Remove(c); return; }
+			c.f = Time.frameCount;
+			c.w = c.e.Current;
+			if (c.w is IEnumerator n && c.w is not CustomYieldInstruction) c.w = Start(c.owner, n, null);
+			if (c.w is WaitForSeconds s) c.until = Time.time + s.t;
+		}
+
+		static bool Ready(Coroutine c, bool eof) => c.w switch
+		{
+			WaitForEndOfFrame => eof,
+			_ when eof || c.f == Time.frameCount => false,
+			WaitForSeconds => Time.time >= c.until,
+			Coroutine n => n.done,
+			CustomYieldInstruction y => !y.keepWaiting,
+			_ => true
+		};
+
+		internal static void Tick(bool eof)
+		{
+			foreach (var c in all.ToArray())
+				if (c.owner.dead) Stop(x => x == c);
+				else if (!c.done && Ready(c, eof)) Step(c);
+		}
+	}
+
+	public static class Time
+	{
+		static readonly System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
+		public static float time { get; private set; }
+		public static float deltaTime { get; private set; }
+		public static float unscaledDeltaTime { get; private set; }
+		public static float timeScale { get; set; } = 1;
+		public static int frameCount { get; private set; }
+		public static float realtimeSinceStartup => (float)sw.Elapsed.TotalSeconds;
+		internal static void Advance(float dt)
+		{
+			unscaledDeltaTime = dt;
+			time += deltaTime = dt * timeScale;
+			frameCount++;
+		}
+		internal static void Zero() { time = deltaTime = unscaledDeltaTime = 0; frameCount = 0; timeScale = 1; }
+	}
+
+	/// The mouse; the host presses it (SetButton, Tap) and each Frame turns that into edges.
+	public static class Input
+	{
+		static readonly Queue<(bool p, Vector3? at)> q = new();
+		static bool cur, down, up;
+		public static Vector3 mousePosition { get; set; }
+		public static int touchCount => 0;
+		public static bool GetMouseButton(int b) => b == 0 && cur;
+		public static bool GetMouseButtonDown(int b) => b == 0 && down;
+		public static bool GetMouseButtonUp(int b) => b == 0 && up;
+
+		public static void SetButton(bool pressed) => q.Enqueue((pressed, null));
+		public static void Tap(float x, float y) { q.Enqueue((true, new Vector3(x, y))); q.Enqueue((false, null)); }
+		internal static void Step()
+		{
+			var w = cur;
+			if (q.Count > 0) { var (p, at) = q.Dequeue(); cur = p; if (at != null) mousePosition = at.Value; }
+			down = cur && !w;
+			up = !cur && w;
+		}
+		internal static void Clear() { q.Clear(); cur = down = up = false; mousePosition = default; }
+	}
+
+	public enum LogType { Error, Assert, Warning, Log, Exception }
+
+	public static class Debug
+	{
+		public static bool isDebugBuild => true;
+		public static void Log(object m, Object c = null) => Put(m, LogType.Log);
+		public static void LogWarning(object m, Object c = null) => Put(m, LogType.Warning);
+		public static void LogError(object m, Object c = null) => Put(m, LogType.Error);
+		public static void LogFormat(string f, params object[] a) => Put(string.Format(f, a), LogType.Log);
+		public static void LogException(Exception e, Object c = null) => Put(e.GetType().Name + ": " + e.Message, LogType.Exception, e.StackTrace, e);
+		static void Put(object m, LogType t, string st = "", Exception e = null)
+		{
+			var s = m?.ToString() ?? "Null";
+			Console.WriteLine(t == LogType.Log ? s : t + ": " + (e?.ToString() ?? s));
+			Application.Raise(s, st ?? "", t);
+		}
+	}
+
+	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, tvOS = 31 }
+	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+	public enum SystemLanguage { English = 10, French = 14, German = 15, Italian = 21, Japanese = 22, Korean = 23, Portuguese = 28, Russian = 30, Spanish = 34, Turkish = 37, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42 }
+
+	public static class Application
+	{
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+		public static event LogCallback logMessageReceived;
+		internal static void Raise(string c, string s, LogType t) => logMessageReceived?.Invoke(c, s, t);
+		public static bool isPlaying => true;
+		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+		public static string identifier { get; set; } = "local." + (Assembly.GetEntryAssembly()?.GetName().Name ?? "game").ToLowerInvariant();
+		public static string version { get; set; } = "1.0";
+		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+		static string pdp;
+		public static string persistentDataPath { get => Dir(pdp ?? Path.Combine(AppContext.BaseDirectory, "persistent")); set => pdp = value; }
+		static string Dir(string p) { Directory.CreateDirectory(p); return p; }
+		public static void OpenURL(string url) => NativeDevice.OpenedUrls.Add(url);
+		public static event Action quitting;
+		public static void Quit() => quitting?.Invoke();
+	}
+
+	public static class Screen
+	{
+		public static int width { get; set; } = 1280;
+		public static int height { get; set; } = 720;
+	}
+
+	public static class SystemInfo
+	{
+		public static string deviceUniqueIdentifier { get; set; } = Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName))).ToLowerInvariant();
+	}
+
+	/// Saved settings: kept in memory, written as JSON to persistentDataPath/PlayerPrefs.json by Save.
+	public static class PlayerPrefs
+	{
+		internal static Dictionary<string, JsonElement> d;
+		static string F => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+		static Dictionary<string, JsonElement> D => d ??= File.Exists(F) ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(F)) : new();
+		static void Set(string k, object v) => D[k] = JsonSerializer.SerializeToElement(v);
+		static JsonValueKind? K(string k) => D.TryGetValue(k, out var e) ? e.ValueKind : null;
+		public static int GetInt(string k, int v = 0) => K(k) == JsonValueKind.Number && D[k].TryGetInt32(out var r) ? r : v;
+		public static float GetFloat(string k, float v = 0) => K(k) == JsonValueKind.Number ? D[k].GetSingle() : v;
+		public static string GetString(string k, string v = "") => K(k) == JsonValueKind.String ? D[k].GetString() : v;
+		public static void SetInt(string k, int v) => Set(k, v);
+		public static void SetFloat(string k, float v) => Set(k, v);
+		public static void SetString(string k, string v) => Set(k, v);
+		public static bool HasKey(string k) => D.ContainsKey(k);
+		public static void DeleteKey(string k) => D.Remove(k);
+		public static void DeleteAll() => D.Clear();
+		public static void Save() => File.WriteAllText(F, JsonSerializer.Serialize(D));
+	}
+
+	/// Text read from the output's Resources folder.
+	public class TextAsset : Object
+	{
+		readonly byte[] b;
+		public TextAsset(string text) => b = Encoding.UTF8.GetBytes(text);
+		internal TextAsset(byte[] bytes) => b = bytes;
+		public byte[] bytes => b;
+		public string text => new StreamReader(new MemoryStream(b), Encoding.UTF8).ReadToEnd();
+	}
+
+	public static class Resources
+	{
+		public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+		public static Object Load(string path) => Load(path, typeof(Object));
+		public static Object Load(string path, Type t)
+		{
+			if (!t.IsAssignableFrom(typeof(TextAsset))) return null;
+			foreach (var x in new[] { ".json", ".txt", ".tsv", ".csv", ".bytes" })
+			{
+				var f = Path.Combine(AppContext.BaseDirectory, "Resources", path + x);
+				if (File.Exists(f)) return new TextAsset(File.ReadAllBytes(f)) { name = Path.GetFileName(path) };
+			}
+			return null;
+		}
+	}
+}
