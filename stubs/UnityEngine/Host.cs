@@ -7,9 +7,24 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.Json;
+using System.Threading;
 
 namespace UnityEngine
 {
+	/// Runs the continuations of awaited tasks in the frame loop, as Unity's main-thread context does.
+	sealed class Loop : SynchronizationContext
+	{
+		internal static readonly Loop I = new Loop();
+		readonly System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback, object)> q = new();
+		public override void Post(SendOrPostCallback d, object s) => q.Enqueue((d, s));
+		internal void Clear() => q.Clear();
+		internal void Run()
+		{
+			for (int n = q.Count; n > 0 && q.TryDequeue(out var w); n--)
+				try { w.Item1(w.Item2); } catch (Exception x) { Debug.LogException(x); }
+		}
+	}
+
 	/// The frame loop: what the engine does each frame, driven by the example and the tests.
 	public static class Host
 	{
@@ -18,6 +33,7 @@ namespace UnityEngine
 		/// Runs every [RuntimeInitializeOnLoadMethod] of the loaded assemblies once (again after Reset).
 		public static void Start()
 		{
+			SynchronizationContext.SetSynchronizationContext(Loop.I);
 			if (started) return;
 			started = true;
 			var all = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).ToList();
@@ -44,6 +60,7 @@ namespace UnityEngine
 			var bs = Live();
 			foreach (var b in bs) if (Ok(b) && !b.started) { b.started = true; Msg.Call(b, "Start"); }
 			foreach (var b in bs) if (Ok(b) && b.started) Msg.Call(b, "Update");
+			Loop.I.Run();
 			Co.Tick(false);
 			foreach (var b in Live()) if (Ok(b) && b.started) Msg.Call(b, "LateUpdate");
 			Co.Tick(true);
@@ -67,6 +84,8 @@ namespace UnityEngine
 			Input.Clear();
 			PlayerPrefs.d = null;
 			started = false;
+			Application.isPlaying = true;
+			Loop.I.Clear();
 		}
 
 		/// Sends OnApplicationPause(paused) and OnApplicationFocus(!paused) to every active behaviour.
@@ -214,7 +233,7 @@ namespace UnityEngine
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 		public static event LogCallback logMessageReceived;
 		internal static void Raise(string c, string s, LogType t) => logMessageReceived?.Invoke(c, s, t);
-		public static bool isPlaying => true;
+		public static bool isPlaying { get; set; } = true;
 		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static string identifier { get; set; } = "local." + (Assembly.GetEntryAssembly()?.GetName().Name ?? "game").ToLowerInvariant();

@@ -126,10 +126,10 @@ namespace Mimenia.SDK
 			loadDay = Today;
 			lastDay = data.Get("day", loadDay);
 			Items.Deserialize(data.Get<JsonObject>("items"));
+			CitizenQuests.Deserialize(data.Get<JsonObject>("ctz"));
 			Entities.Deserialize(data.Get<JsonObject>("ents"));
 			BoatQuests.Deserialize(data.Get<JsonObject>("boat"));
 			BoardQuests.Deserialize(data.Get<JsonObject>("board"));
-			CitizenQuests.Deserialize(data.Get<JsonObject>("ctz"));
 			foreach (var s in GetComponentsInChildren<PlayerStored>(true)) s.Deserialize(data.Get<JsonObject>(s.Key));
 			PlayerData.Load(this, data);
 		}

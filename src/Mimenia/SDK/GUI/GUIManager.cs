@@ -102,7 +102,7 @@ namespace Mimenia.SDK.GUI
 		/// <summary>
 		/// Makes the plainest prefab of T: an object with a RectTransform under parent, T on it, and each
 		/// null serialized Component or GameObject field of the game's own components filled with a new
-		/// child named after the field (fields named ...Prefab get an inactive one), nested two deep;
+		/// child named after the field (fields named ...Prefab get an inactive one), two levels deep;
 		/// then Resources/Inspector/&lt;type&gt; is applied with JsonUtility if present.
 		/// </summary>
 		public static T Build<T>(string name, Transform parent, bool active = true) where T : Component
@@ -112,6 +112,9 @@ namespace Mimenia.SDK.GUI
 			return c;
 		}
 
+		/// <summary>
+		/// The T on c's object, added when missing.
+		/// </summary>
 		public static T Need<T>(Component c) where T : Component
 		{
 			var x = c.GetComponent<T>();
@@ -129,7 +132,7 @@ namespace Mimenia.SDK.GUI
 				return c;
 			}
 
-			for (var t = type; depth < 3 && t != typeof(MonoBehaviour); t = t.BaseType)
+			for (var t = type; depth < 2 && t != typeof(MonoBehaviour); t = t.BaseType)
 			{
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{

@@ -147,6 +147,7 @@ namespace Mimenia.SDK.GUI
 			{
 				b = GUIManager.Build<WindowBackground>("Background", w.transform);
 				b.window = w;
+				b.Image.transform.SetParent(b.Button.transform, false);
 				b.Button.onClick.AddListener(b.Tap);
 			}
 

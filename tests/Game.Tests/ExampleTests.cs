@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+using System.Linq;
+using Mimenia.SDK.GUI;
+using Xunit;
+
+public class ExampleTests : GameTest
+{
+	[Fact]
+	public void TapsOnThePlaneDeskStorageAndALockedAreaOpenTheirWindows()
+	{
+		var save = Path.Combine(Dir, "save.json");
+		File.Copy(Path.Combine(AppContext.BaseDirectory, "save.json"), save);
+		Scene.Build(save);
+		Frames(1);
+		Assert.Empty(WindowBase.Opened);
+		var taps = new[] { (Scene.PlaneAt, "UIOrdersInterface"), (Scene.DeskAt, "UIOrdersInterface"), (Scene.StorageAt, "UIStorageInterface"), (Scene.LockedAt, "UIDialog") };
+		foreach (var (at, window) in taps)
+		{
+			Tap(at);
+			Assert.Equal(new[] { window }, WindowBase.Opened.Select(w => w.GetType().Name));
+			WindowBase.Opened.Single().Close(true);
+		}
+		Assert.Empty(Errors);
+	}
+}
