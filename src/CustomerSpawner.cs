@@ -15,10 +15,10 @@ public class CustomerSpawner : MonoBehaviour
 	[SerializeField] int[] customersByLevel = { 1 };
 	[SerializeField] UnitPath questPath = new UnitPath(), walkPath = new UnitPath();
 	readonly List<EntityCustomer> taken = new List<EntityCustomer>();
-	byte max;
 
 	public static int QuestPoolCooldown => Instance ? Instance.questPoolCooldown : 0;
-	public static byte MaxCustomers => Instance ? Instance.max : (byte)0;
+	/// <summary>For the current player's level, so a loaded level counts before the customers load.</summary>
+	public static byte MaxCustomers => Instance && Player.Current ? Instance.Max(Player.Current.level) : (byte)0;
 
 	void Awake()
 	{
@@ -32,7 +32,6 @@ public class CustomerSpawner : MonoBehaviour
 	{
 		EntityNPC.OnNPCCreate += Created;
 		Player.OnLevelUp += LevelUp;
-		LevelUp(Player.Current);
 	}
 
 	void OnDisable()
@@ -43,12 +42,11 @@ public class CustomerSpawner : MonoBehaviour
 
 	void Created(EntityNPC npc) => (npc as EntityCustomer)?.SetPath(questPath, walkPath);
 
+	byte Max(int level) => (byte)customersByLevel.GetClamped(level - 1);
+
 	void LevelUp(Player p)
 	{
-		var n = (byte)customersByLevel.GetClamped(p ? p.level - 1 : 0);
-		if (n == max) return;
-		max = n;
-		OnQuestPoolChanged?.Invoke(n);
+		if (Max(p.level) != Max(p.level - 1)) OnQuestPoolChanged?.Invoke(Max(p.level));
 	}
 
 	public static bool IsActive(EntityCustomer c) => Instance && Instance.taken.Contains(c);

@@ -30,7 +30,7 @@ namespace UnityEngine
 	{
 		static bool started;
 
-		/// Runs every [RuntimeInitializeOnLoadMethod] of the loaded assemblies once (again after Reset).
+		/// Runs every [RuntimeInitializeOnLoadMethod] of the loaded assemblies once per process, as a play session does.
 		public static void Start()
 		{
 			SynchronizationContext.SetSynchronizationContext(Loop.I);
@@ -55,6 +55,7 @@ namespace UnityEngine
 		public static void Frame(float dt = 1 / 30f)
 		{
 			Start();
+			Doom();
 			Time.Advance(dt);
 			Input.Step();
 			var bs = Live();
@@ -64,6 +65,12 @@ namespace UnityEngine
 			Co.Tick(false);
 			foreach (var b in Live()) if (Ok(b) && b.started) Msg.Call(b, "LateUpdate");
 			Co.Tick(true);
+			Doom();
+		}
+
+		// Objects destroyed between frames (while the host builds the scene) go before the next frame starts.
+		static void Doom()
+		{
 			foreach (var d in Object.doomed.ToArray())
 				if (d.t <= Time.time) { Object.doomed.Remove(d); if (d.o) d.o.Kill(); }
 		}
@@ -83,7 +90,6 @@ namespace UnityEngine
 			Time.Zero();
 			Input.Clear();
 			PlayerPrefs.d = null;
-			started = false;
 			Application.isPlaying = true;
 			Loop.I.Clear();
 		}

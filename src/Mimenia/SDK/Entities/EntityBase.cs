@@ -53,6 +53,10 @@ namespace Mimenia.SDK.Entities
 				var x = c.CreateData(this);
 				if (x != null) data.Add(x);
 			}
+		}
+
+		internal void Initialize()
+		{
 			IsInitializing = true;
 			Init();
 		}
@@ -69,7 +73,7 @@ namespace Mimenia.SDK.Entities
 			return null;
 		}
 
-		/// <summary>Makes the view once (the prefab may be inactive): named after the entry, with an EntityView and a "BubbleNode" child.</summary>
+		/// <summary>Makes the view once (the prefab may be inactive): named after the entry, with an EntityView and a "BubbleNode" child that hides with the UI.</summary>
 		public void ViewObjectCreate()
 		{
 			if (ViewObject) return;
@@ -90,6 +94,7 @@ namespace Mimenia.SDK.Entities
 				BubbleNode.SetParent(go.transform, false);
 				BubbleNode.localPosition = Vector3.up * (map != null ? map.MapSize.y : 1);
 			}
+			BubbleNode.GetBubbleNodeMono();
 			go.SetActive(true);
 		}
 
@@ -188,7 +193,7 @@ namespace Mimenia.SDK.Entities
 			return Spawn(data, position, isDefault, id, null);
 		}
 
-		/// <summary>The class the entry names gets Inspector/&lt;class&gt;.json, then Init, then its data (made before the load: at the load).</summary>
+		/// <summary>The class the entry names gets Inspector/&lt;class&gt;.json, then Init and its data (made before the load: both at the load, once the level is known).</summary>
 		EntityBase Spawn(EntityData data, Vector3 position, bool isDefault, ushort id, JsonObject save)
 		{
 			var t = Type.GetType(data.entity);
@@ -197,7 +202,11 @@ namespace Mimenia.SDK.Entities
 			if (inspector != null) JsonUtility.FromJsonOverwrite(inspector.text, e);
 			list.Add(e);
 			e.Setup(player, data, id, position, isDefault);
-			if (save != null || loaded) e.Deserialize(save ?? new JsonObject());
+			if (save != null || loaded)
+			{
+				e.Initialize();
+				e.Deserialize(save ?? new JsonObject());
+			}
 			e.IsInitializing = false;
 			if (loaded) e.ViewObjectCreate();
 			if (loop == null) loop = player.StartCoroutine(Tick());
@@ -234,7 +243,8 @@ namespace Mimenia.SDK.Entities
 			foreach (JsonObject o in data.Get("l", new JsonArray())) saved[o.Get<ushort>("eId")] = o;
 			foreach (var e in list.ToArray())
 			{
-				e.IsInitializing = true;
+				if (loaded) e.IsInitializing = true;
+				else e.Initialize();
 				e.Deserialize(saved.GetOrDefault(e.ID) ?? new JsonObject());
 				e.IsInitializing = false;
 				saved.Remove(e.ID);

@@ -137,7 +137,7 @@ namespace Mimenia.SDK.GUI
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					var ft = f.FieldType;
-					if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && !(f.GetValue(c) as Object)
+					if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsDefined(typeof(NonSerializedAttribute), false) && !(f.GetValue(c) as Object)
 					    && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract))
 					{
 						var k = Make(ft == typeof(GameObject) ? typeof(Transform) : ft, f.Name, go.transform, depth + 1);

@@ -1,0 +1,287 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Mimenia.SDK.Config;
+using Mimenia.SDK.Entities;
+using Mimenia.SDK.GUI;
+using Mimenia.SDK.Items;
+using Mimenia.SDK.Plugins;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public class GuiTests : GameTest
+{
+	GUIManager gui;
+
+	EntityBase World()
+	{
+		Scene.Camera();
+		gui = Scene.Gui();
+		Scene.Player(false);
+		var s = Scene.Storage(Scene.StorageAt);
+		Scene.Desk(Scene.DeskAt, false);
+		Scene.Load(Path.Combine(Dir, "s.json"));
+		return s;
+	}
+
+	static Button B(Component w, string name) => w.transform.Find(name).GetComponent<Button>();
+
+	static void Shade(WindowBase w) => w.GetComponentInChildren<WindowBackground>().Button.onClick.Invoke();
+
+	[Fact]
+	public void TapsOnDeskAndStorageOpenTheirWindows()
+	{
+		World();
+		Tap(Scene.DeskAt);
+		Assert.IsType<UIOrdersInterface>(WindowBase.Opened.Single());
+		WindowBase.Opened.Single().Close();
+		Tap(Scene.StorageAt);
+		Assert.IsType<UIStorageInterface>(WindowBase.Opened.Single());
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void ConfirmActionClosesThenRunsTheAction()
+	{
+		World();
+		var w = gui.GetWindow<UIConfirmAction>();
+		int ok = 0, no = 0;
+		w.Init(() => ok += w.IsOpened ? 10 : 1, () => no++, "confirm");
+		w.Open();
+		Assert.Equal("Confirm", w.Question.text);
+		Assert.Equal(0, w.GetComponentInChildren<WindowBackground>().Image.color.a);
+		w.ConfirmButton.onClick.Invoke();
+		Assert.False(w.IsOpened);
+		w.Open();
+		w.CancelButton.onClick.Invoke();
+		Assert.Equal((1, 1), (ok, no));
+		w.Init(() => ok++);
+		w.Open();
+		w.CancelButton.onClick.Invoke();
+		Assert.False(w.IsOpened);
+		Assert.Equal((1, 1), (ok, no));
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void RoadEditShowsPaymentAndStaysOpen()
+	{
+		World();
+		var w = gui.GetWindow<UIRoadEditInterface>();
+		int ok = 0, no = 0;
+		w.Init(() => ok++, () => no++);
+		w.Open();
+		w.UpdateText(250);
+		w.ConfirmButton.onClick.Invoke();
+		w.CancelButton.onClick.Invoke();
+		Assert.Equal("250", w.PaymentText.text);
+		Assert.Equal((1, 1), (ok, no));
+		Assert.True(w.IsOpened);
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void VoteClosesOnlyByItsButtons()
+	{
+		World();
+		NativeDevice.OpenedUrls.Clear();
+		Statistics.Log.Clear();
+		int votes = 0;
+		UIVoteInterface.Show(() => votes++);
+		var w = gui.GetWindow<UIVoteInterface>();
+		Shade(w);
+		Assert.True(w.IsOpened);
+		B(w, "voteButton").onClick.Invoke();
+		Assert.Equal(1, votes);
+		Assert.Equal(new[] { BundleManager.AppLink() }, NativeDevice.OpenedUrls);
+		Assert.Equal(new[] { "vote_request", "vote_follow" }, Statistics.Log);
+		Assert.False(w.IsOpened);
+		B(w, "voteButton").onClick.Invoke();
+		Assert.Equal(1, votes);
+		UIVoteInterface.Show(null);
+		B(w, "reportButton").onClick.Invoke();
+		Assert.IsType<UISettingsInterface>(WindowBase.Opened.Single());
+		Assert.True(gui.GetWindow<UISettingsInterface>().HelpPage.activeSelf);
+		UIVoteInterface.Show(null);
+		B(w, "closeButton").onClick.Invoke();
+		Assert.False(w.IsOpened);
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void SampleTouristAndDropTarget()
+	{
+		World();
+		var w = gui.OpenWindow<SampleWindow>();
+		B(w, "someButton").onClick.Invoke();
+		Assert.Contains("Button click!", Logs);
+		B(w, "closeButton").onClick.Invoke();
+		Assert.False(w.IsOpened);
+		UIToursistNeedService.Show();
+		Assert.Empty(WindowBase.Opened);
+		var d = Scene.Obj("d").AddComponent<DropTargetSample>();
+		Assert.Equal((d.gameObject, null, null), (d.GetTarget(), d.GetAnimator(), d.GetAnimatorDropTriggerName()));
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void WindowsOpenOnceAndClose()
+	{
+		World();
+		var w = gui.GetWindow<UIOrdersInterface>();
+		Assert.Same(w, gui.GetWindow<UIOrdersInterface>());
+		Assert.False(w.gameObject.activeSelf);
+		w.Open();
+		w.Open();
+		Assert.Equal(new WindowBase[] { w }, WindowBase.Opened);
+		Assert.Equal("0", w.Orders.text);
+		Shade(w);
+		Assert.True(w.isClosing);
+		Assert.False(w.gameObject.activeSelf);
+		Assert.Empty(WindowBase.Opened);
+		UITutorialInterface.Show("x", null);
+		var t = gui.GetWindow<UITutorialInterface>();
+		t.Close();
+		Assert.True(t.IsOpened);
+		t.Close(true);
+		Assert.False(t.IsOpened);
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void QueueWaitsForWindowsOfTheKindsAsked()
+	{
+		World();
+		Assert.False(gui.AnyWindowsOpened(false, false, false));
+		UIVoteInterface.Show(null);
+		Assert.True(gui.AnyWindowsOpened(true, true, false));
+		Assert.False(gui.AnyWindowsOpened(false, false, true));
+		UITutorialInterface.Show("x", null);
+		Assert.False(gui.AnyWindowsOpened(true, false, true));
+		Assert.True(gui.AnyWindowsOpened(false, true, true));
+		int n = 0;
+		gui.CallInQueue(() => n++, true, false, true);
+		gui.CallInQueue(() => n += 10);
+		Host.Frame();
+		Assert.Equal(1, n);
+		Host.Frame();
+		Assert.Equal(1, n);
+		gui.GetWindow<UIVoteInterface>().Close(true);
+		gui.GetWindow<UITutorialInterface>().Close(true);
+		Host.Frame();
+		Assert.Equal(11, n);
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void CameraTapsUIMapGroundAndRestrictions()
+	{
+		var s = World().ViewGameObject;
+		var log = new List<string>();
+		System.Action<Transform> click = t => log.Add(t.name);
+		System.Action<List<RaycastResult>, PointerEventData> ui = (r, e) => log.Add("ui");
+		System.Action empty = () => log.Add("empty");
+		GameCamera.OnClick += click;
+		GameCamera.OnClickUI += ui;
+		GameCamera.OnEmptyClick += empty;
+		Scene.Obj("img", GameObject.Find("GUI")).AddComponent<Image>();
+		Input.Tap(10, 10);
+		Frames(0.1f);
+		Tap(new Vector3(8, 0, 4));
+		Input.SetButton(true);
+		Frames(0.1f);
+		Input.mousePosition += new Vector3(30, 0);
+		Input.SetButton(false);
+		Frames(0.1f);
+		Tap(Scene.StorageAt);
+		WindowBase.Opened.Single().Close();
+		GameCamera.Allow(this, GameCamera.Restrictions.Clicks, () => log.Add("blocked"), new[] { s });
+		Assert.Equal(GameCamera.Restrictions.Clicks, GameCamera.GetRestrictions());
+		Tap(new Vector3(8, 0, 4));
+		Tap(Scene.StorageAt);
+		GameCamera.Disallow(this);
+		Tap(new Vector3(8, 0, 4));
+		GameCamera.OnClick -= click;
+		GameCamera.OnClickUI -= ui;
+		GameCamera.OnEmptyClick -= empty;
+		Assert.Equal("ui empty Storage blocked Storage empty", string.Join(" ", log));
+		Assert.Equal(GameCamera.Restrictions.None, GameCamera.GetRestrictions());
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void ColorChangerStepsColoursAndPlaysNow()
+	{
+		var go = Scene.Obj("c");
+		var c = go.AddComponent<ColorChanger>();
+		c.image = go.AddComponent<Image>();
+		c.animation = go.AddComponent<Animation>();
+		c.animation.AddClip(new AnimationClip(), "pulse");
+		c.Colors = new[] { Color.white, Color.black, Color.clear };
+		c.timer = 2;
+		go.SetActive(true);
+		Host.Frame();
+		float first = Time.time;
+		Assert.Equal(Color.black, c.image.color);
+		Assert.True(c.animation.isPlaying);
+		Frames(2.1f);
+		Assert.Equal(Color.clear, c.image.color);
+		Frames(2.1f);
+		Assert.Equal(Color.white, c.image.color);
+		while (!c.animation.isPlaying && Time.time < 40) Host.Frame();
+		Assert.InRange(Time.time - first, 5, 30);
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void LookDownStaysUnrotatedWhileTheRouletteRolls()
+	{
+		World();
+		var l = Scene.Obj("l", GameObject.Find("GUI")).AddComponent<LookDown>().transform;
+		var turn = Quaternion.Euler(0, 0, 45);
+		var r = gui.OpenWindow<UIRoulette>();
+		l.rotation = turn;
+		Host.Frame();
+		Assert.True(l.rotation == turn);
+		r.SpinButton.onClick.Invoke();
+		Host.Frame();
+		Assert.True(l.rotation == Quaternion.identity);
+		Frames(3.1f);
+		l.rotation = turn;
+		Host.Frame();
+		Assert.True(l.rotation == turn);
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void ZoneBorderPlaneFitsBetweenCornersLessSpacing()
+	{
+		var z = Scene.Obj("z").AddComponent<ZoneBorderPlaneScaled>();
+		z.Spacing = 1;
+		z.transform.localScale = new Vector3(2, 0.5f, 1);
+		z.SetSize(Vector3.zero, new Vector3(10, 0, 6));
+		Assert.True(z.transform.position == new Vector3(1, 0, 1));
+		Assert.True(((RectTransform)z.transform).sizeDelta == new Vector2(4, 8));
+	}
+
+	[Fact]
+	public void ZoneProgressSitsOnTheAreaUntilItOpens()
+	{
+		Scene.Camera();
+		Scene.Gui();
+		var a = Scene.Areas(new Vector4(-20, -20, 8, 20), new Vector4(8, -6, 14, 6)).GetComponentsInChildren<Area>()[1];
+		Scene.Player();
+		Scene.Load(Path.Combine(Dir, "s.json"));
+		a.CustomPrice.Add(new Item(1, 1));
+		a.DoUnlock();
+		var z = GameObject.Find("ZoneProgress").GetComponentsInChildren<ZoneProgressAnimation>(true).Single();
+		Assert.True(z.transform.position == a.Center);
+		Assert.True(z.transform.localScale == new Vector3(a.Size.x, 1, a.Size.z));
+		a.SpeedUp();
+		Host.Frame();
+		Assert.False(z);
+		Assert.Empty(Errors);
+	}
+}

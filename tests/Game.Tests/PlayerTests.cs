@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Mimenia.SDK;
+using Mimenia.SDK.IAP;
+using Mimenia.SDK.Items;
+using Mimenia.SDK.Plugins;
+using Mimenia.SDK.Tools;
+using UnityEngine;
+using Xunit;
+
+public class PlayerTests : GameTest
+{
+	string Save => Path.Combine(Dir, "save.json");
+
+	static long Today => Clocks.time / 86400;
+
+	/// The player with its areas, loaded from the save (written from json first when given).
+	Player Load(string json = null)
+	{
+		if (json != null) File.WriteAllText(Save, json);
+		Host.Start();
+		Scene.Areas(new Vector4(-8, -8, 0, 8), new Vector4(0, -8, 8, 8));
+		var p = Scene.Player();
+		Scene.Load(Save);
+		return p;
+	}
+
+	[Fact]
+	public void SaveHoldsEverySectionAndLoadsBack()
+	{
+		void Check(Player p)
+		{
+			Assert.Equal((3, 7, 4, 0, 2), (p.level, p.Items.ItemCount(1), p.Items.ItemCount(5), p.Items.ItemCount(2), BankBundles.BuySum));
+			Assert.Equal((true, 1.5f, 30f), (AreaManager.instance[2].Unlocked, p.LifeTimeValue.CrudeLTV, SwipeDistance.GetDistance(2)));
+		}
+		Check(Load("{\"lvl\":3,\"day\":" + Today + ",\"items\":{\"c\":{\"1\":7,\"5\":4},\"buy\":2},\"zn\":{\"o\":[{\"i\":2}]},"
+			+ "\"ltv\":{\"ltv\":1.5,\"gem\":4},\"fdst\":{\"d\":[{\"i\":2,\"v\":30}]}}"));
+		Player.Save(true, false);
+		var saved = JsonObject.FromJson(File.ReadAllText(Save));
+		foreach (var key in "lvl day items ents boat board ctz zn ltv fdst".Split(' ')) Assert.True(saved.ContainsKey(key), key);
+		Scene.Reset(Dir);
+		BankBundles.BuySum = 0;
+		Check(Load());
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void NewGameStartsWithStartItems()
+	{
+		var seen = new List<string>();
+		Action<Player, bool> a = (_, first) => seen.Add("loaded " + first), b = (_, first) => seen.Add("after " + first);
+		Player.OnLoaded += a;
+		Player.OnAfterLoaded += b;
+		var p = Load();
+		Player.OnLoaded -= a;
+		Player.OnAfterLoaded -= b;
+		Assert.Equal(new[] { "loaded True", "after True" }, seen);
+		Assert.Equal((true, 1, 100, 10, false), (p.Loaded, p.level, p.Items.Coins.Count, p.Items.Gems.Count, AreaManager.instance[2].Unlocked));
+	}
+
+	[Theory, InlineData(0, false, false), InlineData(1, true, true), InlineData(2, true, false)]
+	public void DateFlagsFromTheSavedDay(int daysAgo, bool changed, bool daily)
+	{
+		var p = Load("{\"day\":" + (Today - daysAgo) + "}");
+		Assert.Equal((changed, daily, false), (p.IsDateChanged, p.IsDaily, p.IsDateChangedNow));
+		Host.Run(Clocks.TillDaily + 1, 60);
+		Assert.Equal((true, true), (p.IsDateChangedNow, p.IsDaily));
+	}
+
+	[Fact]
+	public void AddItemAndPurchase()
+	{
+		var p = Load();
+		var got = new List<(Player, int, int, StatisticTag)>();
+		VirtualGood bought = null;
+		Action<Player, int, int, StatisticTag> a = (q, i, n, t) => got.Add((q, i, n, t));
+		Action<VirtualGood> b = g => bought = g;
+		PlayerItems.ItemsUpdatedEventGlobal += a;
+		PlayerItems.OnGlobalPurchased += b;
+		p.Items.AddItem(1, -30, null, StatisticTag.Buy, ProcessMethod.Override);
+		var offer = BankBundles.getByTag("offer_1");
+		PlayerItems.Purchase(offer.tag);
+		PlayerItems.Purchase("no.such");
+		PlayerItems.ItemsUpdatedEventGlobal -= a;
+		PlayerItems.OnGlobalPurchased -= b;
+		Assert.Equal((570, 560, 1), (p.Items.Coins.Count, p.Items.Gems.Count, BankBundles.BuySum));
+		Assert.Equal(new[] { (p, 1, -30, StatisticTag.Buy), (p, 2, 550, StatisticTag.Purchase), (p, 1, 500, StatisticTag.Purchase) }, got);
+		Assert.Same(offer, bought);
+		Assert.Equal(570, JsonObject.FromJson(File.ReadAllText(Save)).Get<JsonObject>("items").Get<JsonObject>("c").Get<int>("1"));
+		Assert.Contains("no.such", Assert.Single(Errors));
+	}
+
+	[Fact]
+	public void UnlockableFiresOnceAtItsLevel()
+	{
+		var p = Load();
+		var u = new UnlockableValue { RequiredLevel = 3 };
+		int n = 0;
+		u.OnUnlocked += () => n++;
+		Assert.False(u.Init(p));
+		p.LevelUp();
+		Assert.Equal(0, n);
+		p.LevelUp();
+		p.LevelUp();
+		Assert.Equal((1, true), (n, u.IsUnlocked()));
+		Assert.True(u.Init(p));
+	}
+}

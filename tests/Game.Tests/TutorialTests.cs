@@ -1,0 +1,321 @@
+using System.Collections.Generic;
+using System.IO;
+using CinemaDirector;
+using Mimenia.SDK;
+using Mimenia.SDK.Entities;
+using Mimenia.SDK.GUI;
+using Mimenia.SDK.Tutorial;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Playables;
+using UnityEngine.UI;
+using Xunit;
+using P = UITutorialInterface.TutorialPosition;
+
+public class TutorialTests : GameTest
+{
+	EntityBase[] World()
+	{
+		Scene.Camera();
+		Scene.Gui();
+		Scene.Player(false);
+		var e = new[] { Scene.Storage(Vector3.zero), Scene.Desk(new Vector3(6, 0, 0), false) };
+		Scene.Load(Path.Combine(Dir, "s.json"));
+		Scene.Dialogs();
+		return e;
+	}
+
+	static (TutorialController t, TutorialStageDialog d) Dialog(params EntityBase[] targets)
+	{
+		var t = Scene.Tutorial(typeof(TutorialStageDialog), typeof(TutorialActionPause));
+		var d = (TutorialStageDialog)t.Stages[0].Actions[0];
+		d.Text = "Hi";
+		t.Stages[0].Targets.AddRange(targets);
+		return (t, d);
+	}
+
+	static BubbleDialog Bubble(EntityBase e) => (BubbleDialog)Bubbles.Get(e.BubbleNode, "dlg")?.bubbles[0];
+
+	static UITutorialInterface Window => GUIManager.Instance.GetWindow<UITutorialInterface>();
+
+	static string WindowText => Window.transform.Find("text").GetComponent<Text>().text;
+
+	[Fact]
+	public void DialogBubbleOverTheSpeakerCompletesOnNext()
+	{
+		var e = World();
+		var (t, d) = Dialog(e[0]);
+		t.Play();
+		var b = Bubble(e[0]);
+		Assert.Equal("Hi", b.Text.text);
+		Assert.True(b.NextButton.gameObject.activeSelf);
+		Assert.False(Window.IsOpened);
+		Frames(1);
+		Assert.Equal(0, t.Stages[0].Current);
+		b.OnPointerClick(new PointerEventData(EventSystem.current) { eligibleForClick = true });
+		Assert.Equal(1, t.Stages[0].Current);
+		Frames(1);
+		Assert.Null(Bubble(e[0]));
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void DialogClosesOnAnyClickOrCompletesAtOnce()
+	{
+		var e = World();
+		var (t, d) = Dialog(e[0]);
+		d.CloseOnAnyClick = d.HideNextButton = true;
+		t.Play();
+		Assert.False(Bubble(e[0]).NextButton.gameObject.activeSelf);
+		Tap(e[1].ViewObjectTransform.position);
+		Assert.Equal(1, t.Stages[0].Current);
+		GUIManager.Instance.GetWindow<UIOrdersInterface>().Close();
+		(t, d) = Dialog(e[0]);
+		d.DoNotWait = true;
+		d.SpeakerObject = e[1].EntityData.prefab;
+		t.Play();
+		Assert.Equal(1, t.Stages[0].Current);
+		Assert.True(Bubble(e[1]).NextButton.gameObject.activeSelf);
+		Assert.Empty(Errors);
+	}
+
+	[Theory]
+	[InlineData(0)]
+	[InlineData(1)]
+	[InlineData(2)]
+	public void DialogFallsBackToTheTutorialWindow(int why)
+	{
+		var e = World();
+		var (t, d) = Dialog(why == 1 ? new EntityBase[0] : e);
+		if (why == 0) UIStorageInterface.Show();
+		d.ForceUISpeaker = why == 2;
+		t.Play();
+		Assert.True(Window.IsOpened);
+		Assert.Equal("Hi", WindowText);
+		Assert.Equal(P.TopLeft, Window.Position);
+		Assert.Null(Bubble(e[0]));
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void DialogTakesTheCameraAllowanceAndGivesItBack()
+	{
+		World();
+		int blocked = 0;
+		GameCamera.Allow(this, GameCamera.Restrictions.Clicks, () => blocked++, null);
+		var (t, d) = Dialog();
+		t.Play();
+		Input.Tap(10, 10);
+		Frames(0.2f);
+		Assert.Equal(0, blocked);
+		Assert.Equal(1, t.Stages[0].Current);
+		Assert.False(Window.IsOpened);
+		UITutorialInterface.Show("x", null);
+		Input.Tap(10, 10);
+		Frames(0.2f);
+		Assert.Equal(1, blocked);
+		Assert.True(Window.IsOpened);
+		Assert.Empty(Errors);
+	}
+
+	[Theory]
+	[InlineData(false, false, 1)]
+	[InlineData(true, false, 0)]
+	[InlineData(false, true, 0)]
+	public void ClickThroughDialogCostsOne(bool hide, bool noWait, int cost)
+	{
+		var d = Scene.Obj("d").AddComponent<TutorialStageDialog>();
+		d.HideNextButton = hide;
+		d.DoNotWait = noWait;
+		Assert.Equal(cost, d.GetCost());
+	}
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void DialogCloseClosesTheRootsBubblesAndTheWindow(bool forced)
+	{
+		var e = World();
+		Dialog(e[1]).t.Play();
+		var t = Scene.Tutorial(typeof(TutorialStageDialog), typeof(TutorialStageDialogClose), typeof(TutorialActionPause));
+		t.Stages[0].Targets.Add(e[0]);
+		((TutorialStageDialog)t.Stages[0].Actions[0]).DoNotWait = true;
+		((TutorialStageDialogClose)t.Stages[0].Actions[1]).Forced = forced;
+		UITutorialInterface.Show("x", null);
+		t.Play();
+		Frames(1);
+		Assert.Null(Bubble(e[0]));
+		Assert.Equal(forced, Bubble(e[1]) == null);
+		Assert.False(Window.IsOpened);
+		Assert.Equal(2, t.Stages[0].Current);
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void TutorialWindowShowsAndCloses()
+	{
+		var e = World();
+		var mob = Scene.Obj("Mob");
+		int next = 0;
+		UITutorialInterface.Show("a", () => next++, P.BottomRight, TriLogic.No, mob);
+		Assert.Equal("a", WindowText);
+		Assert.False(UITutorialInterface.NextButton.gameObject.activeSelf);
+		Assert.Equal(new Vector3(-1, 1, 1), Window.transform.Find("text").localScale);
+		UITutorialInterface.Hide(true);
+		Frames(0.2f);
+		Assert.True(Window.IsOpened);
+		UITutorialInterface.Show("b", () => next++, P.TopLeft, TriLogic.Any, mob);
+		Assert.Equal(1, next);
+		Assert.True(UITutorialInterface.NextButton.gameObject.activeSelf);
+		Assert.Single(Window.mobParent.GetComponentsInChildren<Transform>(true), m => m.name == "Mob");
+		UITutorialInterface.Show("c", null, P.Top, TriLogic.Yes, e[1]);
+		Assert.True(UITutorialInterface.NextButton.gameObject.activeSelf);
+		Frames(0.1f);
+		Assert.False(Window.transform.Find("mobPanel").gameObject.activeSelf);
+		var x = Camera.main.WorldToScreenPoint(e[1].ViewObjectTransform.position).x;
+		Assert.Equal(Mathf.Clamp(x, 0, 100), Window.transform.Find("tail").localPosition.x, 1);
+		UITutorialInterface.Show("d", () => next++);
+		UITutorialInterface.NextButton.onClick.Invoke();
+		Assert.Equal(3, next);
+		Frames(0.1f);
+		Assert.False(Window.IsOpened);
+		Assert.Equal(3, next);
+		Assert.Empty(Errors);
+	}
+
+	class Step : TutorialAction
+	{
+		public static readonly List<string> Log = new List<string>();
+		public int Id;
+		public bool Instant;
+
+		protected override void Begin()
+		{
+			Log.Add("B" + Id);
+			if (Instant)
+			{
+				Complete();
+				Complete();
+			}
+		}
+
+		protected override void End() => Log.Add("E" + Id);
+
+		public void Done() => Complete();
+	}
+
+	[Fact]
+	public void RunnerGoesBeginCompleteEndNextBeginAndStops()
+	{
+		Step.Log.Clear();
+		var t = Scene.Tutorial(typeof(Step), typeof(Step));
+		t.Stages.Add(new TutorialStage { Actions = { Scene.Add<Step>(t.gameObject) } });
+		var s = t.GetComponents<Step>();
+		for (int i = 0; i < 3; i++) s[i].Id = i;
+		s[0].Instant = true;
+		var stops = new List<ITutorialStageController>();
+		t.OnStopEvent += stops.Add;
+		t.Play();
+		s[1].Done();
+		s[1].Done();
+		Assert.Equal("B0 E0 B1 E1 B2", string.Join(" ", Step.Log));
+		t.Stop();
+		Assert.Equal(new ITutorialStageController[] { t }, stops);
+		Assert.Null(t.currentStage);
+		Assert.Equal("E2", Step.Log[^1]);
+		t.Play(1);
+		s[2].Done();
+		s[2].Done();
+		Assert.Equal(2, stops.Count);
+		Assert.Equal("B2 E2", string.Join(" ", Step.Log.GetRange(6, 2)));
+	}
+
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void CutscenePlaysCompletesAndEndStopsIt(bool asset)
+	{
+		var t = Scene.Tutorial(typeof(TutorialActionPlayCutscene), typeof(TutorialActionPause));
+		var step = (TutorialActionPlayCutscene)t.Stages[0].Actions[0];
+		var go = Scene.Obj("Cut");
+		step.Target = go.AddComponent<Cutscene>();
+		step.Target.Duration = 1;
+		go.SetActive(true);
+		step.IsAsset = asset;
+		t.Play();
+		Frames(0.5f);
+		var copy = GameObject.Find("Cut(Clone)");
+		Assert.Equal(asset, copy != null);
+		Assert.Equal(asset ? 0 : 0.5f, step.Target.RunningTime, 1);
+		Frames(0.6f);
+		Assert.Equal(1, t.Stages[0].Current);
+		Frames(5);
+		Assert.Equal(1, t.Stages[0].Current);
+		Assert.Null(GameObject.Find("Cut(Clone)"));
+		t.Play();
+		Frames(0.5f);
+		t.Stop();
+		Frames(0.1f);
+		Assert.Null(GameObject.Find("Cut(Clone)"));
+		Assert.True(step.Target);
+		Assert.Equal(0, step.Target.RunningTime);
+		Assert.Empty(Errors);
+	}
+
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void TimelineMovesTargetsOntoMarkersAndBack(bool wait)
+	{
+		var e = World()[0];
+		var t = Scene.Tutorial(typeof(TutorialActionPlayTimeline), typeof(TutorialActionPause));
+		t.Stages[0].Targets.Add(e);
+		var step = (TutorialActionPlayTimeline)t.Stages[0].Actions[0];
+		var go = Scene.Obj("Director");
+		var marker = Scene.Obj("Hero", Scene.Obj("Actors", go), new Vector3(3, 0, 3));
+		var dir = go.AddComponent<PlayableDirector>();
+		dir.playOnAwake = false;
+		dir.playableAsset = ScriptableObject.CreateInstance<PlayableAsset>();
+		var track = ScriptableObject.CreateInstance<PlayableAsset>();
+		dir.playableAsset.bindings.Add(new PlayableBinding { sourceObject = track });
+		dir.SetGenericBinding(track, marker);
+		go.SetActive(true);
+		step.Target = dir;
+		step.WaitForComplete = wait;
+		step.EndTargetPositions = new[] { "Actors/Hero" };
+		t.Play();
+		Frames(0.5f);
+		var view = e.ViewObjectTransform;
+		Assert.Equal(wait ? 0 : 1, t.Stages[0].Current);
+		Assert.Equal("Actors", view.parent.name);
+		Assert.Equal(view.gameObject, dir.GetGenericBinding(track));
+		Assert.Equal(new Vector3(3, 0, 3), view.position);
+		Assert.False(marker);
+		Frames(0.6f);
+		Assert.Equal(1, t.Stages[0].Current);
+		Assert.Null(view.parent);
+		Assert.Equal("Storage", view.name);
+		Assert.False(dir.playing);
+		Assert.Empty(Errors);
+	}
+
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void AncientResearchStepWaitsForResearchWhenItHasRewards(bool rewards)
+	{
+		Scene.Player(false);
+		var data = Object.Instantiate(EntityDatabase.instance[7]);
+		if (!rewards) data.rewards.Clear();
+		var a = (EntityAncient)Player.Current.Entities.Create(data, Vector3.zero, true);
+		Scene.Load(Path.Combine(Dir, "s.json"));
+		var t = Scene.Tutorial(typeof(TutorialActionAncientResearch), typeof(TutorialActionPause));
+		((TutorialActionAncientResearch)t.Stages[0].Actions[0]).Ancient = data;
+		t.Play();
+		Assert.Equal(rewards ? 0 : 1, t.Stages[0].Current);
+		a.StartResearch(EntityDatabase.instance[1]);
+		Host.Run(301, 1);
+		Assert.Equal(1, t.Stages[0].Current);
+		Assert.Empty(Errors);
+	}
+}

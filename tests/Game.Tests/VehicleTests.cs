@@ -1,0 +1,231 @@
+using System;
+using System.IO;
+using System.Linq;
+using Mimenia.SDK;
+using Mimenia.SDK.GUI;
+using Mimenia.SDK.Items;
+using UnityEngine;
+using Xunit;
+
+public class VehicleTests : GameTest
+{
+	static readonly Vector3 Port = new Vector3(12, 0, -13), Sea = new Vector3(40, 0, -20);
+
+	T Make<T>(Func<T> make, int lvl)
+	{
+		Host.Start();
+		Scene.Camera();
+		Scene.Gui();
+		Scene.Player(false);
+		var v = make();
+		Host.Frame();
+		Load(lvl);
+		return v;
+	}
+
+	void Load(int lvl)
+	{
+		var save = Path.Combine(Dir, "s.json");
+		File.WriteAllText(save, "{\"lvl\":" + lvl + "}");
+		Scene.Load(save);
+	}
+
+	static string Open() => string.Join(",", WindowBase.Opened.Select(w => w.GetType().Name));
+
+	[Fact]
+	public void Plane()
+	{
+		var p = Make(Scene.Plane, 2);
+		Assert.True(p.available && p.GetComponent<Collider>().enabled);
+		Assert.Equal(Scene.PlaneAt, p.transform.position);
+		Tap(Scene.PlaneAt);
+		Assert.Equal("UIOrdersInterface", Open());
+		WindowBase.Opened.Single().Close(true);
+		GameObject.Find("PlanePath").GetComponent<BezierPath>().nodes[0].position = new Vector3(-40, 1, 36);
+		AudioController.Played.Clear();
+		int back = 0, dust = 0;
+		bool tilt = false, trail = false;
+		var prop = p.transform.Find("Propeller");
+		var turn = prop.localRotation;
+		p.onReturn += () => back++;
+		p.TryCall();
+		Tap(Scene.PlaneAt);
+		Assert.Equal("", Open());
+		while (!p.available && Time.time < 99)
+		{
+			Host.Frame();
+			var x = p.transform.position;
+			bool need = x.z > 28 && x.z < 37 && x.y < 2.5f;
+			Assert.Equal(need, p.particle.isPlaying);
+			dust += need ? 1 : 0;
+			tilt |= p.transform.Find("Tilt").localRotation != Quaternion.identity;
+			trail |= p.transform.Find("Trail").gameObject.activeSelf;
+		}
+		Assert.True(dust > 0 && tilt && trail && back == 1 && p.GetComponent<Collider>().enabled);
+		Assert.NotEqual(turn, prop.localRotation);
+		Assert.Equal(new[] { "engine", "arrival" }, AudioController.Played);
+		Frames(2);
+		turn = prop.localRotation;
+		Frames(1);
+		Assert.Equal(turn, prop.localRotation);
+		Assert.False(p.transform.Find("Trail").gameObject.activeSelf || p.GetComponentsInChildren<AudioObject>().Any());
+		Player.Active = new GameObject("Other").AddComponent<Player>();
+		Tap(Scene.PlaneAt);
+		Assert.Equal("", Open());
+		Player.Active = Player.Current;
+		p.TryCall();
+		UnityEngine.Object.Destroy(p.gameObject);
+		Host.Frame();
+		Load(2);
+		Assert.False(p.available);
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void PlaneWaitsBelowItsLevel()
+	{
+		var p = Make(Scene.Plane, 1);
+		p.TryCall();
+		Frames(20);
+		Assert.False(p.available);
+		Assert.Equal(new Vector3(-40, 12, 36), p.transform.position);
+	}
+
+	[Fact]
+	public void SendSummon()
+	{
+		var b = Make(Scene.Boat, 3);
+		var q = Player.Current.BoatQuests;
+		Assert.True(b.available);
+		Assert.Equal(Port, b.transform.position);
+		Vehicle sent = null;
+		int back = 0;
+		Vehicle.OnVehicleSent = v => sent = v;
+		b.Summon();
+		Frames(1);
+		Assert.True(b.available);
+		b.Send();
+		Assert.Same(b, sent);
+		sent = null;
+		b.Send();
+		Frames(20);
+		Assert.Null(sent);
+		Assert.Equal(Sea, b.transform.position);
+		Assert.False(b.available || b.RewardBox.activeSelf);
+		q.BonusList.Add(new Item(2, 5));
+		b.Summon(() => back++, 5);
+		Assert.Equal(new Vector3(24, 0, -16), b.transform.position);
+		Frames(20);
+		Assert.True(b.available && b.RewardBox.activeSelf);
+		Assert.Equal(1, back);
+		q.CollectBonus();
+		Assert.False(b.RewardBox.activeSelf);
+		b.Send();
+		Frames(20);
+		b.Summon();
+		Frames(20);
+		Assert.Equal(1, back);
+		b.SetTraningPath();
+		Assert.Equal(new Vector3(20, 0, -14), b.transform.position);
+		Assert.False(b.available);
+		Frames(20);
+		Assert.True(b.available);
+		Assert.Equal(Port, b.transform.position);
+		GameCamera.instance.Show(Port, null);
+		Frames(1);
+		Tap(Port);
+		Assert.Equal("UISpeedUpPortInterface", Open());
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void LockedBoat()
+	{
+		var b = Make(Scene.Boat, 1);
+		Vehicle.OnVehicleSent = v => throw new Exception();
+		b.Send();
+		b.Summon();
+		Frames(5);
+		Assert.False(b.available);
+		Assert.Equal(Sea, b.transform.position);
+		Assert.Empty(Errors);
+	}
+
+	[Theory]
+	[InlineData(0, 1, 12, -13)]
+	[InlineData(9, 1, 24, -16)]
+	public void Skip(float away, int skip, float x, float z)
+	{
+		var b = Make(Scene.Boat, 3);
+		b.Send();
+		Frames(away);
+		Assert.False(b.available);
+		b.Summon(null, skip);
+		Assert.Equal(new Vector3(x, 0, z), b.transform.position);
+		Frames(20);
+		Assert.True(b.available);
+	}
+
+	[Fact]
+	public void CarRunsPathAgain()
+	{
+		Host.Start();
+		Scene.Player(false);
+		var car = Scene.Vehicle<Vehicle>("Car", Scene.Path("Road", Sea, Port));
+		car.gameObject.SetActive(true);
+		Frames(20);
+		Assert.True(car.available);
+		int back = 0;
+		car.Send(() => back++);
+		Frames(20);
+		car.Send();
+		Frames(20);
+		Assert.True(car.available);
+		Assert.Equal(Port, car.transform.position);
+		Assert.Equal(1, back);
+	}
+
+	[Fact]
+	public void Steps()
+	{
+		Make(() => { Scene.Desk(Scene.DeskAt); return Scene.Boat(); }, 3);
+		var p = Player.Current;
+		var t = Scene.Tutorial(typeof(TutorialActionBoatSend), typeof(TutorialActionBoatBoxInit), typeof(TutorialActionResetBoatRewards), typeof(TutorialActionBoatPath),
+			typeof(TutorialActionBoatReturn), typeof(TutorialActionBoatGotReward), typeof(TutorialActionBoardMakeComplete));
+		t.GetComponent<TutorialActionResetBoatRewards>().Bonuses.Add(new Item(2, 7));
+		t.Play();
+		var st = t.currentStage;
+		Assert.Equal(0, st.Current);
+		var q = p.BoatQuests.ActiveQuests[0];
+		foreach (var n in q.Needs)
+		{
+			p.Items.AddItem(n.id, n.Count, null, default, default);
+			p.BoatQuests.LoadCargo(q, q.Needs.IndexOf(n));
+		}
+		Assert.Equal(4, st.Current);
+		Assert.Equal(q.Needs.Count, DeskShipController.Instance.boxes.Count(x => x.activeSelf));
+		Assert.Equal(new Vector3(20, 0, -14), Boat.instance.transform.position);
+		Frames(20);
+		Assert.Equal(5, st.Current);
+		int gems = p.Items.ItemCount(2), coins = p.Items.ItemCount(1);
+		var order = p.BoardQuests.ActiveQuests[0];
+		p.BoatQuests.CollectBonus();
+		Assert.Null(t.currentStage);
+		Assert.Equal(gems + 7, p.Items.ItemCount(2));
+		Assert.Equal(coins + order.Rewards.Sum(r => r.Count), p.Items.ItemCount(1));
+		Assert.DoesNotContain(order, p.BoardQuests.ActiveQuests);
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void StepsDoneAtOnce()
+	{
+		Make(Scene.Boat, 3);
+		var t = Scene.Tutorial(typeof(TutorialActionResetBoatRewards), typeof(TutorialActionBoatSend), typeof(TutorialActionBoatReturn),
+			typeof(TutorialActionResetBoatRewards), typeof(TutorialActionBoatGotReward));
+		t.GetComponent<TutorialActionResetBoatRewards>().Bonuses.Add(new Item(2, 7));
+		t.Play();
+		Assert.Null(t.currentStage);
+		Assert.Empty(Player.Current.BoatQuests.BonusList);
+	}
+}
