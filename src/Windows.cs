@@ -110,6 +110,7 @@ public class UISpeedUpPortInterface : UITimerWindow
 		SpeedUpButton.onClick.AddListener(() =>
 		{
 			Close();
+			Player.Current.BoatQuests.SpeedUp();
 			Boat.instance.Summon();
 		});
 	}

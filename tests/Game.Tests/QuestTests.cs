@@ -18,7 +18,7 @@ public class QuestTests : GameTest
 		return Player.Current;
 	}
 
-	static void Fill(Player p, Quest q)
+	internal static void Fill(Player p, Quest q)
 	{
 		for (int i = 0; i < q.Needs.Count; i++)
 		{

@@ -135,6 +135,13 @@ public class VehicleTests : GameTest
 		Frames(1);
 		Tap(Port);
 		Assert.Equal("UISpeedUpPortInterface", Open());
+		QuestTests.Fill(Player.Current, q.ActiveQuests.Single());
+		Assert.True(q.Depart());
+		b.Send();
+		Frames(20);
+		GUIManager.Instance.GetWindow<UISpeedUpPortInterface>().SpeedUpButton.onClick.Invoke();
+		Frames(20);
+		Assert.True(q.ReturnTime == 0 && b.available && b.RewardBox.activeSelf);
 		Assert.Empty(Errors);
 	}
 

@@ -176,6 +176,9 @@ namespace Mimenia.SDK.Quests
 
 		public bool HaveAvaliableBonus() => BonusList.Count > 0;
 
+		/// <summary>Ends the trip now: the boat is due back at once.</summary>
+		public void SpeedUp() => returnAt = Math.Min(returnAt, Clocks.time);
+
 		/// <summary>False when position i is loaded already or the player lacks its items.</summary>
 		public bool LoadCargo(Quest q, int i)
 		{
