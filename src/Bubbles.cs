@@ -8,9 +8,6 @@ public static class Bubbles
 	/// <summary>The name a hidden group takes, so it is no longer found while it waits to be destroyed.</summary>
 	const string Gone = "~";
 
-	/// <summary>Icon of the idle marker; the scene may set it.</summary>
-	public static Sprite ZzzIcon;
-
 	static List<BubbleGroup> Groups(Transform _node, string _group)
 	{
 		var list = new List<BubbleGroup>();
@@ -109,7 +106,7 @@ public static class Bubbles
 	/// <summary>The idle marker over a factory without work.</summary>
 	public static Bubble BZzz()
 	{
-		var b = BDrop(ZzzIcon);
+		var b = BDrop(null);
 		b.gameObject.name = "zzz";
 		return b;
 	}

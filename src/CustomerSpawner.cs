@@ -4,7 +4,7 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using UnityEngine;
 
-/// <summary>Gives customers their paths and the quest positions: MaxCustomers (by the player's level) hold a quest at once. Customers of a gone player are destroyed on Awake.</summary>
+/// <summary>Gives customers their paths (those made before it too) and the quest positions: MaxCustomers (by the player's level) hold a quest at once.</summary>
 public class CustomerSpawner : MonoBehaviour
 {
 	public static CustomerSpawner Instance { get; private set; }
@@ -23,9 +23,7 @@ public class CustomerSpawner : MonoBehaviour
 	void Awake()
 	{
 		Instance = this;
-		foreach (var c in EntityCustomer.Customers.ToArray())
-			if (c.Player) Created(c);
-			else c.Destroy(true);
+		foreach (var c in EntityCustomer.Customers) Created(c);
 	}
 
 	void OnEnable()

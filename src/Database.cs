@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Mimenia.SDK.Quests;
 using UnityEngine;
@@ -13,32 +12,25 @@ public class Database : ScriptableObject
 
 	public virtual string GetCategory(byte index) => index.ToString();
 
-	/// Other fields of the file fill the database; each entry fills a new TEntry, or the class its "type" names.
+	/// Other fields of the file fill the database; each entry fills a new TEntry.
 	public static TDb Load<TDb, TEntry>(string resource) where TDb : Database where TEntry : DatabaseEntry
 	{
 		var db = CreateInstance<TDb>();
 		db.name = resource;
-		var text = Resources.Load<TextAsset>(resource)?.text;
-		if (text == null)
-		{
-			Debug.LogError("No database " + resource);
-			return db;
-		}
+		var text = Resources.Load<TextAsset>(resource).text;
 		JsonUtility.FromJsonOverwrite(text, db);
-		var types = typeof(TEntry).Assembly.GetTypes();
 		foreach (JsonObject e in JsonObject.FromJson(text).Get<JsonArray>("entries"))
 		{
-			var n = e.Get<string>("type");
-			var entry = (DatabaseEntry)CreateInstance(n == null ? typeof(TEntry) : Array.Find(types, t => t.Name == n || t.FullName == n));
+			var entry = CreateInstance<TEntry>();
 			JsonUtility.FromJsonOverwrite(e.ToJson(), entry);
-			entry.name = e.Get("name", n ?? typeof(TEntry).Name);
+			entry.name = e.Get("name", typeof(TEntry).Name);
 			db.entries.Add(entry);
 		}
 		return db;
 	}
 }
 
-public enum EntryTypes { Entry, Item, Entity, Task, Unit }
+public enum EntryTypes { Entry, Unit }
 
 /// One database entry.
 public class DatabaseEntry : ScriptableObject

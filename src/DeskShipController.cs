@@ -1,9 +1,8 @@
+using System.Numerics;
 using Mimenia.SDK;
-using Mimenia.SDK.Quests;
 using UnityEngine;
 
-/// The port desk: shows the boat's loaded cargo boxes, sends the loaded boat away and calls an
-/// idle boat in once it is due back.
+/// The port desk: shows the boat's loaded cargo boxes and calls an idle boat in once it is due back.
 public class DeskShipController : MonoBehaviour
 {
 	public static DeskShipController Instance;
@@ -20,23 +19,11 @@ public class DeskShipController : MonoBehaviour
 		int n = 0;
 		foreach (var q in Player.Current.BoatQuests.ActiveQuests)
 		{
-			for (int i = 0; i < q.Needs.Count; i++)
-			{
-				n += q.loaded >> i & 1;
-			}
+			n += BitOperations.PopCount((uint)q.loaded);
 		}
 		for (int i = 0; i < boxes.Length; i++)
 		{
 			boxes[i].SetActive(i < n);
-		}
-	}
-
-	public void SendBoat()
-	{
-		if (Boat.instance.available && Player.Current.BoatQuests.Depart())
-		{
-			BoatBoxInit();
-			Boat.instance.Send();
 		}
 	}
 

@@ -18,10 +18,6 @@ public class EntityData : DatabaseEntry
 	List<ScriptableObject> parts;
 	List<object> settings;
 
-	public override EntryTypes Type => EntryTypes.Entity;
-	public override string GetCategoryKey() => Category.ToString();
-	public override byte GetCategoryID() => (byte)Category;
-	public override void SetCategory(byte id) => Category = (EntityCategory)id;
 	public int GetMinLevel() => level;
 
 	public override List<ScriptableObject> ComponentList()

@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 /// <summary>The main camera: follows, shows and zooms over the map, turns taps into click events and keeps input restrictions.</summary>
 public class GameCamera : MonoBehaviour
 {
-	public enum ZoomLevel { Default, Near, Far }
+	public enum ZoomLevel { Default }
 
 	[Flags]
 	public enum Restrictions { None = 0, Clicks = 1 }
@@ -27,7 +27,7 @@ public class GameCamera : MonoBehaviour
 	public float NearSize = 10, FarSize = 40;
 
 	[Tooltip("Zoom of each ZoomLevel")]
-	public float[] ZoomLevels = { 0.5f, 0, 1 };
+	public float[] ZoomLevels = { 0.5f };
 
 	[Tooltip("Largest move in pixels from press to release that is still a tap")]
 	public float TapDistance = 20;

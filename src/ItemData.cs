@@ -13,8 +13,6 @@ public class ItemData : DatabaseEntry
 	public Sprite icon;
 	public List<Recipe> recipes = new List<Recipe>();
 
-	public override EntryTypes Type => EntryTypes.Item;
-
 	/// The recipe for this producer (matched by its entity's name), else the first.
 	public Recipe GetRecipe(EntityBase producer)
 	{

@@ -28,10 +28,6 @@ public class JsonArray : List<object>
 {
 	public JsonArray() { }
 	public JsonArray(int capacity) : base(capacity) { }
-
-	public string ToJson() => JSONHelper.ToJson(this);
-
-	public override string ToString() => ToJson();
 }
 
 public static class JSONHelper
@@ -90,7 +86,6 @@ public static class JSONHelper
 				break;
 			case float f: w.WriteNumberValue(f); break;
 			case double x: w.WriteNumberValue(x); break;
-			case decimal x: w.WriteNumberValue(x); break;
 			case IConvertible c: w.WriteNumberValue(c.ToInt64(null)); break;
 			default: w.WriteStringValue(v.ToString()); break;
 		}

@@ -34,8 +34,7 @@ public class SowOrHarwestInterface : WindowBase
 	void Work(EntityFarm f, ComponentJobQueueData jobs)
 	{
 		var items = Player.Current.Items;
-		if (!Seed)
-			foreach (var d in jobs.GetDrop()) jobs.ClaimDrop(d);
+		if (!Seed) jobs.ClaimDropAll(true, null, DisplayType.Drop);
 		else if (f.IsIdle() && items.ItemCount(Seed.id) > 0)
 		{
 			items.AddItem(Seed.id, -1, f.ViewGameObject, StatisticTag.Buy, ProcessMethod.Craft);

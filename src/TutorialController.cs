@@ -15,24 +15,24 @@ public class TutorialController : MonoBehaviour, ITutorialStageController
 {
 	public List<TutorialStage> Stages = new List<TutorialStage>();
 
-	public int StageIndex { get; private set; } = -1;
 	public TutorialStage currentStage { get; private set; }
 	public event Action<ITutorialStageController> OnStopEvent;
+	int index;
 
 	/// <summary>Runs the tutorial from the given stage, stopping a run in progress first.</summary>
 	public void Play(int _stage = 0)
 	{
 		Stop();
-		StageIndex = _stage - 1;
+		index = _stage - 1;
 		NextStage(null);
 	}
 
 	void NextStage(TutorialStage _done)
 	{
 		if (_done != currentStage) return;
-		if (++StageIndex < Stages.Count)
+		if (++index < Stages.Count)
 		{
-			currentStage = Stages[StageIndex];
+			currentStage = Stages[index];
 			currentStage.Run(this, NextStage);
 		}
 		else Stop();

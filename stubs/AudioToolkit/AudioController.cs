@@ -2,10 +2,9 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// Plays sounds by name. Host side: Lengths (seconds per name; a sound not listed plays until stopped) and Played (names in order).
+/// Plays sounds by name. Host side: Played (names in order).
 public static class AudioController
 {
-	public static readonly Dictionary<string, float> Lengths = new Dictionary<string, float>();
 	public static readonly List<string> Played = new List<string>();
 
 	static GameObject root;
@@ -24,7 +23,6 @@ public static class AudioController
 		go.transform.SetParent(parent, false);
 		var audio = go.AddComponent<AudioObject>();
 		audio.audioItem = new AudioItem { Name = audioID };
-		Lengths.TryGetValue(audioID, out audio.length);
 		return audio;
 	}
 }
@@ -34,20 +32,10 @@ public class AudioItem
 	public string Name;
 }
 
-/// One sound playing; it goes when stopped or when its length has passed.
+/// One sound playing; it goes when stopped.
 public class AudioObject : MonoBehaviour
 {
 	public AudioItem audioItem;
-	public float length;
-
-	float time;
-
-	void Update()
-	{
-		time += Time.deltaTime;
-		if (length > 0f && time >= length)
-			Stop();
-	}
 
 	public void Stop()
 	{

@@ -11,7 +11,7 @@ namespace Facebook.Unity
 		public static readonly List<string> ApiCalls = new List<string>();
 	}
 
-	public enum HttpMethod { GET, POST }
+	public enum HttpMethod { POST }
 
 	public delegate void FacebookDelegate<T>(T result) where T : IResult;
 

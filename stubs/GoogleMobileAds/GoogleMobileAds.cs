@@ -1,6 +1,5 @@
 // Stand-in for Google Mobile Ads, legacy API (GoogleMobileAds.Api): plain, an ad loads at once and a show runs through to its reward.
 using System;
-using System.Collections.Generic;
 
 namespace GoogleMobileAds.Api
 {
@@ -14,30 +13,25 @@ namespace GoogleMobileAds.Api
 		}
 	}
 
+	/// A request; the stand-in's ads need no targeting, so its keywords are not kept.
 	public class AdRequest
 	{
-		public readonly List<string> Keywords = new List<string>();
-
 		public class Builder
 		{
-			readonly AdRequest request = new AdRequest();
-
 			public Builder AddKeyword(string keyword)
 			{
-				request.Keywords.Add(keyword);
 				return this;
 			}
 
 			public AdRequest Build()
 			{
-				return request;
+				return new AdRequest();
 			}
 		}
 	}
 
 	public class AdFailedToLoadEventArgs : EventArgs
 	{
-		public string Message;
 	}
 
 	public class Reward : EventArgs
@@ -59,7 +53,7 @@ namespace GoogleMobileAds.Api
 		{
 			if (MobileAds.appId == null)
 			{
-				OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "MobileAds.Initialize was not called" });
+				OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs());
 				return;
 			}
 			loaded = true;

@@ -26,7 +26,7 @@ namespace Pathfinding
 	public class Node
 	{
 		public int area;
-		public Vector3 position;
+		internal Vector3 position;
 	}
 
 	public struct NNInfo
@@ -42,10 +42,10 @@ namespace Pathfinding
 	/// Square cells of nodeSize on the XZ plane around center: width along x, depth along z, node (x, z) at nodes[z * width + x].
 	public class GridGraph
 	{
-		public readonly int width, depth;
-		public readonly float nodeSize;
-		public readonly Vector3 center;
-		public readonly Node[] nodes;
+		readonly int width, depth;
+		readonly float nodeSize;
+		readonly Vector3 center;
+		readonly Node[] nodes;
 
 		public GridGraph(int width, int depth, float nodeSize, Vector3 center)
 		{
@@ -59,11 +59,6 @@ namespace Pathfinding
 					nodes[z * width + x] = new Node { position = center + new Vector3((x + 0.5f - width * 0.5f) * nodeSize, 0f, (z + 0.5f - depth * 0.5f) * nodeSize) };
 		}
 
-		public Node GetNode(int x, int z)
-		{
-			return nodes[z * width + x];
-		}
-
 		/// Gives every node whose position lies inside the bounds (seen from above) the area number.
 		public void SetArea(Bounds bounds, int area)
 		{
@@ -74,11 +69,9 @@ namespace Pathfinding
 
 		public NNInfo GetNearest(Vector3 position)
 		{
-			if (nodes.Length == 0)
-				return new NNInfo(null);
 			int x = Mathf.Clamp(Mathf.FloorToInt((position.x - center.x) / nodeSize + width * 0.5f), 0, width - 1);
 			int z = Mathf.Clamp(Mathf.FloorToInt((position.z - center.z) / nodeSize + depth * 0.5f), 0, depth - 1);
-			return new NNInfo(GetNode(x, z));
+			return new NNInfo(nodes[z * width + x]);
 		}
 	}
 }

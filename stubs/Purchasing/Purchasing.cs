@@ -7,12 +7,10 @@ using UnityEngine.Purchasing.Extension;
 
 namespace UnityEngine.Purchasing
 {
-	/// Test-side switch and price table of the stand-in store.
+	/// Test-side switch and price table (USD; 0.99 for a product not listed) of the stand-in store.
 	public static class StoreStandIn
 	{
 		public static bool Paying;
-		public static string Currency = "USD";
-		public static decimal DefaultPrice = 0.99m;
 		public static readonly Dictionary<string, decimal> Prices = new Dictionary<string, decimal>();
 	}
 
@@ -46,7 +44,6 @@ namespace UnityEngine.Purchasing
 	public class ProductDefinition
 	{
 		public string id;
-		public ProductType type;
 	}
 
 	public class ProductMetadata
@@ -140,7 +137,7 @@ namespace UnityEngine.Purchasing
 
 		public ConfigurationBuilder AddProduct(string id, ProductType type, IDs storeIDs)
 		{
-			products.Add(new ProductDefinition { id = id, type = type });
+			products.Add(new ProductDefinition { id = id });
 			return this;
 		}
 	}
@@ -175,7 +172,7 @@ namespace UnityEngine.Purchasing
 		static Product Priced(ProductDefinition definition)
 		{
 			if (!StoreStandIn.Prices.TryGetValue(definition.id, out decimal price))
-				price = StoreStandIn.DefaultPrice;
+				price = 0.99m;
 			return new Product
 			{
 				definition = definition,
@@ -183,10 +180,10 @@ namespace UnityEngine.Purchasing
 				metadata = new ProductMetadata
 				{
 					localizedPrice = price,
-					localizedPriceString = price.ToString("0.00", CultureInfo.InvariantCulture) + " " + StoreStandIn.Currency,
+					localizedPriceString = price.ToString("0.00", CultureInfo.InvariantCulture) + " USD",
 					localizedTitle = definition.id,
 					localizedDescription = string.Empty,
-					isoCurrencyCode = StoreStandIn.Currency
+					isoCurrencyCode = "USD"
 				}
 			};
 		}
@@ -207,7 +204,7 @@ namespace UnityEngine.Purchasing
 				return;
 			}
 			product.transactionID = Guid.NewGuid().ToString("N");
-			product.receipt = JsonUtility.ToJson(new UnifiedReceipt { Store = "fake", TransactionID = product.transactionID, Payload = string.Empty });
+			product.receipt = System.Text.Json.JsonSerializer.Serialize(new { Store = "fake", TransactionID = product.transactionID, Payload = string.Empty });
 			listener.ProcessPurchase(new PurchaseEventArgs { purchasedProduct = product });
 		}
 	}
@@ -215,7 +212,7 @@ namespace UnityEngine.Purchasing
 	[Serializable]
 	public class UnifiedReceipt
 	{
-		public string Store, TransactionID, Payload;
+		public string Payload;
 	}
 
 	[Serializable]

@@ -43,9 +43,7 @@ namespace UnityEngine
 					 where a.GetReferencedAssemblies().Any(n => n.Name == "Stubs")
 					 from t in a.GetTypes()
 					 from m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-					 let r = m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()
-					 where r != null
-					 orderby r.loadType == RuntimeInitializeLoadType.BeforeSceneLoad ? 0 : 1
+					 where m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute))
 					 select m;
 			foreach (var m in ms.ToList())
 				try { m.Invoke(null, null); }
@@ -62,9 +60,8 @@ namespace UnityEngine
 			foreach (var b in bs) if (Ok(b) && !b.started) { b.started = true; Msg.Call(b, "Start"); }
 			foreach (var b in bs) if (Ok(b) && b.started) Msg.Call(b, "Update");
 			Loop.I.Run();
-			Co.Tick(false);
+			Co.Tick();
 			foreach (var b in Live()) if (Ok(b) && b.started) Msg.Call(b, "LateUpdate");
-			Co.Tick(true);
 			Doom();
 		}
 
@@ -104,19 +101,10 @@ namespace UnityEngine
 		static bool Ok(Behaviour b) => !b.dead && b.isActiveAndEnabled;
 	}
 
-	public class YieldInstruction { }
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForSeconds : YieldInstruction { internal float t; public WaitForSeconds(float s) => t = s; }
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-		public object Current => null;
-		public bool MoveNext() => keepWaiting;
-		public void Reset() { }
-	}
+	public sealed class WaitForSeconds { internal float t; public WaitForSeconds(float s) => t = s; }
 
 	/// A running coroutine: its owner, its enumerator and what it waits for.
-	public sealed class Coroutine : YieldInstruction
+	public sealed class Coroutine
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator e;
@@ -149,44 +137,38 @@ namespace UnityEngine
 			if (!more) { c.done = true; all.Remove(c); return; }
 			c.f = Time.frameCount;
 			c.w = c.e.Current;
-			if (c.w is IEnumerator n && c.w is not CustomYieldInstruction) c.w = Start(c.owner, n, null);
+			if (c.w is IEnumerator n) c.w = Start(c.owner, n, null);
 			if (c.w is WaitForSeconds s) c.until = Time.time + s.t;
 		}
 
-		static bool Ready(Coroutine c, bool eof) => c.w switch
+		static bool Ready(Coroutine c) => c.w switch
 		{
-			WaitForEndOfFrame => eof,
-			_ when eof || c.f == Time.frameCount => false,
+			_ when c.f == Time.frameCount => false,
 			WaitForSeconds => Time.time >= c.until,
 			Coroutine n => n.done,
-			CustomYieldInstruction y => !y.keepWaiting,
+			WWW w => w.isDone,
 			_ => true
 		};
 
-		internal static void Tick(bool eof)
+		internal static void Tick()
 		{
 			foreach (var c in all.ToArray())
 				if (c.owner.dead) Stop(x => x == c);
-				else if (!c.done && Ready(c, eof)) Step(c);
+				else if (!c.done && Ready(c)) Step(c);
 		}
 	}
 
 	public static class Time
 	{
-		static readonly System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
-		public static float unscaledDeltaTime { get; private set; }
-		public static float timeScale { get; set; } = 1;
 		public static int frameCount { get; private set; }
-		public static float realtimeSinceStartup => (float)sw.Elapsed.TotalSeconds;
 		internal static void Advance(float dt)
 		{
-			unscaledDeltaTime = dt;
-			time += deltaTime = dt * timeScale;
+			time += deltaTime = dt;
 			frameCount++;
 		}
-		internal static void Zero() { time = deltaTime = unscaledDeltaTime = 0; frameCount = 0; timeScale = 1; }
+		internal static void Zero() { time = deltaTime = 0; frameCount = 0; }
 	}
 
 	/// The mouse; the host presses it (SetButton, Tap) and each Frame turns that into edges.
@@ -195,7 +177,6 @@ namespace UnityEngine
 		static readonly Queue<(bool p, Vector3? at)> q = new();
 		static bool cur, down, up;
 		public static Vector3 mousePosition { get; set; }
-		public static int touchCount => 0;
 		public static bool GetMouseButton(int b) => b == 0 && cur;
 		public static bool GetMouseButtonDown(int b) => b == 0 && down;
 		public static bool GetMouseButtonUp(int b) => b == 0 && up;
@@ -216,12 +197,11 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		public static bool isDebugBuild => true;
 		public static void Log(object m, Object c = null) => Put(m, LogType.Log);
 		public static void LogWarning(object m, Object c = null) => Put(m, LogType.Warning);
 		public static void LogError(object m, Object c = null) => Put(m, LogType.Error);
 		public static void LogFormat(string f, params object[] a) => Put(string.Format(f, a), LogType.Log);
-		public static void LogException(Exception e, Object c = null) => Put(e.GetType().Name + ": " + e.Message, LogType.Exception, e.StackTrace, e);
+		public static void LogException(Exception e) => Put(e.GetType().Name + ": " + e.Message, LogType.Exception, e.StackTrace, e);
 		static void Put(object m, LogType t, string st = "", Exception e = null)
 		{
 			var s = m?.ToString() ?? "Null";
@@ -230,9 +210,9 @@ namespace UnityEngine
 		}
 	}
 
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, tvOS = 31 }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum SystemLanguage { English = 10, French = 14, German = 15, Italian = 21, Japanese = 22, Korean = 23, Portuguese = 28, Russian = 30, Spanish = 34, Turkish = 37, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42 }
+	public enum RuntimePlatform { OSXPlayer = 1, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, tvOS = 31 }
+	public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork = 2 }
+	public enum SystemLanguage { English = 10 }
 
 	public static class Application
 	{
@@ -242,9 +222,8 @@ namespace UnityEngine
 		public static bool isPlaying { get; set; } = true;
 		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-		public static string identifier { get; set; } = "local." + (Assembly.GetEntryAssembly()?.GetName().Name ?? "game").ToLowerInvariant();
-		public static string version { get; set; } = "1.0";
-		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+		public static string identifier { get; } = "local." + (Assembly.GetEntryAssembly()?.GetName().Name ?? "game").ToLowerInvariant();
+		public static SystemLanguage systemLanguage => SystemLanguage.English;
 		static string pdp;
 		public static string persistentDataPath { get => Dir(pdp ?? Path.Combine(AppContext.BaseDirectory, "persistent")); set => pdp = value; }
 		static string Dir(string p) { Directory.CreateDirectory(p); return p; }
@@ -255,58 +234,41 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width { get; set; } = 1280;
-		public static int height { get; set; } = 720;
+		public static int width { get; } = 1280;
+		public static int height { get; } = 720;
 	}
 
 	public static class SystemInfo
 	{
-		public static string deviceUniqueIdentifier { get; set; } = Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName))).ToLowerInvariant();
+		public static string deviceUniqueIdentifier { get; } = Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName))).ToLowerInvariant();
 	}
 
-	/// Saved settings: kept in memory, written as JSON to persistentDataPath/PlayerPrefs.json by Save.
+	/// Saved settings (strings): kept in memory, written as JSON to persistentDataPath/PlayerPrefs.json by Save.
 	public static class PlayerPrefs
 	{
-		internal static Dictionary<string, JsonElement> d;
+		internal static Dictionary<string, string> d;
 		static string F => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
-		static Dictionary<string, JsonElement> D => d ??= File.Exists(F) ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(F)) : new();
-		static void Set(string k, object v) => D[k] = JsonSerializer.SerializeToElement(v);
-		static JsonValueKind? K(string k) => D.TryGetValue(k, out var e) ? e.ValueKind : null;
-		public static int GetInt(string k, int v = 0) => K(k) == JsonValueKind.Number && D[k].TryGetInt32(out var r) ? r : v;
-		public static float GetFloat(string k, float v = 0) => K(k) == JsonValueKind.Number ? D[k].GetSingle() : v;
-		public static string GetString(string k, string v = "") => K(k) == JsonValueKind.String ? D[k].GetString() : v;
-		public static void SetInt(string k, int v) => Set(k, v);
-		public static void SetFloat(string k, float v) => Set(k, v);
-		public static void SetString(string k, string v) => Set(k, v);
+		static Dictionary<string, string> D => d ??= File.Exists(F) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(F)) : new();
+		public static string GetString(string k, string v = "") => D.TryGetValue(k, out var r) ? r : v;
+		public static void SetString(string k, string v) => D[k] = v;
 		public static bool HasKey(string k) => D.ContainsKey(k);
 		public static void DeleteKey(string k) => D.Remove(k);
-		public static void DeleteAll() => D.Clear();
 		public static void Save() => File.WriteAllText(F, JsonSerializer.Serialize(D));
 	}
 
 	/// Text read from the output's Resources folder.
 	public class TextAsset : Object
 	{
-		readonly byte[] b;
-		public TextAsset(string text) => b = Encoding.UTF8.GetBytes(text);
-		internal TextAsset(byte[] bytes) => b = bytes;
-		public byte[] bytes => b;
-		public string text => new StreamReader(new MemoryStream(b), Encoding.UTF8).ReadToEnd();
+		public string text { get; internal init; }
 	}
 
 	public static class Resources
 	{
-		public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-		public static Object Load(string path) => Load(path, typeof(Object));
-		public static Object Load(string path, Type t)
+		/// The TextAsset of Resources/<path>.json; null when there is none.
+		public static T Load<T>(string path) where T : Object
 		{
-			if (!t.IsAssignableFrom(typeof(TextAsset))) return null;
-			foreach (var x in new[] { ".json", ".txt", ".tsv", ".csv", ".bytes" })
-			{
-				var f = Path.Combine(AppContext.BaseDirectory, "Resources", path + x);
-				if (File.Exists(f)) return new TextAsset(File.ReadAllBytes(f)) { name = Path.GetFileName(path) };
-			}
-			return null;
+			var f = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".json");
+			return File.Exists(f) ? new TextAsset { name = Path.GetFileName(path), text = File.ReadAllText(f) } as T : null;
 		}
 	}
 }

@@ -11,17 +11,11 @@ using UnityEngine.Serialization;
 
 namespace UnityEngine
 {
-	/// JSON of an object's serialised fields (public or [SerializeField]), as the engine reads and writes it.
+	/// Reads JSON into an object's serialised fields (public or [SerializeField]), as the engine does.
 	public static class JsonUtility
 	{
-		public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-		public static object FromJson(string json, Type t)
-		{
-			if (string.IsNullOrEmpty(json)) return t.IsValueType ? Activator.CreateInstance(t) : null;
-			return Fill((JsonObject)JsonNode.Parse(json), Activator.CreateInstance(t, true));
-		}
+		public static T FromJson<T>(string json) => (T)Fill((JsonObject)JsonNode.Parse(json), Activator.CreateInstance(typeof(T), true));
 		public static void FromJsonOverwrite(string json, object o) => Fill((JsonObject)JsonNode.Parse(json), o);
-		public static string ToJson(object o, bool pretty = false) => Write(o).ToJsonString(new JsonSerializerOptions { WriteIndented = pretty });
 
 		static object Fill(JsonObject j, object o)
 		{
@@ -64,25 +58,5 @@ namespace UnityEngine
 			if (e.ValueKind is JsonValueKind.True or JsonValueKind.False) return Convert.ChangeType(e.GetBoolean(), t);
 			return Convert.ChangeType(s ?? (e.TryGetDecimal(out var d) ? d : (object)e.GetDouble()), t, CultureInfo.InvariantCulture);
 		}
-
-		static JsonNode Write(object v)
-		{
-			switch (v)
-			{
-				case string s: return JsonValue.Create(s);
-				case bool b: return JsonValue.Create(b);
-				case Enum x: return JsonValue.Create(Convert.ToInt64(x));
-				case float f: return JsonValue.Create(f);
-				case double d: return JsonValue.Create(d);
-				case IConvertible c when v.GetType().IsPrimitive: return JsonValue.Create(Convert.ToDecimal(c));
-				case IList l: return new JsonArray(l.Cast<object>().Select(Write).ToArray());
-			}
-			var j = new JsonObject();
-			foreach (var f in Object.Fields(v.GetType(), false))
-				if (Ok(f.FieldType)) j[f.Name] = Write(f.GetValue(v) ?? Blank(f.FieldType));
-			return j;
-		}
-
-		static object Blank(Type t) => t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : Activator.CreateInstance(t, true);
 	}
 }

@@ -9,21 +9,15 @@ namespace UnityEngine
 	{
 		public float x, y;
 		public Vector2(float x, float y) { this.x = x; this.y = y; }
-		public static Vector2 zero => default;
 		public static Vector2 one => new(1, 1);
-		public static Vector2 up => new(0, 1);
 		public float magnitude => S.Sqrt(x * x + y * y);
 		public float sqrMagnitude => x * x + y * y;
-		public Vector2 normalized => magnitude > 1e-5f ? this / magnitude : zero;
 		public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
-		public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 		public static Vector2 Scale(Vector2 a, Vector2 b) => new(a.x * b.x, a.y * b.y);
 		public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
 		public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
 		public static Vector2 operator -(Vector2 a) => new(-a.x, -a.y);
 		public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
-		public static Vector2 operator *(float d, Vector2 a) => a * d;
-		public static Vector2 operator /(Vector2 a, float d) => new(a.x / d, a.y / d);
 		public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 1e-10f;
 		public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
 		public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
@@ -43,15 +37,13 @@ namespace UnityEngine
 		public float this[int i] => i == 0 ? x : i == 1 ? y : z;
 		public float magnitude => S.Sqrt(sqrMagnitude);
 		public float sqrMagnitude => x * x + y * y + z * z;
-		public Vector3 normalized => Normalize(this);
-		public static Vector3 Normalize(Vector3 v) { var m = v.magnitude; return m > 1e-5f ? v / m : zero; }
+		public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
 		public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
 		public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 		public static Vector3 Cross(Vector3 a, Vector3 b) => new(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 		public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 		public static Vector3 Scale(Vector3 a, Vector3 b) => new(a.x * b.x, a.y * b.y, a.z * b.z);
-		public static Vector3 Project(Vector3 v, Vector3 n) { var d = Dot(n, n); return d < 1e-10f ? zero : n * (Dot(v, n) / d); }
-		public static Vector3 ProjectOnPlane(Vector3 v, Vector3 n) => v - Project(v, n);
+		public static Vector3 ProjectOnPlane(Vector3 v, Vector3 n) { var d = Dot(n, n); return d < 1e-10f ? v : v - n * (Dot(v, n) / d); }
 		public static Vector3 Min(Vector3 a, Vector3 b) => new(S.Min(a.x, b.x), S.Min(a.y, b.y), S.Min(a.z, b.z));
 		public static Vector3 Max(Vector3 a, Vector3 b) => new(S.Max(a.x, b.x), S.Max(a.y, b.y), S.Max(a.z, b.z));
 		public static Vector3 MoveTowards(Vector3 a, Vector3 b, float d) { var v = b - a; var m = v.magnitude; return m <= d || m == 0 ? b : a + v / m * d; }
@@ -115,7 +107,6 @@ namespace UnityEngine
 				static float D(float r) => Mathf.Repeat(r * Mathf.Rad2Deg, 360);
 				return new(D(ex), D(ey), D(ez));
 			}
-			set => this = Euler(value);
 		}
 		public static Quaternion LookRotation(Vector3 f, Vector3 up)
 		{
@@ -148,7 +139,6 @@ namespace UnityEngine
 	public struct Matrix4x4
 	{
 		Vector4 c0, c1, c2, c3;
-		public static Matrix4x4 identity => new() { c0 = new(1, 0, 0, 0), c1 = new(0, 1, 0, 0), c2 = new(0, 0, 1, 0), c3 = new(0, 0, 0, 1) };
 		public static Matrix4x4 TRS(Vector3 p, Quaternion r, Vector3 s) => new()
 		{ c0 = r * Vector3.right * s.x, c1 = r * Vector3.up * s.y, c2 = r * Vector3.forward * s.z, c3 = new(p.x, p.y, p.z, 1) };
 		public static Vector4 operator *(Matrix4x4 m, Vector4 v) => m.c0 * v.x + m.c1 * v.y + m.c2 * v.z + m.c3 * v.w;
@@ -163,9 +153,7 @@ namespace UnityEngine
 		public static float Cos(float f) => S.Cos(f);
 		public static float Atan2(float y, float x) => S.Atan2(y, x);
 		public static float Abs(float f) => S.Abs(f);
-		public static int Abs(int f) => Math.Abs(f);
 		public static float Min(float a, float b) => a < b ? a : b;
-		public static int Min(int a, int b) => a < b ? a : b;
 		public static float Max(float a, float b) => a > b ? a : b;
 		public static int Max(int a, int b) => a > b ? a : b;
 		public static float Pow(float f, float p) => S.Pow(f, p);
@@ -181,7 +169,6 @@ namespace UnityEngine
 		public static float Repeat(float t, float l) => Clamp(t - Floor(t / l) * l, 0, l);
 		public static float DeltaAngle(float a, float b) { var d = Repeat(b - a, 360); return d > 180 ? d - 360 : d; }
 		public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
-		public static float MoveTowards(float a, float b, float d) => Abs(b - a) <= d ? b : a + Sign(b - a) * d;
 	}
 
 	[Serializable]
@@ -192,12 +179,6 @@ namespace UnityEngine
 		public static Color white => new(1, 1, 1);
 		public static Color black => new(0, 0, 0);
 		public static Color clear => new(0, 0, 0, 0);
-		public static Color Lerp(Color x, Color y, float t) { t = Mathf.Clamp01(t); return x + (y - x) * t; }
-		public static Color operator +(Color x, Color y) => new(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
-		public static Color operator -(Color x, Color y) => new(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
-		public static Color operator *(Color x, float t) => new(x.r * t, x.g * t, x.b * t, x.a * t);
-		public static bool operator ==(Color x, Color y) => x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a;
-		public static bool operator !=(Color x, Color y) => !(x == y);
 	}
 
 	[Serializable]
@@ -206,7 +187,6 @@ namespace UnityEngine
 		public float x, y, width, height;
 		public Rect(float x, float y, float w, float h) { this.x = x; this.y = y; width = w; height = h; }
 		public Rect(Vector2 p, Vector2 s) : this(p.x, p.y, s.x, s.y) { }
-		public Vector2 size => new(width, height);
 		public Vector2 min => new(xMin, yMin);
 		public Vector2 max => new(xMax, yMax);
 		public float xMin => Mathf.Min(x, x + width);
@@ -224,8 +204,12 @@ namespace UnityEngine
 		public Vector3 size => extents * 2;
 		public Vector3 min => center - extents;
 		public Vector3 max => center + extents;
-		public void SetMinMax(Vector3 a, Vector3 b) { extents = (b - a) / 2; center = a + extents; }
-		public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
+		public void Encapsulate(Vector3 p)
+		{
+			Vector3 a = Vector3.Min(min, p), b = Vector3.Max(max, p);
+			extents = (b - a) / 2;
+			center = a + extents;
+		}
 		public bool IntersectRay(Ray r, out float d)
 		{
 			float lo = float.NegativeInfinity, hi = float.PositiveInfinity;

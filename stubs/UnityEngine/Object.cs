@@ -38,7 +38,7 @@ namespace UnityEngine
 		static Object Copy(Object o, Transform parent, bool stays)
 		{
 			var map = new Dictionary<object, object>();
-			if (o is not GameObject && o is not Component)
+			if (o is not GameObject src)
 			{
 				var so = (Object)Activator.CreateInstance(o.GetType(), true);
 				CopyFields(o, so, map);
@@ -46,7 +46,6 @@ namespace UnityEngine
 				(so as ScriptableObject)?.Wake();
 				return so;
 			}
-			var src = o as GameObject ?? ((Component)o).gameObject;
 			var pairs = new List<(Component a, Component b)>();
 			var root = Shell(src, map, pairs, null);
 			foreach (var (a, b) in pairs) CopyFields(a, b, map);
@@ -55,7 +54,7 @@ namespace UnityEngine
 			rt.SetParent(parent, false);
 			if (stays) { rt.position = src.transform.position; rt.rotation = src.transform.rotation; }
 			root.SetActive(src.activeSelf);
-			return (Object)map[o];
+			return root;
 		}
 
 		static GameObject Shell(GameObject s, Dictionary<object, object> map, List<(Component, Component)> pairs, Transform parent)
@@ -173,13 +172,6 @@ namespace UnityEngine
 		public T[] GetComponents<T>() => comps.Where(c => !c.dead).OfType<T>().ToArray();
 		public T GetComponentInChildren<T>(bool inactive = false) => GetComponentsInChildren<T>(inactive).FirstOrDefault();
 		public T[] GetComponentsInChildren<T>(bool inactive = false) => Walk(inactive).SelectMany(g => g.GetComponents<T>()).ToArray();
-		public T GetComponentInParent<T>(bool inactive = false) => GetComponentsInParent<T>(inactive).FirstOrDefault();
-		public T[] GetComponentsInParent<T>(bool inactive = false)
-		{
-			var r = new List<T>();
-			for (var t = transform; t != null; t = t.parent) if (inactive || t.gameObject.activeInHierarchy) r.AddRange(t.gameObject.GetComponents<T>());
-			return r.ToArray();
-		}
 		IEnumerable<GameObject> Walk(bool inactive)
 		{
 			if (!inactive && !activeInHierarchy) yield break;
@@ -232,14 +224,16 @@ namespace UnityEngine
 		}
 
 		public T GetComponent<T>() => go.GetComponent<T>();
-		public Component GetComponent(Type t) => go.GetComponent(t);
 		public T[] GetComponents<T>() => go.GetComponents<T>();
 		public T GetComponentInChildren<T>(bool inactive = false) => go.GetComponentInChildren<T>(inactive);
 		public T[] GetComponentsInChildren<T>(bool inactive = false) => go.GetComponentsInChildren<T>(inactive);
-		public T GetComponentInParent<T>(bool inactive = false) => go.GetComponentInParent<T>(inactive);
-		public T[] GetComponentsInParent<T>(bool inactive = false) => go.GetComponentsInParent<T>(inactive);
+		public T GetComponentInParent<T>(bool inactive = false)
+		{
+			for (var t = transform; t != null; t = t.parent)
+				if ((inactive || t.gameObject.activeInHierarchy) && t.GetComponent<T>() is { } c) return c;
+			return default;
+		}
 		public void SendMessage(string m, object arg = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) => go.SendMessage(m, arg, o);
-		public void SendMessage(string m, SendMessageOptions o) => go.SendMessage(m, null, o);
 	}
 
 	/// A component that can be switched on and off.
@@ -275,7 +269,6 @@ namespace UnityEngine
 		}
 		public Coroutine StartCoroutine(string m, object arg = null) => (Msg.Call(this, m, arg, true) as IEnumerator) is { } e ? Co.Start(this, e, m) : null;
 		public void StopCoroutine(Coroutine c) => Co.Stop(x => x == c);
-		public void StopCoroutine(IEnumerator e) => Co.Stop(x => x.e == e);
 		public void StopCoroutine(string m) => Co.Stop(x => x.owner == this && x.method == m);
 		public void StopAllCoroutines() => Co.StopAll(this);
 		public static void print(object m) => Debug.Log(m);
@@ -324,8 +317,8 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Class, AllowMultiple = true)] public abstract class PropertyAttribute : Attribute { }
-	public class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string h) => header = h; }
-	public class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string t) => tooltip = t; }
+	public class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
+	public class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
 	public class ExecuteInEditMode : Attribute { }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public class RequireComponent : Attribute
@@ -333,13 +326,7 @@ namespace UnityEngine
 		public Type m_Type0, m_Type1, m_Type2;
 		public RequireComponent(Type a, Type b = null, Type c = null) { m_Type0 = a; m_Type1 = b; m_Type2 = c; }
 	}
-	public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
-	[AttributeUsage(AttributeTargets.Method)]
-	public class RuntimeInitializeOnLoadMethodAttribute : Attribute
-	{
-		public RuntimeInitializeLoadType loadType;
-		public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType t = RuntimeInitializeLoadType.AfterSceneLoad) => loadType = t;
-	}
+	[AttributeUsage(AttributeTargets.Method)] public class RuntimeInitializeOnLoadMethodAttribute : Attribute { }
 }
 
 namespace UnityEngine.Serialization

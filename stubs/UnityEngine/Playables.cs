@@ -1,23 +1,20 @@
 // Stand-in for the Unity engine (UnityEngine.Playables, the Director module): plain, so the game's scripts run outside Unity.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Playables
 {
-	public enum DirectorWrapMode { Hold, Loop, None }
+	public enum DirectorWrapMode { Hold }
 
 	/// One output of a timeline: the track (sourceObject) that a director binds to a scene object.
 	public struct PlayableBinding
 	{
 		public Object sourceObject;
-		public string streamName;
-		public Type outputTargetType;
 	}
 
 	/// A timeline: its length and its outputs, set by the scene.
 	public class PlayableAsset : ScriptableObject
 	{
-		public double duration { get; set; } = 1;
+		public double duration { get; } = 1;
 		public readonly List<PlayableBinding> bindings = new();
 		public IEnumerable<PlayableBinding> outputs => bindings;
 	}
@@ -41,16 +38,10 @@ namespace UnityEngine.Playables
 			else values[i] = value;
 		}
 		public void Play() => playing = true;
-		public void Pause() => playing = false;
 		public void Stop() { playing = false; time = 0; }
 
 		void Awake() { if (playOnAwake && playableAsset) Play(); }
-		void Update()
-		{
-			if (!playing || (time += Time.deltaTime) < duration) return;
-			if (extrapolationMode == DirectorWrapMode.Hold) time = duration;
-			else if (extrapolationMode == DirectorWrapMode.Loop && duration > 0) time %= duration;
-			else Stop();
-		}
+		/// Holds at the end (the one extrapolation mode here).
+		void Update() { if (playing && (time += Time.deltaTime) > duration) time = duration; }
 	}
 }

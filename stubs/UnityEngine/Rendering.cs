@@ -13,36 +13,37 @@ namespace UnityEngine
 		public static Camera main => GameObject.all.Where(g => g.tag == "MainCamera" && g.activeInHierarchy).Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c && c.enabled);
 		public int pixelWidth => Screen.width;
 		public int pixelHeight => Screen.height;
-		public float aspect => pixelWidth / (float)pixelHeight;
-		Vector2 Half => orthographic ? new(orthographicSize * aspect, orthographicSize) : new Vector2(aspect, 1) * S.Tan(fieldOfView * Mathf.Deg2Rad / 2);
+		/// Half the view's width and height at distance 1 (perspective) or in world units (orthographic).
+		Vector2 Half
+		{
+			get
+			{
+				var aspect = pixelWidth / (float)pixelHeight;
+				return orthographic ? new(orthographicSize * aspect, orthographicSize) : new Vector2(aspect, 1) * S.Tan(fieldOfView * Mathf.Deg2Rad / 2);
+			}
+		}
 
-		public Vector3 WorldToViewportPoint(Vector3 p)
+		public Vector3 WorldToScreenPoint(Vector3 p)
 		{
 			var v = Quaternion.Inverse(transform.rotation) * (p - transform.position);
 			var d = orthographic ? 1 : v.z;
-			return new Vector3((v.x / d / Half.x + 1) / 2, (v.y / d / Half.y + 1) / 2, v.z);
+			return new Vector3((v.x / d / Half.x + 1) / 2 * pixelWidth, (v.y / d / Half.y + 1) / 2 * pixelHeight, v.z);
 		}
-		public Vector3 ViewportToWorldPoint(Vector3 p)
+		public Vector3 ScreenToWorldPoint(Vector3 p)
 		{
 			var d = orthographic ? 1 : p.z;
-			var v = new Vector3((p.x * 2 - 1) * Half.x * d, (p.y * 2 - 1) * Half.y * d, p.z);
+			var v = new Vector3((p.x / pixelWidth * 2 - 1) * Half.x * d, (p.y / pixelHeight * 2 - 1) * Half.y * d, p.z);
 			return transform.position + transform.rotation * v;
 		}
-		public Vector3 WorldToScreenPoint(Vector3 p) { var v = WorldToViewportPoint(p); return new(v.x * pixelWidth, v.y * pixelHeight, v.z); }
-		public Vector3 ScreenToWorldPoint(Vector3 p) => ViewportToWorldPoint(new(p.x / pixelWidth, p.y / pixelHeight, p.z));
-		public Vector3 ScreenToViewportPoint(Vector3 p) => new(p.x / pixelWidth, p.y / pixelHeight, p.z);
-		public Ray ViewportPointToRay(Vector3 p)
+		public Ray ScreenPointToRay(Vector3 p)
 		{
-			var a = ViewportToWorldPoint(new(p.x, p.y, nearClipPlane));
+			var a = ScreenToWorldPoint(new(p.x, p.y, nearClipPlane));
 			return new Ray(a, orthographic ? transform.forward : a - transform.position);
 		}
-		public Ray ScreenPointToRay(Vector3 p) => ViewportPointToRay(ScreenToViewportPoint(p));
 	}
 
 	public struct RaycastHit
 	{
-		public Vector3 point;
-		public float distance;
 		public Collider collider;
 		public Transform transform => collider?.transform;
 	}
@@ -79,7 +80,7 @@ namespace UnityEngine
 				if (c.enabled && (layerMask & 1 << c.gameObject.layer) != 0 && c.bounds.IntersectRay(r, out var d) && d <= best)
 				{
 					best = d;
-					hit = new RaycastHit { collider = c, distance = d, point = r.GetPoint(d) };
+					hit = new RaycastHit { collider = c };
 				}
 			return hit.collider != null;
 		}
@@ -93,47 +94,40 @@ namespace UnityEngine
 
 	public class Texture : Object
 	{
-		public virtual int width { get; set; }
-		public virtual int height { get; set; }
+		public int width { get; protected set; }
 	}
 
-	/// A blank placeholder image: keeps its size and the bytes it was loaded from.
+	/// A blank placeholder image: keeps the width read from the PNG it was loaded from.
 	public class Texture2D : Texture
 	{
-		public Texture2D(int w, int h) { width = w; height = h; }
+		public Texture2D(int w, int h) => width = w;
 		public bool LoadImage(byte[] b)
 		{
 			if (b.Length < 24 || b[1] != 'P' || b[2] != 'N' || b[3] != 'G') return false;
 			width = b[16] << 24 | b[17] << 16 | b[18] << 8 | b[19];
-			height = b[20] << 24 | b[21] << 16 | b[22] << 8 | b[23];
 			return true;
 		}
 	}
 
-	public class Sprite : Object
-	{
-		public Texture2D texture;
-	}
+	public class Sprite : Object { }
 
 	/// Something drawn: holds the state it is told and draws nothing.
 	public class Renderer : Behaviour
 	{
-		public int sortingLayerID, sortingOrder;
+		public int sortingLayerID;
 	}
 
 	public class SpriteRenderer : Renderer
 	{
 		public Sprite sprite;
-		public Color color = Color.white;
 	}
 
 	/// Emits nothing visible: it is only playing or stopped.
 	public class ParticleSystem : Component
 	{
 		[System.NonSerialized] bool playing;
-		public bool playOnAwake = true;
 		public bool isPlaying => playing;
-		void Awake() => playing = playOnAwake;
+		void Awake() => playing = true;
 		public void Play(bool withChildren = true) => Each(withChildren, p => p.playing = true);
 		public void Stop(bool withChildren = true) => Each(withChildren, p => p.playing = false);
 		void Each(bool kids, System.Action<ParticleSystem> a) { foreach (var p in kids ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this }) a(p); }

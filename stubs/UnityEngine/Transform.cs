@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum Space { World, Self }
-
 	/// Place in the hierarchy: local position, rotation and scale under a parent.
 	public class Transform : Component, IEnumerable
 	{
@@ -14,7 +12,7 @@ namespace UnityEngine
 		Vector3 lp, ls = Vector3.one;
 		Quaternion lr = Quaternion.identity;
 
-		public Transform parent { get => par; set => SetParent(value, true); }
+		public Transform parent => par;
 		public int childCount => kids.Count;
 		public Transform GetChild(int i) => kids[i];
 		public IEnumerator GetEnumerator() => kids.ToArray().GetEnumerator();
@@ -53,14 +51,10 @@ namespace UnityEngine
 		public Vector3 localPosition { get => lp; set => lp = value; }
 		public Quaternion localRotation { get => lr; set => lr = value; }
 		public Vector3 localScale { get => ls; set => ls = value; }
-		public Vector3 localEulerAngles { get => lr.eulerAngles; set => lr = Quaternion.Euler(value); }
 		public Vector3 position { get => par == null ? lp : par.TransformPoint(lp); set => lp = par == null ? value : par.InverseTransformPoint(value); }
 		public Quaternion rotation { get => par == null ? lr : par.rotation * lr; set => lr = par == null ? value : Quaternion.Inverse(par.rotation) * value; }
-		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
 		public Vector3 lossyScale => par == null ? ls : Vector3.Scale(par.lossyScale, ls);
-		public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-		public Vector3 right => rotation * Vector3.right;
-		public Vector3 up => rotation * Vector3.up;
+		public Vector3 forward => rotation * Vector3.forward;
 		public Matrix4x4 localToWorldMatrix => par == null ? Matrix4x4.TRS(lp, lr, ls) : par.localToWorldMatrix * Matrix4x4.TRS(lp, lr, ls);
 
 		public Vector3 TransformPoint(Vector3 p) { p = lp + lr * Vector3.Scale(ls, p); return par == null ? p : par.TransformPoint(p); }
@@ -70,11 +64,7 @@ namespace UnityEngine
 			p = Quaternion.Inverse(lr) * (p - lp);
 			return new Vector3(p.x / ls.x, p.y / ls.y, p.z / ls.z);
 		}
-		public void Rotate(float x, float y, float z, Space s = Space.Self)
-		{
-			var q = Quaternion.Euler(x, y, z);
-			if (s == Space.Self) lr *= q; else rotation = q * rotation;
-		}
+		public void Rotate(float x, float y, float z) => lr *= Quaternion.Euler(x, y, z);
 	}
 
 	/// A Transform with a rectangle for the UI; every GameObject here has one.
@@ -82,20 +72,14 @@ namespace UnityEngine
 	{
 		public Vector2 anchorMin = new(0.5f, 0.5f), anchorMax = new(0.5f, 0.5f), pivot = new(0.5f, 0.5f), sizeDelta = new(100, 100);
 		public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
-		public Vector2 size => parent is RectTransform p && anchorMin != anchorMax ? Vector2.Scale(p.size, anchorMax - anchorMin) + sizeDelta : sizeDelta;
+		Vector2 size => parent is RectTransform p && anchorMin != anchorMax ? Vector2.Scale(p.size, anchorMax - anchorMin) + sizeDelta : sizeDelta;
 		public Rect rect => new(-Vector2.Scale(pivot, size), size);
-		public void GetWorldCorners(Vector3[] c)
-		{
-			var r = rect;
-			c[0] = TransformPoint(r.min); c[1] = TransformPoint(new Vector2(r.xMin, r.yMax));
-			c[2] = TransformPoint(r.max); c[3] = TransformPoint(new Vector2(r.xMax, r.yMin));
-		}
 		internal Rect screen
 		{
 			get
 			{
-				var c = new Vector3[4];
-				GetWorldCorners(c);
+				var r = rect;
+				var c = new[] { TransformPoint(r.min), TransformPoint(new Vector2(r.xMin, r.yMax)), TransformPoint(r.max), TransformPoint(new Vector2(r.xMax, r.yMin)) };
 				var a = Vector3.Min(Vector3.Min(c[0], c[1]), Vector3.Min(c[2], c[3]));
 				var b = Vector3.Max(Vector3.Max(c[0], c[1]), Vector3.Max(c[2], c[3]));
 				return Rect.MinMaxRect(a.x, a.y, b.x, b.y);

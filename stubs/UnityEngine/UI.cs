@@ -37,7 +37,6 @@ namespace UnityEngine
 namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
-	public delegate void UnityAction<T0>(T0 a);
 
 	/// Listeners added at run time (not copied by Instantiate).
 	[Serializable]
@@ -45,19 +44,8 @@ namespace UnityEngine.Events
 	{
 		[NonSerialized] readonly List<UnityAction> l = new();
 		public void AddListener(UnityAction a) => l.Add(a);
-		public void RemoveListener(UnityAction a) => l.Remove(a);
 		public void RemoveAllListeners() => l.Clear();
 		public void Invoke() { foreach (var a in l.ToArray()) a(); }
-	}
-
-	[Serializable]
-	public class UnityEvent<T0>
-	{
-		[NonSerialized] readonly List<UnityAction<T0>> l = new();
-		public void AddListener(UnityAction<T0> a) => l.Add(a);
-		public void RemoveListener(UnityAction<T0> a) => l.Remove(a);
-		public void RemoveAllListeners() => l.Clear();
-		public void Invoke(T0 v) { foreach (var a in l.ToArray()) a(v); }
 	}
 }
 
@@ -66,15 +54,9 @@ namespace UnityEngine.EventSystems
 	public interface IEventSystemHandler { }
 	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData e); }
 
-	public class UIBehaviour : MonoBehaviour
-	{
-		public bool IsActive() => isActiveAndEnabled;
-	}
-
 	public class PointerEventData
 	{
-		public readonly EventSystem eventSystem;
-		public PointerEventData(EventSystem s) => eventSystem = s;
+		public PointerEventData(EventSystem eventSystem) { }
 		public Vector2 position;
 		public bool eligibleForClick;
 	}
@@ -82,57 +64,51 @@ namespace UnityEngine.EventSystems
 	public struct RaycastResult
 	{
 		public GameObject gameObject;
-		public int index;
 	}
 
 	/// Finds the UI graphics under a screen point; made on first use when the scene has none.
-	public class EventSystem : UIBehaviour
+	public class EventSystem : MonoBehaviour
 	{
 		static EventSystem cur;
-		public static EventSystem current { get => cur ? cur : cur = new GameObject("EventSystem").AddComponent<EventSystem>(); set => cur = value; }
+		public static EventSystem current => cur ? cur : cur = new GameObject("EventSystem").AddComponent<EventSystem>();
 		void OnEnable() => cur = this;
 
 		public void RaycastAll(PointerEventData e, List<RaycastResult> results)
 		{
 			var hits = GameObject.all.Where(g => g.transform.parent == null).SelectMany(g => g.GetComponentsInChildren<Graphic>())
-				.Where(g => g.raycastTarget && g.enabled && Open(g.transform) && g.rectTransform.screen.Contains(e.position)).Reverse().ToList();
-			results.AddRange(hits.Select((g, i) => new RaycastResult { gameObject = g.gameObject, index = i }));
+				.Where(g => g.enabled && Open(g.transform) && g.rectTransform.screen.Contains(e.position)).Reverse();
+			results.AddRange(hits.Select(g => new RaycastResult { gameObject = g.gameObject }));
 		}
 		static bool Open(Transform t) => t.GetComponentInParent<GraphicRaycaster>() is not { enabled: false };
 	}
-
-	public class BaseRaycaster : UIBehaviour { }
 }
 
 namespace UnityEngine.UI
 {
 	/// Something drawn on a canvas that pointer raycasts can hit.
-	public class Graphic : UIBehaviour
+	public class Graphic : MonoBehaviour
 	{
 		public Color color = Color.white;
-		public bool raycastTarget = true;
 		public RectTransform rectTransform => (RectTransform)transform;
 	}
 
-	public class MaskableGraphic : Graphic { }
-
-	public class Text : MaskableGraphic
+	public class Text : Graphic
 	{
 		public string text = "";
 	}
 
-	public class Image : MaskableGraphic
+	public class Image : Graphic
 	{
 		public Sprite sprite;
 		public float fillAmount = 1;
 	}
 
-	public class RawImage : MaskableGraphic
+	public class RawImage : Graphic
 	{
 		public Texture texture;
 	}
 
-	public class Selectable : UIBehaviour
+	public class Selectable : MonoBehaviour
 	{
 		public bool interactable = true;
 	}
@@ -140,10 +116,9 @@ namespace UnityEngine.UI
 	public class Button : Selectable, IPointerClickHandler
 	{
 		[Serializable] public class ButtonClickedEvent : UnityEvent { }
-		[SerializeField] ButtonClickedEvent m_OnClick = new();
-		public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
-		public void OnPointerClick(PointerEventData e) { if (IsActive() && interactable) onClick.Invoke(); }
+		public ButtonClickedEvent onClick { get; } = new();
+		public void OnPointerClick(PointerEventData e) { if (isActiveAndEnabled && interactable) onClick.Invoke(); }
 	}
 
-	public class GraphicRaycaster : BaseRaycaster { }
+	public class GraphicRaycaster : MonoBehaviour { }
 }

@@ -18,7 +18,6 @@ public class iTween : MonoBehaviour
 	bool orient;
 	EaseType ease;
 	string onComplete;
-	GameObject onCompleteTarget;
 
 	public static Hashtable Hash(params object[] args)
 	{
@@ -28,15 +27,12 @@ public class iTween : MonoBehaviour
 		return table;
 	}
 
-	/// Moves from the current position through the "path" nodes (Transform[] or Vector3[]) in "time" seconds.
+	/// Moves from the current position through the "path" nodes (Transform[]) in "time" seconds.
 	public static void MoveTo(GameObject target, Hashtable args)
 	{
 		var nodes = new List<Vector3> { target.transform.position };
-		if (args["path"] is Transform[] transforms)
-			foreach (var t in transforms)
-				nodes.Add(t.position);
-		else if (args["path"] is Vector3[] vectors)
-			nodes.AddRange(vectors);
+		foreach (var t in (Transform[])args["path"])
+			nodes.Add(t.position);
 		var tween = target.AddComponent<iTween>();
 		tween.points = nodes.ToArray();
 		for (int i = 1; i < nodes.Count; i++)
@@ -46,7 +42,6 @@ public class iTween : MonoBehaviour
 		tween.lookTime = args.ContainsKey("looktime") ? Convert.ToSingle(args["looktime"]) : 0f;
 		tween.ease = args["easetype"] is EaseType e ? e : EaseType.linear;
 		tween.onComplete = args["oncomplete"] as string;
-		tween.onCompleteTarget = args["oncompletetarget"] as GameObject ?? target;
 	}
 
 	/// Ends every tween running on the object; its oncomplete is not sent.
@@ -78,7 +73,7 @@ public class iTween : MonoBehaviour
 		enabled = false;
 		Destroy(this);
 		if (!string.IsNullOrEmpty(onComplete))
-			onCompleteTarget.SendMessage(onComplete, SendMessageOptions.DontRequireReceiver);
+			gameObject.SendMessage(onComplete, SendMessageOptions.DontRequireReceiver);
 	}
 
 	Vector3 PointAt(float distance)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using GoogleMobileAds.Api;
 using Mimenia.SDK;
@@ -15,13 +14,7 @@ public class AdsTests : GameTest
 
 	Player Build(string save = "{\"lvl\":5}")
 	{
-		var ad = RewardBasedVideoAd.Instance;
-		if (ad.IsLoaded()) ad.Show();
-		var path = Path.Combine(Dir, "s.json");
-		File.WriteAllText(path, save);
-		Host.Start();
-		var p = Scene.Player(false);
-		Scene.Load(path);
+		var p = Start(save);
 		Scene.Ads();
 		return p;
 	}
@@ -61,7 +54,7 @@ public class AdsTests : GameTest
 		Assert.False(Ready);
 		p.LevelUp();
 		Assert.True(Ready);
-		Player.Active = Scene.Player(false);
+		Player.Active = Scene.Player();
 		Assert.False(Ready);
 	}
 

@@ -15,27 +15,14 @@ public class AreaTests : GameTest
 	/// A (default, 20 x 40), B and C (10 x 10) in a row along x, D and E (5 x 10) above B; the save (if given) is written and loaded.
 	Area Make(string save, string ctrl = null)
 	{
-		Scene.Camera();
-		Scene.Gui();
 		M = Scene.Areas(new Vector4(-20, -20, 0, 20), new Vector4(0, -5, 10, 5), new Vector4(10, -5, 20, 5), new Vector4(0, 5, 5, 15), new Vector4(5, 5, 10, 15));
 		if (ctrl != null)
 		{
 			UnityEngine.Object.DestroyImmediate(M.CustomController);
 			M.CustomController = ctrl == "Own" ? null : (AreaInfoController)Scene.Add(M.gameObject, Type.GetType("AreaInfoBy" + ctrl + ", Game"));
 		}
-		P = Scene.Player();
-		Scene.Ads();
-		Load(save);
-		Host.Frame();
+		P = Start(save == null ? null : "{" + save + "}", () => Scene.Ads());
 		return M[2];
-	}
-
-	string Save => Path.Combine(Dir, "save.json");
-
-	void Load(string save)
-	{
-		if (save != null) File.WriteAllText(Save, "{" + save + "}");
-		Scene.Load(Save);
 	}
 
 	/// The items gained (+) and spent (-) by the action, as "id:delta" for those that changed.
@@ -49,7 +36,7 @@ public class AreaTests : GameTest
 	int Count(int id) => P.Items.ItemCount(id);
 	string Open => string.Join(",", M.AllAreas.Where(a => a.Unlocked).Select(a => a.Index));
 	static Transform Lit => AreaHighlight.instance.transform.Cast<Transform>().FirstOrDefault(t => t.gameObject.activeSelf);
-	static Transform Anim => GameObject.Find("ZoneProgress").transform.Cast<Transform>().FirstOrDefault();
+	static Transform Progress => GameObject.Find("ZoneProgress").transform.Cast<Transform>().FirstOrDefault();
 	Text Tag(int i) => M.transform.Find("borders/Area" + i + "tag/price")?.GetComponent<Text>();
 
 	[Fact]
@@ -80,7 +67,8 @@ public class AreaTests : GameTest
 		buttons[1].Button.onClick.Invoke();
 		Assert.Equal(new[] { 300, 18, 0 }, new[] { Count(1), Count(2), Count(5) });
 		Assert.Equal(18000, b.UnlockFinishTime - Mimenia.SDK.Tools.Clocks.time);
-		Assert.Equal(b.Center, Anim.position);
+		Assert.Equal(b.Center, Progress.position);
+		Assert.True(Progress.localScale == new Vector3(b.Size.x, 1, b.Size.z));
 		Assert.Equal("220", Tag(3).text);
 
 		Tap(b.Center);
@@ -95,7 +83,7 @@ public class AreaTests : GameTest
 		Assert.Equal(320, Count(1));
 		Assert.Null(Tag(2));
 		Assert.True(Tag(3).gameObject.activeSelf);
-		Assert.Null(Anim);
+		Assert.Null(Progress);
 		Assert.Empty(Errors);
 	}
 
@@ -168,7 +156,8 @@ public class AreaTests : GameTest
 	{
 		Make("\"zn\":{\"o\":[2,3,4,5]}");
 		M[3].OwnerIndex = M[4].OwnerIndex = 9;
-		Load("\"zn\":{\"o\":[" + entry + "]}");
+		File.WriteAllText(SavePath, "{\"zn\":{\"o\":[" + entry + "]}}");
+		Scene.Load(SavePath);
 		Assert.Equal(open, Open);
 		Assert.Equal(open, string.Join(",", M.AreasUnlocked.Select(a => a.Index).OrderBy(i => i)));
 		Assert.Empty(Errors);
@@ -183,12 +172,12 @@ public class AreaTests : GameTest
 		M[3].DoUnlock();
 		var t = M[3].UnlockFinishTime;
 		Player.Save(true, false);
-		Assert.Equal("{\"o\":[{\"i\":2},{\"i\":3,\"t\":" + t + ",\"d\":18360}]}", JsonObject.FromJson(File.ReadAllText(Save))["zn"].ToString());
-		Scene.Reset(Dir);
+		Assert.Equal("{\"o\":[{\"i\":2},{\"i\":3,\"t\":" + t + ",\"d\":18360}]}", JsonObject.FromJson(File.ReadAllText(SavePath))["zn"].ToString());
+		Reset();
 		Make(null);
 		Assert.Equal("1,2", Open);
 		Assert.Equal(t, M[3].UnlockFinishTime);
-		Assert.Equal(M[3].Center, Anim.position);
+		Assert.Equal(M[3].Center, Progress.position);
 		Assert.Empty(Errors);
 	}
 

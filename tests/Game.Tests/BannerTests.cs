@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using Mimenia.SDK;
 using Mimenia.SDK.BannerRouter;
 using Mimenia.SDK.GUI;
@@ -16,26 +14,8 @@ public class BannerTests : GameTest
 {
 	const string Link = "https://store/details?id=com.";
 	static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
-	string save, table;
+	string table;
 	Player player;
-
-	public BannerTests()
-	{
-		NativeDevice.InstalledPackages.Clear();
-		NativeDevice.OpenedUrls.Clear();
-	}
-
-	/// Frames of 10 ms with short real sleeps until the condition holds (10 s at most), then lets replies land.
-	static void Wait(Func<bool> until)
-	{
-		for (var w = Stopwatch.StartNew(); !until() && w.ElapsedMilliseconds < 10000;)
-		{
-			Host.Frame(0.01f);
-			Thread.Sleep(5);
-		}
-		Thread.Sleep(50);
-		Host.Frame(0.01f);
-	}
 
 	static string[] Sent => Scene.Server.Events.Select(e => e["event"]).ToArray();
 
@@ -57,24 +37,13 @@ public class BannerTests : GameTest
 	/// The scene at the level with the router; twist (if given) is its saved state; returns after its first report and downloads.
 	BannerRouter Build(int level, string twist, params string[] rows)
 	{
-		var t = typeof(BannerRouter);
-		foreach (var f in new[] { "_installState", "_events" })
-			((IDictionary)t.GetField(f, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		t.GetField("_timer", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, float.MaxValue);
-		BannerRouter.Updated = null;
-		save = Path.Combine(Dir, "s.json");
 		table = Path.Combine(Dir, "t.tsv");
-		File.WriteAllText(save, "{\"lvl\":" + level + "}");
 		Table(rows);
-		Host.Start();
-		Scene.Camera();
-		Scene.Gui();
-		player = Scene.Player(false);
-		Scene.Load(save);
+		player = Start("{\"lvl\":" + level + "}");
 		var r = Scene.Banners(table, Dir);
 		if (twist != null) PlayerPrefs.SetString("twist", twist);
 		Frames(10);
-		var banners = (IList)t.GetProperty("banners", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		var banners = (IList)typeof(BannerRouter).GetProperty("banners", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 		Wait(() => Sent.Length > 0 && Files.Length == 2 * rows.Length && banners.Count == rows.Length);
 		return r;
 	}
@@ -172,7 +141,7 @@ public class BannerTests : GameTest
 		BannerRouter.ClickBanner(BannerRouter.GetRandomBanner());
 		NativeDevice.InstalledPackages.Add("com.a");
 		Player.FBAvailible = atLoad;
-		if (atLoad) player.Load(save);
+		if (atLoad) player.Load(SavePath);
 		else Host.Pause(false);
 		Player.FBAvailible = false;
 		Host.Frame();
@@ -231,7 +200,7 @@ public class BannerTests : GameTest
 	{
 		Build(5, null, "a1");
 		var twist = PlayerPrefs.GetString("twist");
-		Scene.Reset(Dir);
+		Reset();
 		NativeDevice.InstalledPackages.Add("com.a");
 		Build(5, twist, "a1");
 		Assert.Equal(new[] { "2|^" }, Sent);

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
@@ -9,18 +8,6 @@ using Xunit;
 
 public class BubbleTests : GameTest
 {
-	public BubbleTests() => UIEventManager.IsUIHidden = false;
-
-	EntityBase Storage()
-	{
-		Scene.Camera();
-		Scene.Gui();
-		Scene.Player(false);
-		var e = Scene.Storage(Vector3.zero);
-		Scene.Load(Path.Combine(Dir, "s.json"));
-		return e;
-	}
-
 	static void Near(Vector3 a, Vector3 b) => Assert.True((a - b).magnitude < 0.01f, a + " vs " + b);
 
 	[Theory]
@@ -44,7 +31,7 @@ public class BubbleTests : GameTest
 	[Fact]
 	public void BoundedBubbleClampsToTheEdgeTurnsAndScales()
 	{
-		var e = Storage();
+		var e = World()[0];
 		var go = Scene.Obj("bounded");
 		go.AddComponent<SpriteRenderer>();
 		var p = go.AddComponent<BubbleBounded>();
@@ -71,7 +58,7 @@ public class BubbleTests : GameTest
 	[Fact]
 	public void BubbleTapRunsOnClickElseTheMapObjectsTap()
 	{
-		var e = Storage();
+		var e = World()[0];
 		var b = Bubbles.BDrop(null);
 		Bubbles.ShowCustom(e.BubbleNode, "ind", b);
 		int n = 0;
@@ -90,7 +77,7 @@ public class BubbleTests : GameTest
 	[Fact]
 	public void BubbleNodeHidesAndShowsWithTheUI()
 	{
-		var node = Storage().BubbleNode.gameObject;
+		var node = World()[0].BubbleNode.gameObject;
 		UIEventManager.IsUIHidden = true;
 		Assert.False(node.activeSelf);
 		Assert.False(Scene.Storage(Scene.DeskAt).BubbleNode.gameObject.activeSelf);
@@ -99,36 +86,12 @@ public class BubbleTests : GameTest
 		Assert.Empty(Errors);
 	}
 
-	[Fact]
-	public void ShowCustomReplacesTheGroupAndHideRemovesIt()
-	{
-		var n = Storage().BubbleNode;
-		Bubbles.ShowCustom(n, "ind", Bubbles.BDrop(null), Bubbles.BZzz());
-		var g = Bubbles.Get(n, "ind");
-		Assert.Equal(2, Bubbles.GetBubbles<IconBubble>(n).Count);
-		Bubbles.ShowCustom(n, "ind", Bubbles.BDrop(null));
-		Host.Frame();
-		Assert.False(g);
-		Assert.Single(Bubbles.GetBubbles<IconBubble>(n));
-		g = Bubbles.Get(n, "ind");
-		Bubbles.Hide(g, 1);
-		Bubbles.Hide(null, 0);
-		Frames(0.9f);
-		Assert.True(g);
-		Frames(0.2f);
-		Assert.False(g);
-		Bubbles.ShowCustom(n, "dlg", Bubbles.BDrop(null));
-		Bubbles.HideAll(n);
-		Assert.Empty(Bubbles.GetBubbles<IconBubble>(n));
-		Assert.Empty(Errors);
-	}
-
 	[Theory]
 	[InlineData(false, 0.75f)]
 	[InlineData(true, 0.25f)]
 	public void TimeBubbleShowsTimeLeftOnEachTick(bool reverse, float fill)
 	{
-		var e = Storage();
+		var e = World()[0];
 		var go = Scene.Obj("time");
 		Scene.Set(go.AddComponent<TimeBubble>(), "timeText", Scene.Obj("t", go).AddComponent<Text>(),
 			"progressImage", Scene.Obj("i", go).AddComponent<Image>(), "reverseFill", reverse);

@@ -4,7 +4,7 @@ using Mimenia.SDK.Tools;
 using UnityEngine;
 using Xunit;
 
-public class CustomerTests : EntityScene
+public class CustomerTests : GameTest
 {
 	EntityCustomer c, c2;
 	void Customers(bool two = false)

@@ -1,50 +1,15 @@
-using System;
-using System.IO;
 using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Tools;
 using UnityEngine;
 using Xunit;
 
-/// A scene of camera, GUI, player and the entities a test builds, loaded from a save in Dir.
-public abstract class EntityScene : GameTest
+public class EntityTests : GameTest
 {
-	protected static readonly Vector3 At = Vector3.zero;
-	string SavePath => Path.Combine(Dir, "save.json");
-
-	/// save: the file's text (null: the file as it is).
-	protected Player Start(string save, Action build)
-	{
-		Host.Start();
-		Scene.Camera();
-		Scene.Gui();
-		var p = Scene.Player(false);
-		build();
-		if (save != null) File.WriteAllText(SavePath, save);
-		Scene.Load(SavePath);
-		Host.Frame();
-		return p;
-	}
-
-	/// Saves, edits the file, then builds and loads again.
-	protected Player Reload(Action build, Func<string, string> edit = null)
-	{
-		Player.Save(true, false);
-		if (edit != null) File.WriteAllText(SavePath, edit(File.ReadAllText(SavePath)));
-		Scene.Reset(null);
-		return Start(null, build);
-	}
-
-	protected static bool Anim(EntityBase e, string s) => e.ViewGameObject.GetComponentInChildren<Animator>().GetCurrentAnimatorStateInfo(0).IsName(s);
-	protected static void Give(Player p, int id, int n) => p.Items.AddItem(id, n, null, StatisticTag.Buy, ProcessMethod.Craft);
-}
-
-public class EntityTests : EntityScene
-{
+	static readonly Vector3 At = Vector3.zero;
 	static JsonObject Saved(Player p) => (JsonObject)p.Serialize().Get<JsonObject>("ents").Get<JsonArray>("l")[0];
 	static ItemData Item(int id) => ItemDatabase.instance[id];
 
@@ -277,26 +242,6 @@ public class EntityTests : EntityScene
 		Assert.Equal(d, SwipeDistance.GetDistance(2), 3);
 		Reload(() => Scene.Farm(At));
 		Assert.Equal(Mathf.FloorToInt(d), SwipeDistance.GetDistance(2));
-		Assert.Empty(Errors);
-	}
-
-	[Fact]
-	public void EntitiesMadeInPlayComeBackFromTheSave()
-	{
-		EntityFarm f = null;
-		var p = Start("{}", () => f = Scene.Farm(At));
-		f.GetData<ComponentJobQueueData>().AddJob(3, 2, 60);
-		var g = p.Entities.Create(EntityDatabase.instance[5], new Vector3(2, 0, 1));
-		Assert.True(g.ViewGameObject);
-		p = Reload(() =>
-		{
-			f = Scene.Farm(At);
-			Mimenia.SDK.Player.Current.Entities.Create(EntityDatabase.instance[5], Vector3.one);
-		});
-		Assert.Equal(3, f.GetData<ComponentJobQueueData>().GetCurrentJob().ID);
-		var e = Assert.Single(p.Entities.GetEntities<EntityGarbage>());
-		Assert.Equal((2, new Vector3(2, 0, 1)), (e.ID, e.ViewGameObject.transform.position));
-		Assert.Same(e, p.Entities.GetEntity("Garbage"));
 		Assert.Empty(Errors);
 	}
 }

@@ -9,9 +9,8 @@ public class ExampleTests : GameTest
 	[Fact]
 	public void TapsOnThePlaneDeskStorageAndALockedAreaOpenTheirWindows()
 	{
-		var save = Path.Combine(Dir, "save.json");
-		File.Copy(Path.Combine(AppContext.BaseDirectory, "save.json"), save);
-		Scene.Build(save);
+		File.Copy(Path.Combine(AppContext.BaseDirectory, "save.json"), SavePath);
+		Scene.Build(SavePath);
 		Frames(1);
 		Assert.Empty(WindowBase.Opened);
 		var taps = new[] { (Scene.PlaneAt, "UIOrdersInterface"), (Scene.DeskAt, "UIOrdersInterface"), (Scene.StorageAt, "UIStorageInterface"), (Scene.LockedAt, "UIDialog") };

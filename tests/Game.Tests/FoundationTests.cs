@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Quests;
-using Mimenia.SDK.Tools;
 using ML.Engine.Utility;
 using UnityEngine;
 using Xunit;
@@ -72,79 +69,16 @@ public class FoundationTests : GameTest
 	[Fact]
 	public void ResearchSurvivesSaveAndLoad()
 	{
-		var save = Path.Combine(Dir, "s.json");
-		EntityAncient Build()
-		{
-			Host.Start();
-			Scene.Player(false);
-			var a = Scene.Ancient(Vector3.zero);
-			Scene.Load(save);
-			return a;
-		}
+		EntityAncient a = null;
+		Start(null, () => a = Scene.Ancient(Vector3.zero));
 		var mob = EntityDatabase.instance[1];
-		Assert.True(Build().StartResearch(mob));
-		Player.Save(true, false);
-		Scene.Reset(Dir);
-		var ancient = Build();
-		Assert.Same(mob, ancient.Research.Mob);
-		Assert.Same(ancient, ancient.Research.Ancient);
+		Assert.True(a.StartResearch(mob));
+		Reload(() => a = Scene.Ancient(Vector3.zero));
+		Assert.Same(mob, a.Research.Mob);
+		Assert.Same(a, a.Research.Ancient);
 		Assert.Empty(Errors);
 	}
 
 	[Theory, InlineData(-5, 0), InlineData(40, 40), InlineData(150, 100)]
 	public void AncientBonusChanceClamps(int stored, int chance) => Assert.Equal(chance, new AncientBonus(2, 1, stored).Chance);
-
-	[Theory]
-	[InlineData("2 + 3*4 - 1", 13)]
-	[InlineData("2^3^2", 512)]
-	[InlineData("-2^2 + (1+2)*-3", -13)]
-	[InlineData("PF * S / (SF * P)", 2.5)]
-	[InlineData("L^0.5 / 8", 0.5)]
-	[InlineData("", 0)]
-	public void ExpressionEvaluates(string formula, double value) =>
-		Assert.Equal(value, new Expression(formula).Evaluate(A("PF", 100), A("S", 1), A("SF", 4), A("P", 10), A("L", 16)), 9);
-
-	[Fact]
-	public void JsonRoundTripAndGet()
-	{
-		var o = new JsonObject { ["i"] = 7, ["l"] = 1L << 40, ["f"] = 1.5f, ["s"] = "x", ["b"] = true, ["n"] = null,
-			["a"] = new JsonArray { 1, new JsonObject { ["u"] = (ushort)3 } } };
-		var r = JsonObject.FromJson(o.ToJson());
-		Assert.Equal(o.ToJson(), r.ToJson());
-		Assert.IsType<int>(r["i"]);
-		Assert.IsType<long>(r["l"]);
-		Assert.Equal((ushort)3, ((JsonObject)((JsonArray)r["a"])[1]).Get<ushort>("u"));
-		Assert.Equal((7L, 7f, true, 1.5, "x"), (r.Get<long>("i"), r.Get<float>("i"), r.Get<bool>("b"), r.Get<double>("f"), r.Get<string>("s")));
-		Assert.Equal((-1, -1, -1), (r.Get("none", -1), r.Get("n", -1), JSONHelper.Get(null, "i", -1)));
-		Assert.Null(JsonObject.FromJson("{bad"));
-		Assert.Null(JsonObject.FromJson("[1]"));
-	}
-
-	[Fact]
-	public void LanguageFormatsAndKeepsUnknownKeys() =>
-		Assert.Equal(("Level 5 needed", "no_key"), (Language.Get("Level_needed", 5), Language.Get("no_key")));
-
-	[Fact]
-	public void ClocksTickOnceAGameSecond()
-	{
-		Assert.Equal(("0:59", "1:01:01"), (Clocks.SecToTime(59), Clocks.SecToTime(3661)));
-		int n = 0;
-		Action tick = () => n++;
-		Clocks.OnTick += tick;
-		Host.Frame();
-		n = 0;
-		Frames(10.5f);
-		Clocks.OnTick -= tick;
-		Assert.Equal(10, n);
-	}
-
-	[Fact]
-	public void ExtensionsAtTheEdges()
-	{
-		int[] a = { 1, 2, 3 }, none = { };
-		Assert.Equal((0, 0, 0, 3), (none.First(), a.Get(3), a.Get(-1), a.Get(2)));
-		Assert.Equal("x", new object[] { 1, "x" }.First<string>(null));
-		Assert.Equal((3, 1, 0), (a.GetClamped(7), a.GetClamped(-1), none.GetClamped(0)));
-		Assert.Equal((false, false, true), (a.IsInRange(-1), a.IsInRange(3), a.IsInRange(0)));
-	}
 }

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Mimenia.SDK.Config;
-using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
@@ -13,40 +11,17 @@ using Xunit;
 
 public class GuiTests : GameTest
 {
-	GUIManager gui;
-
-	EntityBase World()
-	{
-		Scene.Camera();
-		gui = Scene.Gui();
-		Scene.Player(false);
-		var s = Scene.Storage(Scene.StorageAt);
-		Scene.Desk(Scene.DeskAt, false);
-		Scene.Load(Path.Combine(Dir, "s.json"));
-		return s;
-	}
+	static GUIManager Gui => GUIManager.Instance;
 
 	static Button B(Component w, string name) => w.transform.Find(name).GetComponent<Button>();
 
 	static void Shade(WindowBase w) => w.GetComponentInChildren<WindowBackground>().Button.onClick.Invoke();
 
 	[Fact]
-	public void TapsOnDeskAndStorageOpenTheirWindows()
-	{
-		World();
-		Tap(Scene.DeskAt);
-		Assert.IsType<UIOrdersInterface>(WindowBase.Opened.Single());
-		WindowBase.Opened.Single().Close();
-		Tap(Scene.StorageAt);
-		Assert.IsType<UIStorageInterface>(WindowBase.Opened.Single());
-		Assert.Empty(Errors);
-	}
-
-	[Fact]
 	public void ConfirmActionClosesThenRunsTheAction()
 	{
 		World();
-		var w = gui.GetWindow<UIConfirmAction>();
+		var w = Gui.GetWindow<UIConfirmAction>();
 		int ok = 0, no = 0;
 		w.Init(() => ok += w.IsOpened ? 10 : 1, () => no++, "confirm");
 		w.Open();
@@ -69,7 +44,7 @@ public class GuiTests : GameTest
 	public void RoadEditShowsPaymentAndStaysOpen()
 	{
 		World();
-		var w = gui.GetWindow<UIRoadEditInterface>();
+		var w = Gui.GetWindow<UIRoadEditInterface>();
 		int ok = 0, no = 0;
 		w.Init(() => ok++, () => no++);
 		w.Open();
@@ -86,11 +61,10 @@ public class GuiTests : GameTest
 	public void VoteClosesOnlyByItsButtons()
 	{
 		World();
-		NativeDevice.OpenedUrls.Clear();
 		Statistics.Log.Clear();
 		int votes = 0;
 		UIVoteInterface.Show(() => votes++);
-		var w = gui.GetWindow<UIVoteInterface>();
+		var w = Gui.GetWindow<UIVoteInterface>();
 		Shade(w);
 		Assert.True(w.IsOpened);
 		B(w, "voteButton").onClick.Invoke();
@@ -103,7 +77,7 @@ public class GuiTests : GameTest
 		UIVoteInterface.Show(null);
 		B(w, "reportButton").onClick.Invoke();
 		Assert.IsType<UISettingsInterface>(WindowBase.Opened.Single());
-		Assert.True(gui.GetWindow<UISettingsInterface>().HelpPage.activeSelf);
+		Assert.True(Gui.GetWindow<UISettingsInterface>().HelpPage.activeSelf);
 		UIVoteInterface.Show(null);
 		B(w, "closeButton").onClick.Invoke();
 		Assert.False(w.IsOpened);
@@ -114,7 +88,7 @@ public class GuiTests : GameTest
 	public void SampleTouristAndDropTarget()
 	{
 		World();
-		var w = gui.OpenWindow<SampleWindow>();
+		var w = Gui.OpenWindow<SampleWindow>();
 		B(w, "someButton").onClick.Invoke();
 		Assert.Contains("Button click!", Logs);
 		B(w, "closeButton").onClick.Invoke();
@@ -130,8 +104,8 @@ public class GuiTests : GameTest
 	public void WindowsOpenOnceAndClose()
 	{
 		World();
-		var w = gui.GetWindow<UIOrdersInterface>();
-		Assert.Same(w, gui.GetWindow<UIOrdersInterface>());
+		var w = Gui.GetWindow<UIOrdersInterface>();
+		Assert.Same(w, Gui.GetWindow<UIOrdersInterface>());
 		Assert.False(w.gameObject.activeSelf);
 		w.Open();
 		w.Open();
@@ -142,7 +116,7 @@ public class GuiTests : GameTest
 		Assert.False(w.gameObject.activeSelf);
 		Assert.Empty(WindowBase.Opened);
 		UITutorialInterface.Show("x", null);
-		var t = gui.GetWindow<UITutorialInterface>();
+		var t = Gui.GetWindow<UITutorialInterface>();
 		t.Close();
 		Assert.True(t.IsOpened);
 		t.Close(true);
@@ -151,34 +125,9 @@ public class GuiTests : GameTest
 	}
 
 	[Fact]
-	public void QueueWaitsForWindowsOfTheKindsAsked()
-	{
-		World();
-		Assert.False(gui.AnyWindowsOpened(false, false, false));
-		UIVoteInterface.Show(null);
-		Assert.True(gui.AnyWindowsOpened(true, true, false));
-		Assert.False(gui.AnyWindowsOpened(false, false, true));
-		UITutorialInterface.Show("x", null);
-		Assert.False(gui.AnyWindowsOpened(true, false, true));
-		Assert.True(gui.AnyWindowsOpened(false, true, true));
-		int n = 0;
-		gui.CallInQueue(() => n++, true, false, true);
-		gui.CallInQueue(() => n += 10);
-		Host.Frame();
-		Assert.Equal(1, n);
-		Host.Frame();
-		Assert.Equal(1, n);
-		gui.GetWindow<UIVoteInterface>().Close(true);
-		gui.GetWindow<UITutorialInterface>().Close(true);
-		Host.Frame();
-		Assert.Equal(11, n);
-		Assert.Empty(Errors);
-	}
-
-	[Fact]
 	public void CameraTapsUIMapGroundAndRestrictions()
 	{
-		var s = World().ViewGameObject;
+		var s = World()[0].ViewGameObject;
 		var log = new List<string>();
 		System.Action<Transform> click = t => log.Add(t.name);
 		System.Action<List<RaycastResult>, PointerEventData> ui = (r, e) => log.Add("ui");
@@ -195,12 +144,12 @@ public class GuiTests : GameTest
 		Input.mousePosition += new Vector3(30, 0);
 		Input.SetButton(false);
 		Frames(0.1f);
-		Tap(Scene.StorageAt);
+		Tap(s.transform.position);
 		WindowBase.Opened.Single().Close();
 		GameCamera.Allow(this, GameCamera.Restrictions.Clicks, () => log.Add("blocked"), new[] { s });
 		Assert.Equal(GameCamera.Restrictions.Clicks, GameCamera.GetRestrictions());
 		Tap(new Vector3(8, 0, 4));
-		Tap(Scene.StorageAt);
+		Tap(s.transform.position);
 		GameCamera.Disallow(this);
 		Tap(new Vector3(8, 0, 4));
 		GameCamera.OnClick -= click;
@@ -241,7 +190,7 @@ public class GuiTests : GameTest
 		World();
 		var l = Scene.Obj("l", GameObject.Find("GUI")).AddComponent<LookDown>().transform;
 		var turn = Quaternion.Euler(0, 0, 45);
-		var r = gui.OpenWindow<UIRoulette>();
+		var r = Gui.OpenWindow<UIRoulette>();
 		l.rotation = turn;
 		Host.Frame();
 		Assert.True(l.rotation == turn);
@@ -264,24 +213,5 @@ public class GuiTests : GameTest
 		z.SetSize(Vector3.zero, new Vector3(10, 0, 6));
 		Assert.True(z.transform.position == new Vector3(1, 0, 1));
 		Assert.True(((RectTransform)z.transform).sizeDelta == new Vector2(4, 8));
-	}
-
-	[Fact]
-	public void ZoneProgressSitsOnTheAreaUntilItOpens()
-	{
-		Scene.Camera();
-		Scene.Gui();
-		var a = Scene.Areas(new Vector4(-20, -20, 8, 20), new Vector4(8, -6, 14, 6)).GetComponentsInChildren<Area>()[1];
-		Scene.Player();
-		Scene.Load(Path.Combine(Dir, "s.json"));
-		a.CustomPrice.Add(new Item(1, 1));
-		a.DoUnlock();
-		var z = GameObject.Find("ZoneProgress").GetComponentsInChildren<ZoneProgressAnimation>(true).Single();
-		Assert.True(z.transform.position == a.Center);
-		Assert.True(z.transform.localScale == new Vector3(a.Size.x, 1, a.Size.z));
-		a.SpeedUp();
-		Host.Frame();
-		Assert.False(z);
-		Assert.Empty(Errors);
 	}
 }

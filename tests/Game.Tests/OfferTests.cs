@@ -12,27 +12,17 @@ using Xunit;
 
 public class OfferTests : GameTest
 {
-	string save;
 	static UIMainInterface Hud => UIMainInterface.MainInterface;
 	static UISuperOfferInterface Window => GUIManager.Instance.GetWindow<UISuperOfferInterface>();
 	static string Text(Component w, string name) => w.transform.Find(name).GetComponent<Text>().text;
 	static Button Button(Component w, string name) => w.transform.Find(name).GetComponent<Button>();
 
-	Player Build(string data, List<OfferType> offers = null)
+	Player Build(string data, List<OfferType> offers = null) => Start(data, () =>
 	{
-		save = Path.Combine(Dir, "s.json");
-		File.WriteAllText(save, data);
-		typeof(SpecialOffers).GetProperty("Offer").SetValue(null, null);
-		Host.Start();
-		Scene.Gui();
-		var p = Scene.Player(false);
 		var s = Scene.Offers();
 		if (offers != null) s.offers = offers;
 		Scene.Store();
-		Host.Frame();
-		Scene.Load(save);
-		return p;
-	}
+	});
 
 	[Fact]
 	public void OfferAfterLevelUpShownOnHudAndBought()
@@ -61,7 +51,7 @@ public class OfferTests : GameTest
 		Assert.Null(SpecialOffers.Offer);
 		Assert.False(Hud.SpecialOfferButton.gameObject.activeSelf);
 		Player.Save(true, false);
-		var offers = JsonObject.FromJson(File.ReadAllText(save)).Get<JsonObject>("offers");
+		var offers = JsonObject.FromJson(File.ReadAllText(SavePath)).Get<JsonObject>("offers");
 		Assert.Equal(Clocks.time + 86400, offers.Get("to", 0L));
 		Assert.False(offers.ContainsKey("ot"));
 		Assert.Empty(Errors);

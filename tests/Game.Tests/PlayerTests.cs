@@ -11,19 +11,13 @@ using Xunit;
 
 public class PlayerTests : GameTest
 {
-	string Save => Path.Combine(Dir, "save.json");
-
 	static long Today => Clocks.time / 86400;
 
-	/// The player with its areas, loaded from the save (written from json first when given).
+	/// The player with two areas, loaded from the save (written from json first when given).
 	Player Load(string json = null)
 	{
-		if (json != null) File.WriteAllText(Save, json);
-		Host.Start();
 		Scene.Areas(new Vector4(-8, -8, 0, 8), new Vector4(0, -8, 8, 8));
-		var p = Scene.Player();
-		Scene.Load(Save);
-		return p;
+		return Start(json);
 	}
 
 	[Fact]
@@ -37,26 +31,12 @@ public class PlayerTests : GameTest
 		Check(Load("{\"lvl\":3,\"day\":" + Today + ",\"items\":{\"c\":{\"1\":7,\"5\":4},\"buy\":2},\"zn\":{\"o\":[{\"i\":2}]},"
 			+ "\"ltv\":{\"ltv\":1.5,\"gem\":4},\"fdst\":{\"d\":[{\"i\":2,\"v\":30}]}}"));
 		Player.Save(true, false);
-		var saved = JsonObject.FromJson(File.ReadAllText(Save));
+		var saved = JsonObject.FromJson(File.ReadAllText(SavePath));
 		foreach (var key in "lvl day items ents boat board ctz zn ltv fdst".Split(' ')) Assert.True(saved.ContainsKey(key), key);
-		Scene.Reset(Dir);
+		Reset();
 		BankBundles.BuySum = 0;
 		Check(Load());
 		Assert.Empty(Errors);
-	}
-
-	[Fact]
-	public void NewGameStartsWithStartItems()
-	{
-		var seen = new List<string>();
-		Action<Player, bool> a = (_, first) => seen.Add("loaded " + first), b = (_, first) => seen.Add("after " + first);
-		Player.OnLoaded += a;
-		Player.OnAfterLoaded += b;
-		var p = Load();
-		Player.OnLoaded -= a;
-		Player.OnAfterLoaded -= b;
-		Assert.Equal(new[] { "loaded True", "after True" }, seen);
-		Assert.Equal((true, 1, 100, 10, false), (p.Loaded, p.level, p.Items.Coins.Count, p.Items.Gems.Count, AreaManager.instance[2].Unlocked));
 	}
 
 	[Theory, InlineData(0, false, false), InlineData(1, true, true), InlineData(2, true, false)]
@@ -87,23 +67,7 @@ public class PlayerTests : GameTest
 		Assert.Equal((570, 560, 1), (p.Items.Coins.Count, p.Items.Gems.Count, BankBundles.BuySum));
 		Assert.Equal(new[] { (p, 1, -30, StatisticTag.Buy), (p, 2, 550, StatisticTag.Purchase), (p, 1, 500, StatisticTag.Purchase) }, got);
 		Assert.Same(offer, bought);
-		Assert.Equal(570, JsonObject.FromJson(File.ReadAllText(Save)).Get<JsonObject>("items").Get<JsonObject>("c").Get<int>("1"));
+		Assert.Equal(570, JsonObject.FromJson(File.ReadAllText(SavePath)).Get<JsonObject>("items").Get<JsonObject>("c").Get<int>("1"));
 		Assert.Contains("no.such", Assert.Single(Errors));
-	}
-
-	[Fact]
-	public void UnlockableFiresOnceAtItsLevel()
-	{
-		var p = Load();
-		var u = new UnlockableValue { RequiredLevel = 3 };
-		int n = 0;
-		u.OnUnlocked += () => n++;
-		Assert.False(u.Init(p));
-		p.LevelUp();
-		Assert.Equal(0, n);
-		p.LevelUp();
-		p.LevelUp();
-		Assert.Equal((1, true), (n, u.IsUnlocked()));
-		Assert.True(u.Init(p));
 	}
 }

@@ -2,44 +2,29 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using Facebook.Unity;
 using Firebase.Functions;
 using Mimenia.SDK;
 using Mimenia.SDK.IAP;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityEngine.Purchasing.Extension;
 using Xunit;
 
 public class PurchaseTests : GameTest
 {
-	string save;
 	static readonly FieldInfo Controller = typeof(IAPUnityWrapper).GetField("m_Controller", BindingFlags.NonPublic | BindingFlags.Static);
 	static string Sku(string tag) => BankBundles.getByTag(tag).tag;
 
-	Player Build(string data = "{\"lvl\":5}")
-	{
-		save = Path.Combine(Dir, "s.json");
-		File.WriteAllText(save, data);
-		Host.Start();
-		var p = Scene.Player(false);
-		Scene.Load(save);
-		return p;
-	}
+	Player Build(string data = "{\"lvl\":5}") => Start(data);
 
 	static int Gems => Player.Current.Items.ItemCount(2);
 
-	JsonObject Saved => JsonObject.FromJson(File.ReadAllText(save)).Get<JsonObject>("ltv");
+	JsonObject Saved => JsonObject.FromJson(File.ReadAllText(SavePath)).Get<JsonObject>("ltv");
 
-	/// Frames until the saved purchases (if any) are all checked.
+	/// Frames until the saved purchases are all checked.
 	JsonObject Validated()
 	{
-		for (int i = 0; i < 300 && (!File.Exists(save) || Saved?.Get<JsonArray>("iaps")?.Cast<JsonObject>().Any(x => x.Get("st", 0) == 0) != false); i++)
-		{
-			Host.Frame();
-			Thread.Sleep(2);
-		}
+		Wait(() => File.Exists(SavePath) && Saved?.Get<JsonArray>("iaps")?.Cast<JsonObject>().Any(x => x.Get("st", 0) == 0) == false);
 		return Saved;
 	}
 
@@ -163,9 +148,9 @@ public class PurchaseTests : GameTest
 		var p = Build("{\"lvl\":5,\"ltv\":{\"ltv\":1.5,\"iaps\":[{\"pack\":\"gems_1\",\"st\":" + status + "}]}}");
 		var ltv = p.LifeTimeValue;
 		Assert.Equal(100 * 10 / 110.0 * factor, ltv.spendingPower, 3);
-		p.Items.AddItem(2, -30, null, default, default);
-		p.Items.AddItem(1, -30, null, default, default);
-		Scene.Player(false).Items.AddItem(2, -30, null, default, default);
+		Give(p, 2, -30);
+		Give(p, 1, -30);
+		Give(Scene.Player(), 2, -30);
 		var data = ltv.Serialize();
 		Assert.Equal(30, Math.Abs(data.Get("gem", 0) - 10));
 		Assert.Equal(1.5f, data.Get("ltv", 0f));

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Items;
@@ -8,24 +7,7 @@ using Xunit;
 
 public class QuestTests : GameTest
 {
-	Player Load(int lvl)
-	{
-		Host.Start();
-		Scene.Player(false);
-		var s = Path.Combine(Dir, "s.json");
-		File.WriteAllText(s, "{\"lvl\":" + lvl + "}");
-		Scene.Load(s);
-		return Player.Current;
-	}
-
-	internal static void Fill(Player p, Quest q)
-	{
-		for (int i = 0; i < q.Needs.Count; i++)
-		{
-			p.Items.AddItem(q.Needs[i].id, q.Needs[i].Count, null, default, default);
-			p.BoatQuests.LoadCargo(q, i);
-		}
-	}
+	Player Load(int lvl) => Start("{\"lvl\":" + lvl + "}");
 
 	[Fact]
 	public void Cargo()
@@ -36,13 +18,13 @@ public class QuestTests : GameTest
 		b.onFullLoad += () => full++;
 		var q = new Quest { Needs = { new Item(5, wood + 1), new Item(6, 1) } };
 		Assert.False(b.LoadCargo(q, 0));
-		p.Items.AddItem(5, 1, null, default, default);
+		Give(p, 5, 1);
 		Assert.True(b.LoadCargo(q, 0));
 		Assert.Equal(0, p.Items.ItemCount(5));
-		p.Items.AddItem(5, 9, null, default, default);
+		Give(p, 5, 9);
 		Assert.False(b.LoadCargo(q, 0));
 		Assert.Equal(0, full);
-		p.Items.AddItem(6, 1, null, default, default);
+		Give(p, 6, 1);
 		Assert.True(b.LoadCargo(q, 1));
 		Assert.True(q.done && full == 1);
 		Assert.Equal(9, p.Items.ItemCount(5));
@@ -84,7 +66,7 @@ public class QuestTests : GameTest
 		if (orders == 0) return;
 		var o = b.ActiveQuests[1];
 		var others = b.ActiveQuests.Where(x => x != o).ToList();
-		foreach (var n in o.Needs) p.Items.AddItem(n.id, n.Count, null, default, default);
+		foreach (var n in o.Needs) Give(p, n.id, n.Count);
 		int coins = p.Items.ItemCount(1);
 		var had = o.Needs.Select(n => p.Items.ItemCount(n.id) - n.Count).ToList();
 		b.complete(o);
@@ -105,11 +87,7 @@ public class QuestTests : GameTest
 		p.BoatQuests.Depart();
 		p.BoardQuests.complete(p.BoardQuests.ActiveQuests[0]);
 		string boat = p.BoatQuests.Serialize().ToString(), board = p.BoardQuests.Serialize().ToString();
-		Player.Save(true, false);
-		File.Move(p.SavePath, Dir + "/t.json");
-		Host.Reset();
-		p = Load(1);
-		Scene.Load(Dir + "/t.json");
+		p = Reload(null);
 		Assert.Equal(boat, p.BoatQuests.Serialize().ToString());
 		Assert.Equal(board, p.BoardQuests.Serialize().ToString());
 		Assert.True(p.BoatQuests.ReturnTime > 590 && p.BoatQuests.BonusList.Count > 0 && p.BoardQuests.ActiveQuests[0].done);

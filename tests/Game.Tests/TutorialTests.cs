@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using CinemaDirector;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
@@ -14,13 +13,10 @@ using P = UITutorialInterface.TutorialPosition;
 
 public class TutorialTests : GameTest
 {
-	EntityBase[] World()
+	/// The storage and the desk as speakers, and the dialog prefabs.
+	EntityBase[] Speakers()
 	{
-		Scene.Camera();
-		Scene.Gui();
-		Scene.Player(false);
-		var e = new[] { Scene.Storage(Vector3.zero), Scene.Desk(new Vector3(6, 0, 0), false) };
-		Scene.Load(Path.Combine(Dir, "s.json"));
+		var e = World();
 		Scene.Dialogs();
 		return e;
 	}
@@ -43,7 +39,7 @@ public class TutorialTests : GameTest
 	[Fact]
 	public void DialogBubbleOverTheSpeakerCompletesOnNext()
 	{
-		var e = World();
+		var e = Speakers();
 		var (t, d) = Dialog(e[0]);
 		t.Play();
 		var b = Bubble(e[0]);
@@ -62,7 +58,7 @@ public class TutorialTests : GameTest
 	[Fact]
 	public void DialogClosesOnAnyClickOrCompletesAtOnce()
 	{
-		var e = World();
+		var e = Speakers();
 		var (t, d) = Dialog(e[0]);
 		d.CloseOnAnyClick = d.HideNextButton = true;
 		t.Play();
@@ -85,7 +81,7 @@ public class TutorialTests : GameTest
 	[InlineData(2)]
 	public void DialogFallsBackToTheTutorialWindow(int why)
 	{
-		var e = World();
+		var e = Speakers();
 		var (t, d) = Dialog(why == 1 ? new EntityBase[0] : e);
 		if (why == 0) UIStorageInterface.Show();
 		d.ForceUISpeaker = why == 2;
@@ -100,7 +96,7 @@ public class TutorialTests : GameTest
 	[Fact]
 	public void DialogTakesTheCameraAllowanceAndGivesItBack()
 	{
-		World();
+		Speakers();
 		int blocked = 0;
 		GameCamera.Allow(this, GameCamera.Restrictions.Clicks, () => blocked++, null);
 		var (t, d) = Dialog();
@@ -135,7 +131,7 @@ public class TutorialTests : GameTest
 	[InlineData(true)]
 	public void DialogCloseClosesTheRootsBubblesAndTheWindow(bool forced)
 	{
-		var e = World();
+		var e = Speakers();
 		Dialog(e[1]).t.Play();
 		var t = Scene.Tutorial(typeof(TutorialStageDialog), typeof(TutorialStageDialogClose), typeof(TutorialActionPause));
 		t.Stages[0].Targets.Add(e[0]);
@@ -154,7 +150,7 @@ public class TutorialTests : GameTest
 	[Fact]
 	public void TutorialWindowShowsAndCloses()
 	{
-		var e = World();
+		var e = Speakers();
 		var mob = Scene.Obj("Mob");
 		int next = 0;
 		UITutorialInterface.Show("a", () => next++, P.BottomRight, TriLogic.No, mob);
@@ -267,7 +263,7 @@ public class TutorialTests : GameTest
 	[InlineData(false)]
 	public void TimelineMovesTargetsOntoMarkersAndBack(bool wait)
 	{
-		var e = World()[0];
+		var e = Speakers()[0];
 		var t = Scene.Tutorial(typeof(TutorialActionPlayTimeline), typeof(TutorialActionPause));
 		t.Stages[0].Targets.Add(e);
 		var step = (TutorialActionPlayTimeline)t.Stages[0].Actions[0];
@@ -304,11 +300,10 @@ public class TutorialTests : GameTest
 	[InlineData(false)]
 	public void AncientResearchStepWaitsForResearchWhenItHasRewards(bool rewards)
 	{
-		Scene.Player(false);
 		var data = Object.Instantiate(EntityDatabase.instance[7]);
 		if (!rewards) data.rewards.Clear();
-		var a = (EntityAncient)Player.Current.Entities.Create(data, Vector3.zero, true);
-		Scene.Load(Path.Combine(Dir, "s.json"));
+		EntityAncient a = null;
+		Start(null, () => a = (EntityAncient)Player.Current.Entities.Create(data, Vector3.zero, true));
 		var t = Scene.Tutorial(typeof(TutorialActionAncientResearch), typeof(TutorialActionPause));
 		((TutorialActionAncientResearch)t.Stages[0].Actions[0]).Ancient = data;
 		t.Play();

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.GUI;
@@ -13,21 +12,9 @@ public class VehicleTests : GameTest
 
 	T Make<T>(Func<T> make, int lvl)
 	{
-		Host.Start();
-		Scene.Camera();
-		Scene.Gui();
-		Scene.Player(false);
-		var v = make();
-		Host.Frame();
-		Load(lvl);
+		T v = default;
+		Start("{\"lvl\":" + lvl + "}", () => v = make());
 		return v;
-	}
-
-	void Load(int lvl)
-	{
-		var save = Path.Combine(Dir, "s.json");
-		File.WriteAllText(save, "{\"lvl\":" + lvl + "}");
-		Scene.Load(save);
 	}
 
 	static string Open() => string.Join(",", WindowBase.Opened.Select(w => w.GetType().Name));
@@ -76,7 +63,7 @@ public class VehicleTests : GameTest
 		p.TryCall();
 		UnityEngine.Object.Destroy(p.gameObject);
 		Host.Frame();
-		Load(2);
+		Scene.Load(SavePath);
 		Assert.False(p.available);
 		Assert.Empty(Errors);
 	}
@@ -135,7 +122,7 @@ public class VehicleTests : GameTest
 		Frames(1);
 		Tap(Port);
 		Assert.Equal("UISpeedUpPortInterface", Open());
-		QuestTests.Fill(Player.Current, q.ActiveQuests.Single());
+		Fill(Player.Current, q.ActiveQuests.Single());
 		Assert.True(q.Depart());
 		b.Send();
 		Frames(20);
@@ -177,7 +164,7 @@ public class VehicleTests : GameTest
 	public void CarRunsPathAgain()
 	{
 		Host.Start();
-		Scene.Player(false);
+		Scene.Player();
 		var car = Scene.Vehicle<Vehicle>("Car", Scene.Path("Road", Sea, Port));
 		car.gameObject.SetActive(true);
 		Frames(20);
@@ -204,11 +191,7 @@ public class VehicleTests : GameTest
 		var st = t.currentStage;
 		Assert.Equal(0, st.Current);
 		var q = p.BoatQuests.ActiveQuests[0];
-		foreach (var n in q.Needs)
-		{
-			p.Items.AddItem(n.id, n.Count, null, default, default);
-			p.BoatQuests.LoadCargo(q, q.Needs.IndexOf(n));
-		}
+		Fill(p, q);
 		Assert.Equal(4, st.Current);
 		Assert.Equal(q.Needs.Count, DeskShipController.Instance.boxes.Count(x => x.activeSelf));
 		Assert.Equal(new Vector3(20, 0, -14), Boat.instance.transform.position);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Quests;
@@ -145,7 +144,7 @@ namespace Mimenia.SDK
 	{
 		public Player Player => GetComponentInParent<Player>();
 
-		internal string Key => GetType().GetField("NameShort", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)?.GetValue(null) as string ?? GetType().Name;
+		internal string Key => (string)GetType().GetField("NameShort").GetValue(null);
 
 		/// Null: nothing to save.
 		public abstract JsonObject Serialize();

@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace Mimenia.SDK.Entities
 {
-	public enum EntityCategory { Default, Factory, Farm, Customer, Ancient, Building, Decor, Garbage }
+	public enum EntityCategory { Default, Factory, Customer, Ancient }
 
 	/// <summary>The entities, from Resources/entities.json.</summary>
 	public class EntityDatabase : Database
@@ -251,8 +251,8 @@ namespace Mimenia.SDK.Entities
 		public bool IsDraggable { get; set; } = true;
 		public bool IsDynamic { get; set; }
 		public bool FocusOnTap { get; set; } = true;
-		public Component mapObject { get; private set; }
-		public Vector3 MapSize => mapObject ? ((MapObject)mapObject).MapSize : Vector3.one;
+		public MapObject mapObject { get; private set; }
+		public Vector3 MapSize => mapObject ? mapObject.MapSize : Vector3.one;
 
 		/// <summary>The argument is FocusOnTap.</summary>
 		public event Func<bool, bool> OnSelectFirst;

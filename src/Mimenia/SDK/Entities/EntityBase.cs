@@ -63,15 +63,9 @@ namespace Mimenia.SDK.Entities
 
 		protected virtual void Init() { }
 
-		public T GetData<T>() where T : class => Find<T>(data);
+		public T GetData<T>() where T : class => data.First<T>(null);
 
-		public T GetSettings<T>() where T : class => Find<T>(EntityData.Settings);
-
-		static T Find<T>(List<object> l) where T : class
-		{
-			foreach (var x in l) if (x is T t) return t;
-			return null;
-		}
+		public T GetSettings<T>() where T : class => EntityData.Settings.First<T>(null);
 
 		/// <summary>Makes the view once (the prefab may be inactive): named after the entry, with an EntityView and a "BubbleNode" child that hides with the UI.</summary>
 		public void ViewObjectCreate()

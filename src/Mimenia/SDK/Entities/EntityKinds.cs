@@ -5,7 +5,7 @@ using Mimenia.SDK.Quests;
 namespace Mimenia.SDK.Entities
 {
 	/// <summary>A walking character with a Unit on its view that holds a citizen quest (saved as its id under "q").</summary>
-	public class EntityNPC : EntityBase
+	public abstract class EntityNPC : EntityBase
 	{
 		public static Action<EntityNPC> OnNPCCreate, OnNPCDestroy, onGlobalArrived;
 		public Action<EntityNPC> onArrived;
@@ -50,20 +50,10 @@ namespace Mimenia.SDK.Entities
 			isMoving = false;
 		}
 
-		/// <summary>Counts as arrived where it stands.</summary>
-		public virtual bool TrySendToQuest(bool instant)
-		{
-			if (Quest == null) return false;
-			isMoving = false;
-			onGlobalArrived.Execute(this);
-			onArrived.Execute(this);
-			return true;
-		}
+		/// <summary>Sends it to give its quest (instant: it is there at once); false when it cannot go.</summary>
+		public abstract bool TrySendToQuest(bool instant);
 
-		protected virtual void OnStop(Unit u)
-		{
-			if (IsWaitingForQuest) onQuestRemind.Execute(this, Quest);
-		}
+		protected abstract void OnStop(Unit u);
 
 		protected virtual void StartMoving()
 		{

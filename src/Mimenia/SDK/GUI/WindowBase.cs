@@ -64,32 +64,20 @@ namespace Mimenia.SDK.GUI
 
 		public void Close()
 		{
-			if (IsOpened && TryClose())
-			{
-				Hide();
-			}
+			Close(false);
 		}
 
 		/// <summary>
-		/// Close(true) skips TryClose and hides at once.
+		/// Close(true) skips TryClose. The window is already hidden and out of Opened when OnHide runs,
+		/// so OnHide may open it again.
 		/// </summary>
 		public void Close(bool force)
 		{
-			if (!force)
+			if (!IsOpened || !force && !TryClose())
 			{
-				Close();
+				return;
 			}
-			else if (IsOpened)
-			{
-				Hide();
-			}
-		}
 
-		/// <summary>
-		/// The window is already hidden and out of Opened when OnHide runs, so OnHide may open it again.
-		/// </summary>
-		void Hide()
-		{
 			BeforeClose();
 			isClosing = true;
 			IsOpened = false;

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
@@ -126,10 +125,10 @@ namespace Mimenia.SDK.Quests
 		public virtual void Deserialize(JsonObject data)
 		{
 			quests.Clear();
-			lastId = JSONHelper.Get(data, "id", 0);
-			foreach (JsonObject o in List(data, "q"))
+			lastId = data.Get("id", 0);
+			foreach (JsonObject o in data.Get("q", new JsonArray()))
 			{
-				quests.Add(new Quest { id = JSONHelper.Get(o, "id", 0), loaded = JSONHelper.Get(o, "l", 0), Needs = Unpack(o, "n"), Rewards = Unpack(o, "r") });
+				quests.Add(new Quest { id = o.Get("id", 0), loaded = o.Get("l", 0), Needs = Unpack(o, "n"), Rewards = Unpack(o, "r") });
 			}
 		}
 
@@ -146,7 +145,7 @@ namespace Mimenia.SDK.Quests
 
 		protected static List<Item> Unpack(JsonObject o, string key)
 		{
-			var a = List(o, key);
+			var a = o.Get(key, new JsonArray());
 			var l = new List<Item>();
 			for (int i = 0; i + 1 < a.Count; i += 2)
 			{
@@ -154,8 +153,6 @@ namespace Mimenia.SDK.Quests
 			}
 			return l;
 		}
-
-		static IList List(JsonObject o, string key) => o != null && o.ContainsKey(key) ? (IList)o[key] : new object[0];
 	}
 
 	/// The boat's quests: cargo is loaded position by position; a loaded boat departs, and its
@@ -164,7 +161,7 @@ namespace Mimenia.SDK.Quests
 	{
 		public event Action OnGotReward, onFullLoad;
 		public List<Item> BonusList = new List<Item>();
-		public int TravelTime = 600;
+		const int TravelTime = 600;
 		long returnAt;
 
 		/// <summary>Seconds until the boat is due back; 0 when it is not away.</summary>
@@ -228,7 +225,7 @@ namespace Mimenia.SDK.Quests
 		public override void Deserialize(JsonObject data)
 		{
 			base.Deserialize(data);
-			returnAt = JSONHelper.Get(data, "ret", 0L);
+			returnAt = data.Get("ret", 0L);
 			BonusList = Unpack(data, "b");
 		}
 	}

@@ -9,20 +9,11 @@ namespace Mimenia.SDK.Quests
 	public enum QuestRewardVisibility { Normal }
 
 	/// A quest template: the items it may ask for and the items it may reward, in one category.
-	[Serializable]
 	public class TaskData : DatabaseEntry
 	{
 		public QuestType Category;
 		public List<int> Needs = new List<int>();
 		public RewardList RewardList = new RewardList();
-
-		public override EntryTypes Type => EntryTypes.Task;
-
-		public override string GetCategoryKey() => Category.ToString();
-
-		public override byte GetCategoryID() => (byte)Category;
-
-		public override void SetCategory(byte id) => Category = (QuestType)id;
 	}
 
 	/// The items a task may reward, kept as item ids.

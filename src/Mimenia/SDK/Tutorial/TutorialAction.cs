@@ -84,9 +84,7 @@ namespace Mimenia.SDK.Tutorial
 		/// <summary>Ends the running step without going on.</summary>
 		public void Abort()
 		{
-			int i = Current;
-			Current = Actions.Count;
-			if (i >= 0 && i < Actions.Count) Actions[i].Stop();
+			Actions.Get(Current)?.Stop();
 		}
 	}
 }
