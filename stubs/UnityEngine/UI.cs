@@ -79,7 +79,8 @@ namespace UnityEngine.EventSystems
 				.Where(g => g.enabled && Open(g.transform) && g.rectTransform.screen.Contains(e.position)).Reverse();
 			results.AddRange(hits.Select(g => new RaycastResult { gameObject = g.gameObject }));
 		}
-		static bool Open(Transform t) => t.GetComponentInParent<GraphicRaycaster>() is not { enabled: false };
+		// Only graphics on a canvas are drawn and hit; a disabled raycaster on the way up blocks them.
+		static bool Open(Transform t) => t.GetComponentInParent<Canvas>() && t.GetComponentInParent<GraphicRaycaster>() is not { enabled: false };
 	}
 }
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Mimenia.SDK.GUI;
+using UnityEngine;
 using Xunit;
 
 public class ExampleTests : GameTest
@@ -18,7 +19,9 @@ public class ExampleTests : GameTest
 		{
 			Tap(at);
 			Assert.Equal(new[] { window }, WindowBase.Opened.Select(w => w.GetType().Name));
-			WindowBase.Opened.Single().Close(true);
+			Input.Tap(10, 10); // the window's shade; the map's world-space texts are not on a canvas
+			Frames(0.1f);
+			Assert.Empty(WindowBase.Opened);
 		}
 		Assert.Empty(Errors);
 	}
