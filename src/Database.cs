@@ -59,4 +59,11 @@ public static class DataManager
 	public static UnitDatabase units => u ? u : (u = Database.Load<UnitDatabase, UnitData>("units"));
 
 	public static TaskDatabase tasks => t ? t : (t = Database.Load<TaskDatabase, TaskData>("tasks"));
+
+	/// Applies the inspector values of o's class (Resources/Inspector/<class>.json), if there are any.
+	public static void ApplyInspector(Object o)
+	{
+		var json = Resources.Load<TextAsset>("Inspector/" + o.GetType().Name);
+		if (json != null) JsonUtility.FromJsonOverwrite(json.text, o);
+	}
 }

@@ -192,8 +192,7 @@ namespace Mimenia.SDK.Entities
 		{
 			var t = Type.GetType(data.entity);
 			var e = (EntityBase)ScriptableObject.CreateInstance(t);
-			var inspector = Resources.Load<TextAsset>("Inspector/" + t.Name);
-			if (inspector != null) JsonUtility.FromJsonOverwrite(inspector.text, e);
+			DataManager.ApplyInspector(e);
 			list.Add(e);
 			e.Setup(player, data, id, position, isDefault);
 			if (save != null || loaded)

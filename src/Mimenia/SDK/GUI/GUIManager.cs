@@ -147,12 +147,7 @@ namespace Mimenia.SDK.GUI
 				}
 			}
 
-			var json = Resources.Load<TextAsset>("Inspector/" + type.Name);
-			if (json != null)
-			{
-				JsonUtility.FromJsonOverwrite(json.text, c);
-			}
-
+			DataManager.ApplyInspector(c);
 			return c;
 		}
 	}
