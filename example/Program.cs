@@ -3,6 +3,9 @@ using System.Globalization;
 using System.Linq;
 using Mimenia.SDK.GUI;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 /// The start: builds the scene, loads the save named on the command line and runs frames as standard input says.
 static class Program
@@ -17,6 +20,7 @@ static class Program
 			Console.WriteLine($"{name} at {s.x:0} {s.y:0}");
 		}
 		Console.WriteLine("commands: tap X Y | wait S | quit");
+		Buttons();
 		for (string line; (line = Console.ReadLine()) != null;)
 		{
 			var w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -30,7 +34,24 @@ static class Program
 			}
 			else if (w[0] == "wait" && w.Length == 2) Host.Run(F(1));
 			else Console.WriteLine("commands: tap X Y | wait S | quit");
-			Console.WriteLine("windows: " + string.Join(", ", WindowBase.Opened.Select(x => x.GetType().Name)));
+			Buttons();
 		}
+	}
+
+	/// The open windows, then the buttons (and other click handlers with a graphic to hit) of the HUD, of each open window and of each map dialog, with their caption and screen point.
+	static void Buttons()
+	{
+		Console.WriteLine("windows: " + string.Join(", ", WindowBase.Opened.Select(x => x.GetType().Name)));
+		var roots = WindowBase.Opened.Prepend<Component>(UIMainInterface.MainInterface).Concat(Object.FindObjectsOfType<BubbleDialog>());
+		foreach (var root in roots)
+			foreach (var b in root.GetComponentsInChildren<IPointerClickHandler>().Cast<Component>())
+			{
+				if (b == root || b.GetComponentInParent<WindowBackground>() || !b.GetComponentInChildren<Graphic>()) continue;
+				var text = b.GetComponentInChildren<Text>()?.text;
+				var world = b.GetComponentInParent<Canvas>().renderMode == RenderMode.WorldSpace;
+				var s = RectTransformUtility.WorldToScreenPoint(world ? Camera.main : null, b.transform.position);
+				var off = b is Button { interactable: false } ? " (disabled)" : "";
+				Console.WriteLine($"{(root is BubbleDialog ? "dialog" : root.GetType().Name)}: {(string.IsNullOrEmpty(text) ? b.name : text)} at {s.x:0} {s.y:0}{off}");
+			}
 	}
 }

@@ -41,8 +41,8 @@ public class UIMainInterface : WindowBase
 }
 
 /// <summary>
-/// Floating text over the HUD: shows a message for lifeTime seconds. Made under the GUI canvas on
-/// first use.
+/// Floating text over the HUD: shows a message for lifeTime seconds; taps pass through it. Made
+/// under the GUI canvas on first use.
 /// </summary>
 public class SoaringText : MonoBehaviour
 {
@@ -56,6 +56,7 @@ public class SoaringText : MonoBehaviour
 	void Awake()
 	{
 		current = this;
+		Text.raycastTarget = false;
 	}
 
 	public void Init(string text)

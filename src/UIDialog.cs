@@ -210,12 +210,17 @@ public class UIDialog : WindowBase
 }
 
 /// <summary>
-/// A dialog button: a button with a caption.
+/// A dialog button: a button with a caption on it.
 /// </summary>
 public class UIDialogButton : GUIElementBase
 {
 	public Button Button;
 	public Text Caption;
+
+	void Awake()
+	{
+		Caption.transform.SetParent(Button.transform, false);
+	}
 
 	public override void Init()
 	{

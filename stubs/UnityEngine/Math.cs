@@ -9,6 +9,7 @@ namespace UnityEngine
 	{
 		public float x, y;
 		public Vector2(float x, float y) { this.x = x; this.y = y; }
+		public static Vector2 zero => default;
 		public static Vector2 one => new(1, 1);
 		public float magnitude => S.Sqrt(x * x + y * y);
 		public float sqrMagnitude => x * x + y * y;

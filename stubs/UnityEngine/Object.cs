@@ -30,7 +30,7 @@ namespace UnityEngine
 		public static void DontDestroyOnLoad(Object o) { }
 		internal virtual void Kill() => dead = true;
 
-		internal static T[] FindObjectsOfType<T>() where T : Object => GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.comps).OfType<T>().ToArray();
+		public static T[] FindObjectsOfType<T>() where T : Object => GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.comps).OfType<T>().ToArray();
 
 		public static T Instantiate<T>(T o) where T : Object => (T)Copy(o, null, true);
 		public static T Instantiate<T>(T o, Transform parent, bool worldPositionStays = false) where T : Object => (T)Copy(o, parent, worldPositionStays);

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): plain, so the game's scripts run outside Unity.
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -35,6 +36,9 @@ namespace UnityEngine
 			}
 			if (was != go.activeInHierarchy) go.Flip(!was);
 		}
+
+		public void SetAsFirstSibling() { par?.kids.Remove(this); par?.kids.Insert(0, this); }
+		public void SetAsLastSibling() { par?.kids.Remove(this); par?.kids.Add(this); }
 
 		public Transform Find(string n)
 		{
@@ -74,16 +78,15 @@ namespace UnityEngine
 		public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
 		Vector2 size => parent is RectTransform p && anchorMin != anchorMax ? Vector2.Scale(p.size, anchorMax - anchorMin) + sizeDelta : sizeDelta;
 		public Rect rect => new(-Vector2.Scale(pivot, size), size);
-		internal Rect screen
+		/// The rectangle on the screen: its corners in the world (pixels on an overlay canvas), or seen through cam.
+		internal Rect OnScreen(Camera cam)
 		{
-			get
-			{
-				var r = rect;
-				var c = new[] { TransformPoint(r.min), TransformPoint(new Vector2(r.xMin, r.yMax)), TransformPoint(r.max), TransformPoint(new Vector2(r.xMax, r.yMin)) };
-				var a = Vector3.Min(Vector3.Min(c[0], c[1]), Vector3.Min(c[2], c[3]));
-				var b = Vector3.Max(Vector3.Max(c[0], c[1]), Vector3.Max(c[2], c[3]));
-				return Rect.MinMaxRect(a.x, a.y, b.x, b.y);
-			}
+			var r = rect;
+			var c = new[] { r.min, new Vector2(r.xMin, r.yMax), r.max, new Vector2(r.xMax, r.yMin) }
+				.Select(p => cam == null ? TransformPoint(p) : cam.WorldToScreenPoint(TransformPoint(p))).ToArray();
+			var a = Vector3.Min(Vector3.Min(c[0], c[1]), Vector3.Min(c[2], c[3]));
+			var b = Vector3.Max(Vector3.Max(c[0], c[1]), Vector3.Max(c[2], c[3]));
+			return Rect.MinMaxRect(a.x, a.y, b.x, b.y);
 		}
 	}
 }

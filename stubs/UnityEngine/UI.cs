@@ -8,10 +8,21 @@ using UnityEngine.UI;
 
 namespace UnityEngine
 {
-	/// Root of a UI tree; in screen-space overlay a world unit is a pixel.
+	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+
+	/// Root of a UI tree; in screen-space overlay a world unit is a pixel and the canvas covers the screen; in world space it is hit through the main camera.
 	public class Canvas : Behaviour
 	{
 		public float scaleFactor = 1;
+		public RenderMode renderMode;
+
+		void Awake()
+		{
+			if (renderMode != RenderMode.ScreenSpaceOverlay) return;
+			var r = (RectTransform)transform;
+			r.sizeDelta = new Vector2(Screen.width, Screen.height);
+			r.position = new Vector3(Screen.width / 2f, Screen.height / 2f);
+		}
 	}
 
 	public static class RectTransformUtility
@@ -38,14 +49,36 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 
-	/// Listeners added at run time (not copied by Instantiate).
+	/// Listeners added at run time (not copied by Instantiate), then the persistent calls set in the editor (copied, pointed at the copy).
 	[Serializable]
 	public class UnityEvent
 	{
 		[NonSerialized] readonly List<UnityAction> l = new();
+		[SerializeField] internal List<PersistentCall> calls = new();
 		public void AddListener(UnityAction a) => l.Add(a);
 		public void RemoveAllListeners() => l.Clear();
-		public void Invoke() { foreach (var a in l.ToArray()) a(); }
+		public void Invoke()
+		{
+			foreach (var a in l.ToArray()) a();
+			foreach (var c in calls.ToArray()) c.method.Invoke(c.target, null);
+		}
+	}
+
+	[Serializable]
+	internal class PersistentCall
+	{
+		public Object target;
+		public System.Reflection.MethodInfo method;
+	}
+}
+
+namespace UnityEditor.Events
+{
+	/// The editor's way to wire an event to a method of an object in the scene or prefab.
+	public static class UnityEventTools
+	{
+		public static void AddPersistentListener(UnityEngine.Events.UnityEvent e, UnityEngine.Events.UnityAction a) =>
+			e.calls.Add(new UnityEngine.Events.PersistentCall { target = (UnityEngine.Object)a.Target, method = a.Method });
 	}
 }
 
@@ -73,12 +106,14 @@ namespace UnityEngine.EventSystems
 		public static EventSystem current => cur ? cur : cur = new GameObject("EventSystem").AddComponent<EventSystem>();
 		void OnEnable() => cur = this;
 
+		/// The topmost first: overlay canvases over world-space ones, and later in the hierarchy over earlier.
 		public void RaycastAll(PointerEventData e, List<RaycastResult> results)
 		{
 			var hits = GameObject.all.Where(g => g.transform.parent == null).SelectMany(g => g.GetComponentsInChildren<Graphic>())
-				.Where(g => g.enabled && Open(g.transform) && g.rectTransform.screen.Contains(e.position)).Reverse();
+				.Where(g => g.enabled && g.raycastTarget && Open(g.transform) && g.rectTransform.OnScreen(World(g) ? Camera.main : null).Contains(e.position)).Reverse().OrderBy(World);
 			results.AddRange(hits.Select(g => new RaycastResult { gameObject = g.gameObject }));
 		}
+		static bool World(Graphic g) => g.GetComponentInParent<Canvas>().renderMode == RenderMode.WorldSpace;
 		// Only graphics on a canvas are drawn and hit; a disabled raycaster on the way up blocks them.
 		static bool Open(Transform t) => t.GetComponentInParent<Canvas>() && t.GetComponentInParent<GraphicRaycaster>() is not { enabled: false };
 	}
@@ -90,6 +125,7 @@ namespace UnityEngine.UI
 	public class Graphic : MonoBehaviour
 	{
 		public Color color = Color.white;
+		public bool raycastTarget = true;
 		public RectTransform rectTransform => (RectTransform)transform;
 	}
 
@@ -117,7 +153,8 @@ namespace UnityEngine.UI
 	public class Button : Selectable, IPointerClickHandler
 	{
 		[Serializable] public class ButtonClickedEvent : UnityEvent { }
-		public ButtonClickedEvent onClick { get; } = new();
+		[SerializeField] ButtonClickedEvent m_OnClick = new();
+		public ButtonClickedEvent onClick => m_OnClick;
 		public void OnPointerClick(PointerEventData e) { if (isActiveAndEnabled && interactable) onClick.Invoke(); }
 	}
 

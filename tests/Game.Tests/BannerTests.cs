@@ -187,7 +187,7 @@ public class BannerTests : GameTest
 		{
 			Frames(i == 0 ? 30.5f : 38);
 			Assert.True(text.gameObject.activeInHierarchy);
-			Input.Tap(10, 10);
+			Input.Tap(text.transform.position.x, text.transform.position.y);
 			Frames(0.1f);
 		}
 		Assert.Equal(new[] { "android-app://com.b", Link + "a" }, NativeDevice.OpenedUrls.OrderBy(u => u));

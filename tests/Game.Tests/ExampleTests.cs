@@ -8,7 +8,7 @@ using Xunit;
 public class ExampleTests : GameTest
 {
 	[Fact]
-	public void TapsOnThePlaneDeskStorageAndALockedAreaOpenTheirWindows()
+	public void TapsOnThePlaneDeskStorageAndALockedAreaOpenTheirWindowsWhoseShadeTakesTheNextTap()
 	{
 		File.Copy(Path.Combine(AppContext.BaseDirectory, "save.json"), SavePath);
 		Scene.Build(SavePath);
@@ -19,8 +19,7 @@ public class ExampleTests : GameTest
 		{
 			Tap(at);
 			Assert.Equal(new[] { window }, WindowBase.Opened.Select(w => w.GetType().Name));
-			Input.Tap(10, 10); // the window's shade; the map's world-space texts are not on a canvas
-			Frames(0.1f);
+			Tap(Scene.PlaneAt); // on the shade, which covers the map: the window closes and nothing opens
 			Assert.Empty(WindowBase.Opened);
 		}
 		Assert.Empty(Errors);

@@ -125,6 +125,23 @@ public class GuiTests : GameTest
 	}
 
 	[Fact]
+	public void AWindowOpensAboveTheOpenOnesAndTakesTheTap()
+	{
+		World();
+		Gui.GetWindow<UITutorialInterface>();
+		Gui.OpenWindow<UIOrdersInterface>();
+		int next = 0;
+		UITutorialInterface.Show("a", () => next++);
+		Frames(0.1f);
+		var at = UITutorialInterface.NextButton.transform.position;
+		Input.Tap(at.x, at.y);
+		Frames(0.2f);
+		Assert.Equal(1, next);
+		Assert.Equal("UIOrdersInterface", WindowBase.Opened.Single().GetType().Name);
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
 	public void CameraTapsUIMapGroundAndRestrictions()
 	{
 		var s = World()[0].ViewGameObject;
@@ -135,7 +152,7 @@ public class GuiTests : GameTest
 		GameCamera.OnClick += click;
 		GameCamera.OnClickUI += ui;
 		GameCamera.OnEmptyClick += empty;
-		Scene.Obj("img", GameObject.Find("GUI")).AddComponent<Image>();
+		Scene.Obj("img", GameObject.Find("GUI"), new Vector3(-630, -350)).AddComponent<Image>();
 		Input.Tap(10, 10);
 		Frames(0.1f);
 		Tap(new Vector3(8, 0, 4));
@@ -155,7 +172,7 @@ public class GuiTests : GameTest
 		GameCamera.OnClick -= click;
 		GameCamera.OnClickUI -= ui;
 		GameCamera.OnEmptyClick -= empty;
-		Assert.Equal("ui empty Storage blocked Storage empty", string.Join(" ", log));
+		Assert.Equal("ui empty Storage blocked Storage ui", string.Join(" ", log));
 		Assert.Equal(GameCamera.Restrictions.None, GameCamera.GetRestrictions());
 		Assert.Empty(Errors);
 	}

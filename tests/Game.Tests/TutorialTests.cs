@@ -48,7 +48,7 @@ public class TutorialTests : GameTest
 		Assert.False(Window.IsOpened);
 		Frames(1);
 		Assert.Equal(0, t.Stages[0].Current);
-		b.OnPointerClick(new PointerEventData(EventSystem.current) { eligibleForClick = true });
+		Tap(b.NextButton.transform.position);
 		Assert.Equal(1, t.Stages[0].Current);
 		Frames(1);
 		Assert.Null(Bubble(e[0]));
@@ -169,7 +169,7 @@ public class TutorialTests : GameTest
 		Frames(0.1f);
 		Assert.False(Window.transform.Find("mobPanel").gameObject.activeSelf);
 		var x = Camera.main.WorldToScreenPoint(e[1].ViewObjectTransform.position).x;
-		Assert.Equal(Mathf.Clamp(x, 0, 100), Window.transform.Find("tail").localPosition.x, 1);
+		Assert.Equal(Mathf.Clamp(x - Screen.width / 2f, 0, Screen.width), Window.transform.Find("tail").localPosition.x, 1);
 		UITutorialInterface.Show("d", () => next++);
 		UITutorialInterface.NextButton.onClick.Invoke();
 		Assert.Equal(3, next);

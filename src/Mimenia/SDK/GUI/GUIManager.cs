@@ -2,16 +2,23 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 namespace Mimenia.SDK.GUI
 {
 	/// <summary>
-	/// The GUI canvas: makes each window once, opens windows and runs queued actions once no window of
-	/// the kinds asked is open.
+	/// The GUI canvas: makes each window once, opens windows, lays their parts out and runs queued
+	/// actions once no window of the kinds asked is open.
 	/// </summary>
 	public class GUIManager : MonoBehaviour
 	{
+		/// <summary>
+		/// The size of a part, and the step between the cells of the layout's columns.
+		/// </summary>
+		static readonly Vector2 Cell = new Vector2(200, 30), Step = new Vector2(210, 40);
+
 		public static GUIManager Instance { get; private set; }
 		public static GUIManager Instanse => Instance;
 
@@ -100,8 +107,57 @@ namespace Mimenia.SDK.GUI
 		}
 
 		/// <summary>
-		/// Makes the plainest prefab of T: an object with a RectTransform under parent, T on it, and each
-		/// null serialized Component or GameObject field of the game's own components filled with a new
+		/// Puts the parts of the HUD and of each open window in the cells of a column, top down, so
+		/// that no two overlap: the HUD's at the left edge, a window's down the middle. A part is a
+		/// graphic or a click handler (with what it holds); the shade is left stretched.
+		/// </summary>
+		void LateUpdate()
+		{
+			foreach (var w in GetComponentsInChildren<WindowBase>())
+			{
+				int n = 0;
+				Place(w.transform, w.Settings.HasFlag(WindowSettings.Hud) ? Step.x / 2 : Screen.width / 2f, ref n);
+			}
+		}
+
+		static void Place(Transform parent, float x, ref int n)
+		{
+			int rows = (int)(Screen.height / Step.y);
+			foreach (Transform t in parent)
+			{
+				if (!t.gameObject.activeSelf || t.GetComponent<WindowBackground>())
+				{
+					continue;
+				}
+
+				if (t.GetComponent<Graphic>() || t.GetComponent<IPointerClickHandler>() != null)
+				{
+					t.position = new Vector3(x + n / rows * Step.x, Screen.height - (n % rows + 0.5f) * Step.y);
+					n++;
+				}
+				else
+				{
+					Place(t, x, ref n);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Makes the rect fill its parent.
+		/// </summary>
+		public static void Stretch(Transform t)
+		{
+			var r = (RectTransform)t;
+			r.anchorMin = Vector2.zero;
+			r.anchorMax = Vector2.one;
+			r.sizeDelta = Vector2.zero;
+			r.localPosition = Vector3.zero;
+		}
+
+		/// <summary>
+		/// Makes the plainest prefab of T: an object with a RectTransform under parent (a window fills
+		/// it, any other part takes a cell), T on it (a button with an image to hit), and each null
+		/// serialized Component or GameObject field of the game's own components filled with a new
 		/// child named after the field (fields named ...Prefab get an inactive one), two levels deep;
 		/// then Resources/Inspector/&lt;type&gt; is applied with JsonUtility if present.
 		/// </summary>
@@ -126,7 +182,21 @@ namespace Mimenia.SDK.GUI
 			var go = new GameObject(name, typeof(RectTransform));
 			go.SetActive(false);
 			go.transform.SetParent(parent, false);
+			if (typeof(WindowBase).IsAssignableFrom(type))
+			{
+				Stretch(go.transform);
+			}
+			else
+			{
+				((RectTransform)go.transform).sizeDelta = Cell;
+			}
+
 			var c = type.IsAssignableFrom(typeof(RectTransform)) ? go.transform : go.AddComponent(type);
+			if (c is Button || c is EnhancedButton)
+			{
+				Need<Image>(c);
+			}
+
 			if (type.Assembly != typeof(GUIManager).Assembly)
 			{
 				return c;

@@ -41,7 +41,8 @@ namespace Mimenia.SDK.GUI
 		}
 
 		/// <summary>
-		/// Shows the window and its shadow, then runs OnShow; an open window stays as it is.
+		/// Shows the window above those already open, and its shadow, then runs OnShow; an open window
+		/// stays as it is.
 		/// </summary>
 		public void Open()
 		{
@@ -52,6 +53,7 @@ namespace Mimenia.SDK.GUI
 
 			IsOpened = true;
 			isClosing = false;
+			transform.SetAsLastSibling();
 			gameObject.SetActive(true);
 			if (!Settings.HasFlag(WindowSettings.Hud))
 			{
@@ -109,8 +111,8 @@ namespace Mimenia.SDK.GUI
 	}
 
 	/// <summary>
-	/// The shade of an open window (a child of it): dark, or clear where it only blocks input. A tap on
-	/// it closes the window unless the window is ManualCloseOnly.
+	/// The shade of an open window (a child of it, under its parts, filling the screen): dark, or clear
+	/// where it only blocks input. A tap on it closes the window unless the window is ManualCloseOnly.
 	/// </summary>
 	public class WindowBackground : MonoBehaviour
 	{
@@ -135,7 +137,11 @@ namespace Mimenia.SDK.GUI
 			{
 				b = GUIManager.Build<WindowBackground>("Background", w.transform);
 				b.window = w;
+				b.transform.SetAsFirstSibling();
 				b.Image.transform.SetParent(b.Button.transform, false);
+				GUIManager.Stretch(b.transform);
+				GUIManager.Stretch(b.Button.transform);
+				GUIManager.Stretch(b.Image.transform);
 				b.Button.onClick.AddListener(b.Tap);
 			}
 
