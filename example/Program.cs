@@ -36,6 +36,7 @@ static class Program
 			else Console.WriteLine("commands: tap X Y | wait S | quit");
 			Buttons();
 		}
+		Host.Pause(true); // the player leaves: the game goes to the background and saves
 	}
 
 	/// The open windows, then the buttons (and other click handlers with a graphic to hit) of the HUD, of each open window and of each map dialog, with their caption and screen point.

@@ -1,9 +1,11 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using Mimenia.SDK;
 using Mimenia.SDK.BannerRouter;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
+using Mimenia.SDK.Quests;
 using Mimenia.SDK.Tools;
 using UnityEngine;
 using UnityEngine.UI;
@@ -98,11 +100,12 @@ public class UIProgressInterface : UITimerWindow
 
 /// <summary>
 /// The port: the time until the boat is back (ReturnTime, seconds left); speed-up closes it and
-/// summons the boat.
+/// summons the boat. While the boat is back with a reward waiting (the rule of its reward box), the
+/// collect button pays it.
 /// </summary>
 public class UISpeedUpPortInterface : UITimerWindow
 {
-	public Button SpeedUpButton;
+	public Button SpeedUpButton, CollectButton;
 
 	protected override void Awake()
 	{
@@ -112,6 +115,11 @@ public class UISpeedUpPortInterface : UITimerWindow
 			Close();
 			Player.Current.BoatQuests.SpeedUp();
 			Boat.instance.Summon();
+		});
+		CollectButton.onClick.AddListener(() =>
+		{
+			Player.Current.BoatQuests.CollectBonus();
+			Tick();
 		});
 	}
 
@@ -125,7 +133,9 @@ public class UISpeedUpPortInterface : UITimerWindow
 	protected override void Tick()
 	{
 		base.Tick();
+		var boat = Player.Current.BoatQuests;
 		SpeedUpButton.interactable = Left > 0;
+		CollectButton.gameObject.SetActive(Left <= 0 && !boat.HaveCompleteQuest && boat.HaveAvaliableBonus());
 	}
 }
 
@@ -162,15 +172,91 @@ public class UIMoneyTree : UITimerWindow
 }
 
 /// <summary>
-/// The board orders: how many are active.
+/// The orders: how many board orders are active; the boat quest's positions, each with a button that
+/// loads it (a full load departs and sends the boat); the board orders, each with a button that
+/// fulfils it when the player holds its items and calls the plane, whose arrival pays it.
 /// </summary>
 public class UIOrdersInterface : UIClosableWindow
 {
 	public Text Orders;
+	public GUIList Cargo, Board;
+	[SerializeField] UIDialogButton buttonPrefab;
+
+	protected override void Awake()
+	{
+		base.Awake();
+		Cargo.Template = Board.Template = buttonPrefab;
+	}
 
 	public override void OnShow()
 	{
-		Orders.text = Player.Current.BoardQuests.ActiveQuests.Count.ToString();
+		var p = Player.Current;
+		var orders = p.BoardQuests.ActiveQuests;
+		Orders.text = orders.Count.ToString();
+		Cargo.Clear();
+		int n = 0;
+		foreach (var q in p.BoatQuests.ActiveQuests)
+		{
+			for (int i = 0; i < q.Needs.Count; i++)
+			{
+				var loaded = (q.loaded >> i & 1) == 1;
+				Add(Cargo, n++, Names(q.Needs.GetRange(i, 1)) + (loaded ? " loaded" : string.Empty), !loaded, Load(q, i));
+			}
+		}
+
+		Board.Clear();
+		for (int i = 0; i < orders.Count; i++)
+		{
+			var o = orders[i];
+			Add(Board, i, Names(o.Needs) + " -> " + Names(o.Rewards), !o.done, () => Fulfil(o));
+		}
+	}
+
+	static void Add(GUIList list, int i, string caption, bool interactable, Action onClick)
+	{
+		var b = (UIDialogButton)list.getElement(i);
+		b.Caption.text = caption;
+		b.Button.interactable = interactable;
+		b.Button.onClick.AddListener(() => onClick());
+	}
+
+	static string Names(List<Item> items) => string.Join(", ", items.ConvertAll(i => i.Data.name + " x" + i.Count));
+
+	Action Load(Quest q, int i) => () =>
+	{
+		var boat = Player.Current.BoatQuests;
+		if (!boat.LoadCargo(q, i))
+		{
+			return;
+		}
+
+		DeskShipController.Instance.BoatBoxInit();
+		if (q.done && boat.Depart())
+		{
+			Boat.instance.Send();
+		}
+
+		OnShow();
+	};
+
+	void Fulfil(Quest order)
+	{
+		var p = Player.Current;
+		if (!order.Needs.TrueForAll(n => p.Items.ItemCount(n.id) >= n.Count))
+		{
+			return;
+		}
+
+		p.BoardQuests.complete(order);
+		Airplane.instance.onReturn += Arrive;
+		Airplane.instance.TryCall();
+		OnShow();
+	}
+
+	static void Arrive()
+	{
+		Airplane.instance.onReturn -= Arrive;
+		Player.Current.BoardQuests.OnTransportArrive();
 	}
 }
 

@@ -4,6 +4,7 @@ using Mimenia.SDK;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class VehicleTests : GameTest
@@ -65,6 +66,63 @@ public class VehicleTests : GameTest
 		Host.Frame();
 		Scene.Load(SavePath);
 		Assert.False(p.available);
+		Assert.Empty(Errors);
+	}
+
+	static Button[] Buttons(GUIList list) => list.GetComponentsInChildren<UIDialogButton>().Select(b => b.Button).ToArray();
+
+	[Fact]
+	public void OrdersWindowLoadsAndSendsTheBoatWhoseRewardThePortPaysOnItsReturn()
+	{
+		var b = Make(() => { Scene.Desk(Scene.DeskAt); return Scene.Boat(); }, 3);
+		var p = Player.Current;
+		var q = p.BoatQuests.ActiveQuests.Single();
+		Tap(Scene.DeskAt);
+		var w = GUIManager.Instance.GetWindow<UIOrdersInterface>();
+		Buttons(w.Cargo)[0].onClick.Invoke();
+		Assert.Equal(0, q.loaded);
+		for (int i = 0; i < q.Needs.Count; i++)
+		{
+			Give(p, q.Needs[i].id, q.Needs[i].Count);
+			Buttons(w.Cargo)[i].onClick.Invoke();
+			Assert.Equal(i + 1, DeskShipController.Instance.boxes.Count(x => x.activeSelf));
+		}
+		Assert.DoesNotContain(q, p.BoatQuests.ActiveQuests);
+		Assert.Equal(600, p.BoatQuests.ReturnTime);
+		w.Close();
+		Frames(20);
+		Assert.Equal(Sea, b.transform.position);
+		Host.Run(600, 0.5f);
+		Frames(20);
+		Assert.True(b.available && b.RewardBox.activeSelf);
+		int coins = p.Items.ItemCount(1);
+		Tap(Port);
+		GUIManager.Instance.GetWindow<UISpeedUpPortInterface>().CollectButton.onClick.Invoke();
+		Assert.Equal(coins + q.Rewards.Where(r => r.id == 1).Sum(r => r.Count), p.Items.ItemCount(1));
+		Assert.False(b.RewardBox.activeSelf || GUIManager.Instance.GetWindow<UISpeedUpPortInterface>().CollectButton.gameObject.activeSelf);
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void AnOrderFulfilledInTheOrdersWindowIsPaidWhenThePlaneArrives()
+	{
+		var plane = Make(Scene.Plane, 2);
+		var p = Player.Current;
+		Tap(Scene.PlaneAt);
+		var w = GUIManager.Instance.GetWindow<UIOrdersInterface>();
+		var o = p.BoardQuests.ActiveQuests[0];
+		Buttons(w.Board)[0].onClick.Invoke();
+		Assert.False(o.done || !plane.available);
+		var had = o.Needs.Select(n => p.Items.ItemCount(n.id)).ToList();
+		foreach (var n in o.Needs) Give(p, n.id, n.Count);
+		int coins = p.Items.ItemCount(1);
+		Buttons(w.Board)[0].onClick.Invoke();
+		Assert.True(o.done && !plane.available);
+		Assert.Equal(had, o.Needs.Select(n => p.Items.ItemCount(n.id)));
+		Frames(30);
+		Assert.True(plane.available);
+		Assert.Equal(coins + o.Rewards.Sum(r => r.Count), p.Items.ItemCount(1));
+		Assert.DoesNotContain(o, p.BoardQuests.ActiveQuests);
 		Assert.Empty(Errors);
 	}
 

@@ -98,6 +98,12 @@ namespace Mimenia.SDK
 			if (dirty) Write();
 		}
 
+		/// The game is saved when it goes to the background (the last chance a mobile game gets).
+		void OnApplicationPause(bool pause)
+		{
+			if (pause && IsCurrent()) Save(true, true);
+		}
+
 		void Write()
 		{
 			dirty = false;
