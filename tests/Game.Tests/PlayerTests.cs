@@ -65,7 +65,7 @@ public class PlayerTests : GameTest
 		PlayerItems.ItemsUpdatedEventGlobal -= a;
 		PlayerItems.OnGlobalPurchased -= b;
 		Assert.Equal((570, 560, 1), (p.Items.Coins.Count, p.Items.Gems.Count, BankBundles.BuySum));
-		Assert.Equal(new[] { (p, 1, -30, StatisticTag.Buy), (p, 2, 550, StatisticTag.Purchase), (p, 1, 500, StatisticTag.Purchase) }, got);
+		Assert.Equal(new[] { (p, 1, 30, StatisticTag.Buy) }, got);
 		Assert.Same(offer, bought);
 		Assert.Equal(570, JsonObject.FromJson(File.ReadAllText(SavePath)).Get<JsonObject>("items").Get<JsonObject>("c").Get<int>("1"));
 		Assert.Contains("no.such", Assert.Single(Errors));

@@ -150,9 +150,10 @@ public class PurchaseTests : GameTest
 		Assert.Equal(100 * 10 / 110.0 * factor, ltv.spendingPower, 3);
 		Give(p, 2, -30);
 		Give(p, 1, -30);
+		Give(p, 2, 50);
 		Give(Scene.Player(), 2, -30);
 		var data = ltv.Serialize();
-		Assert.Equal(30, Math.Abs(data.Get("gem", 0) - 10));
+		Assert.Equal(40, data.Get("gem", 0));
 		Assert.Equal(1.5f, data.Get("ltv", 0f));
 		Assert.Equal(status, ((JsonObject)data.Get<JsonArray>("iaps").Single()).Get("st", 0));
 	}

@@ -10,7 +10,7 @@ namespace Mimenia.SDK.Items
 	public class PlayerItems
 	{
 		public static event Action<VirtualGood> OnGlobalPurchased;
-		/// Player, item id, count added (negative when spent), reason.
+		/// Player, item id, count spent, reason: raised when items are spent.
 		public static event Action<Player, int, int, StatisticTag> ItemsUpdatedEventGlobal;
 
 		readonly Player player;
@@ -33,7 +33,7 @@ namespace Mimenia.SDK.Items
 		{
 			counts[itemId] = ItemCount(itemId) + count;
 			Statistics.Grant(tag, itemId, count);
-			ItemsUpdatedEventGlobal?.Invoke(player, itemId, count, tag);
+			if (count < 0) ItemsUpdatedEventGlobal?.Invoke(player, itemId, -count, tag);
 		}
 
 		/// Grants the current player the bank bundle sold as this store product.
