@@ -41,7 +41,7 @@ namespace Mimenia.SDK
 		/// The day changed since the last session.
 		public bool IsDateChanged => lastDay != loadDay;
 
-		/// The day changed during this session.
+		/// The day changed during this session and was not saved yet.
 		public bool IsDateChangedNow => Today != loadDay;
 
 		/// The streak goes on: the last session (or, once the day changed in play, this one) was the day before.
@@ -115,6 +115,8 @@ namespace Mimenia.SDK
 			Put(d, "ctz", CitizenQuests.Serialize());
 			foreach (var s in GetComponentsInChildren<PlayerStored>(true)) Put(d, s.Key, s.Serialize());
 			PlayerData.Save(this, d);
+			// The day change is saved: the day it changed to is the reference from now on.
+			loadDay = Today;
 			return d;
 		}
 
