@@ -213,15 +213,14 @@ public class EntityTests : GameTest
 		Assert.Equal(0, Icons());
 		Frames(93);
 		Assert.Equal(2, Icons());
-		Assert.True(f.TryCollect(f.jobs.GetDrop()[2]));
+		Assert.True(f.TryCollect(f.jobs.GetDrop()[1]));
 		Frames(1);
 		Assert.Equal(2, Icons());
 		Frames(0.3f);
 		Assert.Equal(1, Icons());
 		Bubbles.GetBubbles<IconBubble>(node)[0].onClick();
-		Assert.Equal(1, p.Items.ItemCount(7));
+		Assert.Equal(2, p.Items.ItemCount(7));
 		Assert.Equal(0, Icons());
-		f.TryCollect(f.jobs.GetDrop()[0]);
 		Frames(1.1f);
 		Assert.True(Zzz());
 		Assert.Empty(Errors);

@@ -103,7 +103,7 @@ namespace Mimenia.SDK.Entities
 	public class EntityDrop
 	{
 		public ItemData AsItem { get; }
-		public int Count { get; }
+		public int Count { get; internal set; }
 		public int ID => AsItem.id;
 
 		public EntityDrop(ItemData item, int count)
@@ -113,7 +113,7 @@ namespace Mimenia.SDK.Entities
 		}
 	}
 
-	/// <summary>Jobs run one after another (the entity is PRODUCE meanwhile, NONE after); a finished job leaves its drop for the player to claim.</summary>
+	/// <summary>Jobs run one after another (the entity is PRODUCE meanwhile, NONE after); a finished job leaves its drop for the player to claim, or adds to a waiting drop of its item.</summary>
 	public class ComponentJobQueueData
 	{
 		readonly EntityBase owner;
@@ -163,7 +163,9 @@ namespace Mimenia.SDK.Entities
 				return;
 			}
 			jobs.RemoveAt(0);
-			if (j.AsItem != null) drops.Add(new EntityDrop(j.AsItem, j.count));
+			var waiting = drops.Find(d => d.ID == j.ID);
+			if (waiting != null) waiting.Count += j.count;
+			else if (j.AsItem != null) drops.Add(new EntityDrop(j.AsItem, j.count));
 			if (jobs.Count > 0) Begin();
 			else owner.StateChange(EntityState.NONE);
 			OnProduceFinish?.Invoke(this, j);
