@@ -23,8 +23,8 @@ public class Area : MonoBehaviour
 	const float Eps = 0.01f;
 
 	public int Index = -1;
-	/// <summary>The index of the old area this one was cut from; a save naming that index opens it.</summary>
-	public int OwnerIndex = -1;
+	/// <summary>The index of the old area this one was cut from (none: null); a save naming that index opens it.</summary>
+	public int? OwnerIndex;
 	public AreaMode Mode;
 	public int Level;
 	public uint GroupMask = 1;

@@ -152,6 +152,7 @@ public class AreaTests : GameTest
 	[InlineData("2", "1,2")]
 	[InlineData("9", "1,3,4")]
 	[InlineData("", "1")]
+	[InlineData("{}", "1")]
 	public void LoadForms(string entry, string open)
 	{
 		Make("\"zn\":{\"o\":[2,3,4,5]}");
