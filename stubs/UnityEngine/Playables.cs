@@ -14,7 +14,7 @@ namespace UnityEngine.Playables
 	/// A timeline: its length and its outputs, set by the scene.
 	public class PlayableAsset : ScriptableObject
 	{
-		public double duration { get; } = 1;
+		public double duration;
 		public readonly List<PlayableBinding> bindings = new();
 		public IEnumerable<PlayableBinding> outputs => bindings;
 	}

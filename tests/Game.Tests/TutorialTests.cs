@@ -272,6 +272,7 @@ public class TutorialTests : GameTest
 		var dir = go.AddComponent<PlayableDirector>();
 		dir.playOnAwake = false;
 		dir.playableAsset = ScriptableObject.CreateInstance<PlayableAsset>();
+		dir.playableAsset.duration = 2;
 		var track = ScriptableObject.CreateInstance<PlayableAsset>();
 		dir.playableAsset.bindings.Add(new PlayableBinding { sourceObject = track });
 		dir.SetGenericBinding(track, marker);
@@ -280,7 +281,7 @@ public class TutorialTests : GameTest
 		step.WaitForComplete = wait;
 		step.EndTargetPositions = new[] { "Actors/Hero" };
 		t.Play();
-		Frames(0.5f);
+		Frames(1.5f);
 		var view = e.ViewObjectTransform;
 		Assert.Equal(wait ? 0 : 1, t.Stages[0].Current);
 		Assert.Equal("Actors", view.parent.name);
