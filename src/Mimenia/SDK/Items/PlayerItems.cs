@@ -32,7 +32,6 @@ namespace Mimenia.SDK.Items
 		public void AddItem(int itemId, int count, GameObject flyFrom, StatisticTag tag, ProcessMethod method, DisplayType display = DisplayType.Normal)
 		{
 			counts[itemId] = ItemCount(itemId) + count;
-			Statistics.Grant(tag, itemId, count);
 			if (count < 0) ItemsUpdatedEventGlobal?.Invoke(player, itemId, -count, tag);
 		}
 

@@ -13,7 +13,5 @@ namespace Mimenia.SDK.Plugins
 		public static void VoteRequest() => Log.Add("vote_request");
 
 		public static void VoteFollow() => Log.Add("vote_follow");
-
-		public static void Grant(StatisticTag tag, int itemId, int count) => Log.Add($"grant {tag} {itemId} {count}");
 	}
 }
