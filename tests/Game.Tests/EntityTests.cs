@@ -118,7 +118,9 @@ public class EntityTests : GameTest
 		Tap(At);
 		Assert.Single(e.BubbleNode.GetComponentsInChildren<IconBubble>());
 		Assert.Equal("Level 3 needed", SoaringText.instance.Text.text);
-		Assert.True(an.GetBool("Click") && !u.IsWalking);
+		var at = u.transform.position;
+		Frames(4);
+		Assert.True(an.GetBool("Click") && u.transform.position == at);
 		Assert.Empty(Errors);
 	}
 

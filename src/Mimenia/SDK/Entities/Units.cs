@@ -60,8 +60,6 @@ namespace Mimenia.SDK.Entities
 		bool walking;
 		float rest;
 
-		public bool IsWalking => walking;
-
 		public void InitManual()
 		{
 			if (!appearance) appearance = GetComponent<UnitAppearance>();
