@@ -243,14 +243,7 @@ public class QuitWindow : BannerRouterWindow
 /// </summary>
 public class UISettingsInterface : UIClosableWindow
 {
-	public Button HelpButton;
 	public GameObject HelpPage;
-
-	protected override void Awake()
-	{
-		base.Awake();
-		HelpButton.onClick.AddListener(() => HelpPage.SetActive(true));
-	}
 
 	public override void OnShow()
 	{
