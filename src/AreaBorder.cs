@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>A border piece or tag of areas: its children show per Mode; AreaManager removes it once all its areas are open.</summary>
 public class AreaBorder : MonoBehaviour
 {
-	public enum ShowMode { ShowWhenOpenable, Always }
+	public enum ShowMode { ShowWhenOpenable }
 
 	IList<Area> dependencies = new Area[0];
 	ShowMode mode;
@@ -50,7 +50,7 @@ public class AreaBorder : MonoBehaviour
 
 	void Refresh()
 	{
-		bool show = mode == ShowMode.Always;
+		bool show = false;
 		foreach (var area in dependencies)
 			show = show || area.EnabledForOpen;
 		foreach (Transform child in transform)
