@@ -6,8 +6,6 @@ public class AreaHighlight : MonoBehaviour
 {
 	public static AreaHighlight instance;
 
-	/// <summary>The mark to copy; a plain object when not set.</summary>
-	public GameObject Mark;
 	readonly List<GameObject> marks = new List<GameObject>();
 
 	void Awake()
@@ -21,7 +19,7 @@ public class AreaHighlight : MonoBehaviour
 		{
 			if (i == marks.Count)
 			{
-				var mark = Mark != null ? Instantiate(Mark) : new GameObject("mark");
+				var mark = new GameObject("mark");
 				mark.transform.SetParent(transform, false);
 				marks.Add(mark);
 			}
