@@ -118,7 +118,9 @@ public class EntityTests : GameTest
 		Tap(At);
 		Assert.Single(e.BubbleNode.GetComponentsInChildren<IconBubble>());
 		Assert.Equal("Level 3 needed", SoaringText.instance.Text.text);
-		Assert.True(an.GetBool("Click") && !u.IsWalking);
+		var at = u.transform.position;
+		Frames(4);
+		Assert.True(an.GetBool("Click") && u.transform.position == at);
 		Assert.Empty(Errors);
 	}
 
@@ -176,6 +178,12 @@ public class EntityTests : GameTest
 		Assert.Equal(collected, t.IsCollected);
 		var s = Saved(p);
 		Assert.Equal((collected, now, 2), (s.Get<bool>("cl"), s.Get<int>("row"), s.Get<int>("state")));
+		for (int d = 1; d <= 2; d++)
+		{
+			Host.Run(Clocks.TillDaily + 1, 60);
+			Saved(p);
+			Assert.Equal(now + d, Saved(p).Get<int>("row"));
+		}
 	}
 
 	[Theory]
@@ -207,15 +215,14 @@ public class EntityTests : GameTest
 		Assert.Equal(0, Icons());
 		Frames(93);
 		Assert.Equal(2, Icons());
-		Assert.True(f.TryCollect(f.jobs.GetDrop()[2]));
+		Assert.True(f.TryCollect(f.jobs.GetDrop()[1]));
 		Frames(1);
 		Assert.Equal(2, Icons());
 		Frames(0.3f);
 		Assert.Equal(1, Icons());
 		Bubbles.GetBubbles<IconBubble>(node)[0].onClick();
-		Assert.Equal(1, p.Items.ItemCount(7));
+		Assert.Equal(2, p.Items.ItemCount(7));
 		Assert.Equal(0, Icons());
-		f.TryCollect(f.jobs.GetDrop()[0]);
 		Frames(1.1f);
 		Assert.True(Zzz());
 		Assert.Empty(Errors);
