@@ -3,15 +3,16 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Text.Json;
 using UnityEngine.Purchasing.Extension;
 
 namespace UnityEngine.Purchasing
 {
-	/// Test-side switch and price table (USD; 0.99 for a product not listed) of the stand-in store.
+	/// Test-side switch of the stand-in store.
 	public static class StoreStandIn
 	{
 		public static bool Paying;
-		public static readonly Dictionary<string, decimal> Prices = new Dictionary<string, decimal>();
 	}
 
 	public enum ProductType { Consumable }
@@ -144,7 +145,7 @@ namespace UnityEngine.Purchasing
 
 	public static class UnityPurchasing
 	{
-		/// Reports OnInitialized with the builder's products, priced from StoreStandIn.Prices.
+		/// Reports OnInitialized with the builder's products, priced from the store's catalogue.
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
 			if (builder.products.Count == 0)
@@ -160,6 +161,10 @@ namespace UnityEngine.Purchasing
 	class StandInStore : IStoreController, IExtensionProvider, IAppleExtensions, ISamsungAppsExtensions, IMoolahExtension, IMicrosoftExtensions, IUnityChannelExtensions
 	{
 		readonly IStoreListener listener;
+		/// The store's catalogue, Purchasing/products.json: each product's price and currency.
+		readonly Dictionary<string, Entry> catalogue = JsonSerializer.Deserialize<Dictionary<string, Entry>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Purchasing", "products.json")));
+
+		record Entry(decimal price, string currency);
 
 		public ProductCollection products { get; } = new ProductCollection();
 
@@ -169,21 +174,21 @@ namespace UnityEngine.Purchasing
 			products.all = definitions.ConvertAll(Priced).ToArray();
 		}
 
-		static Product Priced(ProductDefinition definition)
+		/// A product missing from the catalogue is unavailable.
+		Product Priced(ProductDefinition definition)
 		{
-			if (!StoreStandIn.Prices.TryGetValue(definition.id, out decimal price))
-				price = 0.99m;
+			catalogue.TryGetValue(definition.id, out var entry);
 			return new Product
 			{
 				definition = definition,
-				availableToPurchase = true,
+				availableToPurchase = entry != null,
 				metadata = new ProductMetadata
 				{
-					localizedPrice = price,
-					localizedPriceString = price.ToString("0.00", CultureInfo.InvariantCulture) + " USD",
+					localizedPrice = entry?.price ?? 0,
+					localizedPriceString = entry?.price.ToString("0.00", CultureInfo.InvariantCulture) + " " + entry?.currency,
 					localizedTitle = definition.id,
 					localizedDescription = string.Empty,
-					isoCurrencyCode = "USD"
+					isoCurrencyCode = entry?.currency
 				}
 			};
 		}

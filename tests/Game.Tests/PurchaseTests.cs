@@ -34,11 +34,9 @@ public class PurchaseTests : GameTest
 		Build();
 		IAPWrapper.Purchase(Sku("gems_1"));
 		Assert.Contains("Store not initialized", Assert.Single(Errors));
-		StoreStandIn.Prices[Sku("gems_1")] = 1.49m;
 		Scene.Store();
 		Host.Frame();
-		StoreStandIn.Prices.Clear();
-		Assert.Equal("1.49 USD", BankBundles.getByTag("gems_1").price);
+		Assert.Equal("0.99 USD", BankBundles.getByTag("gems_1").price);
 		IAPWrapper.Purchase(Sku("gems_1"));
 		Assert.Equal(10, Gems);
 		StoreStandIn.Paying = true;
