@@ -19,7 +19,7 @@ static class Program
 			var s = Camera.main.WorldToScreenPoint(at);
 			Console.WriteLine($"{name} at {s.x:0} {s.y:0}");
 		}
-		Console.WriteLine("commands: tap X Y | wait S | quit");
+		Console.WriteLine("commands: tap X Y | drag X1 Y1 X2 Y2 | wait S | quit");
 		Buttons();
 		for (string line; (line = Console.ReadLine()) != null;)
 		{
@@ -32,17 +32,35 @@ static class Program
 				Input.Tap(F(1), F(2));
 				Host.Run(0.1f);
 			}
+			else if (w[0] == "drag" && w.Length == 5)
+			{
+				Vector3 a = new(F(1), F(2)), b = new(F(3), F(4));
+				Input.mousePosition = a;
+				Input.SetButton(true);
+				for (int i = 1; i <= 10; i++)
+				{
+					Host.Frame();
+					Input.mousePosition = Vector3.Lerp(a, b, i / 10f);
+				}
+				Input.SetButton(false);
+				Host.Run(0.1f);
+			}
 			else if (w[0] == "wait" && w.Length == 2) Host.Run(F(1));
-			else Console.WriteLine("commands: tap X Y | wait S | quit");
+			else Console.WriteLine("commands: tap X Y | drag X1 Y1 X2 Y2 | wait S | quit");
 			Buttons();
 		}
 		Host.Pause(true); // the player leaves: the game goes to the background and saves
 	}
 
-	/// The open windows, then the buttons (and other click handlers with a graphic to hit) of the HUD, of each open window and of each map dialog, with their caption and screen point.
+	/// The open windows with their texts (but the buttons'), then the buttons (and other click handlers with a graphic to hit) of the HUD, of each open window and of each map dialog, with their caption and screen point.
 	static void Buttons()
 	{
 		Console.WriteLine("windows: " + string.Join(", ", WindowBase.Opened.Select(x => x.GetType().Name)));
+		foreach (var w in WindowBase.Opened)
+		{
+			var texts = w.GetComponentsInChildren<Text>().Where(t => t.text != "" && !t.GetComponentInParent<Button>()).Select(t => t.text);
+			Console.WriteLine($"{w.GetType().Name} says: {string.Join(" | ", texts)}");
+		}
 		var roots = WindowBase.Opened.Prepend<Component>(UIMainInterface.MainInterface).Concat(Object.FindObjectsOfType<BubbleDialog>());
 		foreach (var root in roots)
 			foreach (var b in root.GetComponentsInChildren<IPointerClickHandler>().Cast<Component>())

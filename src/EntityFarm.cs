@@ -87,6 +87,9 @@ public class EntityFarm : EntityBase
         
         jobs.OnProduceUpdate += OnGrowUpdate;
         jobs.OnDropClaimed += OnHarvest;
+        var map = GetData < ComponentMapObjectData > ();
+        map.OnSelectFirst += _b => SowOrHarwestInterface.Open ( this );
+        map.OnSelectSecond += _b => SowOrHarwestInterface.Open ( this );
     }
     public bool IsReady() { return jobs.GotDrop (); }
     public virtual bool IsIdle () { return !jobs.GotJob () && !jobs.GotDrop (); }

@@ -6,7 +6,7 @@ using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
 using UnityEngine;
 
-/// <summary>Sowing (Seed set) or harvesting: a drag over farms plants a seed in each idle one or claims each ready one; OnDrag tells each frame's entity view, OnDragEnd the release.</summary>
+/// <summary>Sowing (Seed set) or harvesting: a drag over farms plants a seed in each idle one or claims each ready one; OnDrag tells each frame's entity view, OnDragEnd the release. While it is open, taps reach only farms: any other tap closes it.</summary>
 public class SowOrHarwestInterface : WindowBase
 {
 	public static event Action<EntityView> OnDrag;
@@ -15,6 +15,28 @@ public class SowOrHarwestInterface : WindowBase
 	[Tooltip("Items a sown seed gives")]
 	public int Yield = 2;
 	bool dragging;
+
+	/// <summary>A tap on a farm of the current player opens the window for harvesting when the farm holds drops, else for sowing with a seed the player holds that the farm can grow; false (nothing opens) when there is none.</summary>
+	public static bool Open(EntityFarm farm)
+	{
+		if (!farm.Player.IsCurrent()) return false;
+		var items = Player.Current.Items;
+		var seed = farm.IsReady() ? null : ItemDatabase.instance.Items.Find(i => i.plantable && i.GetRecipe(farm) != null && items.ItemCount(i.id) > 0);
+		if (!farm.IsReady() && !seed) return false;
+		var w = GUIManager.Instance.GetWindow<SowOrHarwestInterface>();
+		w.Seed = seed;
+		w.Open();
+		return true;
+	}
+
+	/// <summary>No shade: the map stays in view, and taps on farms reach them.</summary>
+	public override void ShowShadow() { }
+
+	public override void OnShow()
+	{
+		var farms = Player.Current.Entities.GetEntities<EntityFarm>().ConvertAll(f => f.ViewGameObject);
+		GameCamera.Allow(this, GameCamera.Restrictions.Clicks, Close, farms.ToArray());
+	}
 
 	void Update()
 	{
@@ -48,5 +70,9 @@ public class SowOrHarwestInterface : WindowBase
 		dragging = false;
 	}
 
-	public override void OnHide() => EndDrag();
+	public override void OnHide()
+	{
+		GameCamera.Disallow(this);
+		EndDrag();
+	}
 }

@@ -229,6 +229,26 @@ public class EntityTests : GameTest
 	}
 
 	[Fact]
+	public void ATapOnAFarmOpensTheWindowToHarvestOrToSowAHeldSeedAndATapElsewhereClosesIt()
+	{
+		EntityFarm f = null;
+		var p = Start("{\"items\":{\"c\":{}}}", () => f = Scene.Farm(At));
+		var w = GUIManager.Instance.GetWindow<SowOrHarwestInterface>();
+		Tap(At);
+		Assert.False(w.IsOpened);
+		f.GetData<ComponentJobQueueData>().AddJob(3, 2, 1);
+		Frames(2);
+		Tap(At);
+		Assert.True(w.IsOpened && w.Seed == null);
+		Tap(At);
+		Assert.Equal(2, p.Items.ItemCount(3));
+		Assert.True(w.IsOpened && w.Seed == Item(3));
+		Tap(new Vector3(8, 0, 4));
+		Assert.False(w.IsOpened);
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
 	public void SwipeOverAFarmAddsItsDistanceAndSaves()
 	{
 		Start("{}", () => Scene.Farm(At));
