@@ -173,8 +173,9 @@ public class UIMoneyTree : UITimerWindow
 
 /// <summary>
 /// The orders: how many board orders are active; the boat quest's positions, each with a button that
-/// loads it (a full load departs and sends the boat); the board orders, each with a button that
-/// fulfils it when the player holds its items and calls the plane, whose arrival pays it.
+/// loads it while the boat is not away (a full load departs and sends the boat); the board orders,
+/// each with a button that fulfils it when the player holds its items and calls the plane, whose
+/// arrival pays it.
 /// </summary>
 public class UIOrdersInterface : UIClosableWindow
 {
@@ -195,12 +196,13 @@ public class UIOrdersInterface : UIClosableWindow
 		Orders.text = orders.Count.ToString();
 		Cargo.Clear();
 		int n = 0;
+		var away = p.BoatQuests.ReturnTime > 0;
 		foreach (var q in p.BoatQuests.ActiveQuests)
 		{
 			for (int i = 0; i < q.Needs.Count; i++)
 			{
 				var loaded = (q.loaded >> i & 1) == 1;
-				Add(Cargo, n++, Names(q.Needs.GetRange(i, 1)) + (loaded ? " loaded" : string.Empty), !loaded, Load(q, i));
+				Add(Cargo, n++, Names(q.Needs.GetRange(i, 1)) + (loaded ? " loaded" : string.Empty), !loaded && !away, Load(q, i));
 			}
 		}
 

@@ -89,6 +89,7 @@ public class VehicleTests : GameTest
 		}
 		Assert.DoesNotContain(q, p.BoatQuests.ActiveQuests);
 		Assert.Equal(600, p.BoatQuests.ReturnTime);
+		Assert.DoesNotContain(Buttons(w.Cargo), x => x.interactable);
 		w.Close();
 		Frames(20);
 		Assert.Equal(Sea, b.transform.position);
