@@ -243,13 +243,13 @@ public class UIOrdersInterface : UIClosableWindow
 
 	void Fulfil(Quest order)
 	{
-		var p = Player.Current;
-		if (!order.Needs.TrueForAll(n => p.Items.ItemCount(n.id) >= n.Count))
+		var board = Player.Current.BoardQuests;
+		if (!board.Holds(order))
 		{
 			return;
 		}
 
-		p.BoardQuests.complete(order);
+		board.complete(order);
 		Airplane.instance.onReturn += Arrive;
 		Airplane.instance.TryCall();
 		OnShow();

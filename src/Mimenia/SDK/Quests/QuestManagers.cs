@@ -39,6 +39,9 @@ namespace Mimenia.SDK.Quests
 
 		public bool IsUnlocked => player.level >= appearLevel;
 
+		/// <summary>The player holds every item the quest asks for.</summary>
+		public bool Holds(Quest q) => q.Needs.TrueForAll(n => player.Items.ItemCount(n.id) >= n.Count);
+
 		/// <summary>While unlocked, new quests are made until `slots` of them are not done.</summary>
 		public List<Quest> ActiveQuests
 		{
@@ -271,7 +274,7 @@ namespace Mimenia.SDK.Quests
 		/// <summary>Hands the asked items over and pays the reward; false when the player lacks them.</summary>
 		public bool complete(Quest q)
 		{
-			if (!q.Needs.TrueForAll(n => player.Items.ItemCount(n.id) >= n.Count))
+			if (!Holds(q))
 			{
 				return false;
 			}
