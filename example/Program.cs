@@ -52,14 +52,14 @@ static class Program
 		Host.Pause(true); // the player leaves: the game goes to the background and saves
 	}
 
-	/// The open windows with their texts (but the buttons'), then the buttons (and other click handlers with a graphic to hit) of the HUD, of each open window and of each map dialog, with their caption and screen point.
+	/// The open windows and map dialogs with their texts (but the buttons'), then the buttons (and other click handlers with a graphic to hit) of the HUD, of each open window and of each map dialog, with their caption and screen point.
 	static void Buttons()
 	{
 		Console.WriteLine("windows: " + string.Join(", ", WindowBase.Opened.Select(x => x.GetType().Name)));
-		foreach (var w in WindowBase.Opened)
+		foreach (var w in WindowBase.Opened.Concat<Component>(Object.FindObjectsOfType<BubbleDialog>()))
 		{
 			var texts = w.GetComponentsInChildren<Text>().Where(t => t.text != "" && !t.GetComponentInParent<Button>()).Select(t => t.text);
-			Console.WriteLine($"{w.GetType().Name} says: {string.Join(" | ", texts)}");
+			Console.WriteLine($"{(w is BubbleDialog ? "dialog" : w.GetType().Name)} says: {string.Join(" | ", texts)}");
 		}
 		var roots = WindowBase.Opened.Prepend<Component>(UIMainInterface.MainInterface).Concat(Object.FindObjectsOfType<BubbleDialog>());
 		foreach (var root in roots)

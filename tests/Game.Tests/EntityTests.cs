@@ -17,7 +17,7 @@ public class EntityTests : GameTest
 	public void FarmGrowsReadiesAndHarvests()
 	{
 		EntityFarm f = null;
-		var p = Start("{}", () => f = Scene.Farm(At));
+		var p = Start("{\"items\":{\"c\":{\"3\":2}}}", () => f = Scene.Farm(At));
 		Assert.True(Anim(f, "idle"));
 		var jobs = f.GetData<ComponentJobQueueData>();
 		jobs.AddJob(3, 2, 60);
@@ -37,7 +37,7 @@ public class EntityTests : GameTest
 	public void LastSeedAndAllSpentCountStockJobsAndDrops()
 	{
 		EntityFarm f = null;
-		var p = Start("{}", () => f = Scene.Farm(At));
+		var p = Start("{\"items\":{\"c\":{\"3\":2}}}", () => f = Scene.Farm(At));
 		Assert.True(EntityFarm.IsLastSeed(new Item(3, 2)));
 		Assert.False(EntityFarm.IsLastSeed(new Item(3, 1)));
 		Assert.False(EntityFarm.IsAllSpent(3));
@@ -59,7 +59,7 @@ public class EntityTests : GameTest
 	public void JobsFinishInTurnAndDropsAreClaimedOnce()
 	{
 		EntityCrafter c = null;
-		var p = Start("{}", () => c = Scene.Factory(At));
+		var p = Start("{\"items\":{\"c\":{}}}", () => c = Scene.Factory(At));
 		int finished = 0;
 		c.jobs.OnProduceFinish += (_, _) => finished++;
 		c.jobs.AddJob(3, 1, 10);
@@ -201,7 +201,7 @@ public class EntityTests : GameTest
 	public void FactoryShowsOneIconPerDropItemAndZzzWhenIdle()
 	{
 		EntityCrafter f = null;
-		var p = Start("{\"lvl\":3}", () => f = Scene.Factory(At));
+		var p = Start("{\"lvl\":3,\"items\":{\"c\":{}}}", () => f = Scene.Factory(At));
 		var node = f.BubbleNode;
 		bool Zzz() => Bubbles.Get(node, "ind")?.transform.Find("zzz");
 		int Icons() => Bubbles.GetBubbles<IconBubble>(node).Count;

@@ -168,8 +168,6 @@ public class TutorialTests : GameTest
 		Assert.True(UITutorialInterface.NextButton.gameObject.activeSelf);
 		Frames(0.1f);
 		Assert.False(Window.transform.Find("mobPanel").gameObject.activeSelf);
-		var x = Camera.main.WorldToScreenPoint(e[1].ViewObjectTransform.position).x;
-		Assert.Equal(Mathf.Clamp(x - Screen.width / 2f, 0, Screen.width), Window.transform.Find("tail").localPosition.x, 1);
 		UITutorialInterface.Show("d", () => next++);
 		UITutorialInterface.NextButton.onClick.Invoke();
 		Assert.Equal(3, next);
@@ -177,6 +175,20 @@ public class TutorialTests : GameTest
 		Assert.False(Window.IsOpened);
 		Assert.Equal(3, next);
 		Assert.Empty(Errors);
+	}
+
+	[Fact]
+	public void TheTailPointsAtATargetLeftOfTheMiddle()
+	{
+		var e = Speakers();
+		e[1].ViewObjectCreate();
+		var v = e[1].ViewObjectTransform;
+		v.position = Camera.main.ScreenToWorldPoint(new Vector3(70, Screen.height / 2f, Camera.main.WorldToScreenPoint(v.position).z));
+		UITutorialInterface.Show("c", null, P.Top, TriLogic.Yes, e[1]);
+		Frames(0.1f);
+		var tail = (RectTransform)Window.transform.Find("tail");
+		Assert.Equal(70, tail.position.x, 1);
+		Assert.True(tail.sizeDelta.x > 0);
 	}
 
 	class Step : TutorialAction

@@ -109,9 +109,10 @@ public class VehicleTests : GameTest
 	{
 		var plane = Make(Scene.Plane, 2);
 		var p = Player.Current;
+		var o = p.BoardQuests.ActiveQuests[0];
+		foreach (var n in o.Needs) Give(p, n.id, -p.Items.ItemCount(n.id));
 		Tap(Scene.PlaneAt);
 		var w = GUIManager.Instance.GetWindow<UIOrdersInterface>();
-		var o = p.BoardQuests.ActiveQuests[0];
 		Buttons(w.Board)[0].onClick.Invoke();
 		Assert.False(o.done || !plane.available);
 		var had = o.Needs.Select(n => p.Items.ItemCount(n.id)).ToList();
@@ -194,7 +195,7 @@ public class VehicleTests : GameTest
 	[Fact]
 	public void LockedBoat()
 	{
-		var b = Make(Scene.Boat, 1);
+		var b = Make(Scene.Boat, 0);
 		Vehicle.OnVehicleSent = v => throw new Exception();
 		b.Send();
 		b.Summon();

@@ -170,7 +170,7 @@ namespace Mimenia.SDK.Quests
 		/// <summary>Seconds until the boat is due back; 0 when it is not away.</summary>
 		public long ReturnTime => Math.Max(0, returnAt - Clocks.time);
 
-		public QuestManagerBoat(Player player) : base(player, QuestType.Boat, 3, 1) { }
+		public QuestManagerBoat(Player player) : base(player, QuestType.Boat, 1, 1) { }
 
 		public bool HaveCompleteQuest => quests.Exists(q => q.done);
 
