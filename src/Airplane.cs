@@ -71,6 +71,8 @@ public class Airplane : Vehicle
     {
         base.Awake();
         instance = this;
+        // Every arrival, the parked one at load too, pays the board orders done before it.
+        onReturn += () => Player.Current.BoardQuests.OnTransportArrive();
     }
 
     /// <summary>

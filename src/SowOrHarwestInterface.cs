@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
@@ -6,7 +7,7 @@ using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
 using UnityEngine;
 
-/// <summary>Sowing (Seed set) or harvesting: a drag over farms plants a seed in each idle one or claims each ready one; OnDrag tells each frame's entity view, OnDragEnd the release. While it is open, taps reach only farms: any other tap closes it.</summary>
+/// <summary>Sowing (Seed set) or harvesting: a drag over farms plants a seed in each idle one or claims each ready one; OnDrag tells each frame's entity view, OnDragEnd the release. For sowing it lists the seeds to choose from. While it is open, taps reach only farms and the window: any other tap closes it.</summary>
 public class SowOrHarwestInterface : WindowBase
 {
 	public static event Action<EntityView> OnDrag;
@@ -14,17 +15,27 @@ public class SowOrHarwestInterface : WindowBase
 	public ItemData Seed;
 	[Tooltip("Items a sown seed gives")]
 	public int Yield = 2;
+	public GUIList Seeds;
+	[SerializeField] UIDialogButton buttonPrefab;
+	List<ItemData> seeds = new List<ItemData>();
 	bool dragging;
 
-	/// <summary>A tap on a farm of the current player opens the window for harvesting when the farm holds drops, else for sowing with a seed the player holds that the farm can grow; false (nothing opens) when there is none.</summary>
+	protected override void Awake()
+	{
+		base.Awake();
+		Seeds.Template = buttonPrefab;
+	}
+
+	/// <summary>A tap on a farm of the current player opens the window for harvesting when the farm holds drops, else for sowing with the seeds the player holds that the farm can grow, the first chosen; false (nothing opens) when there is none.</summary>
 	public static bool Open(EntityFarm farm)
 	{
 		if (!farm.Player.IsCurrent()) return false;
 		var items = Player.Current.Items;
-		var seed = farm.IsReady() ? null : ItemDatabase.instance.Items.Find(i => i.plantable && i.GetRecipe(farm) != null && items.ItemCount(i.id) > 0);
-		if (!farm.IsReady() && !seed) return false;
+		var seeds = farm.IsReady() ? new List<ItemData>() : ItemDatabase.instance.Items.FindAll(i => i.plantable && i.GetRecipe(farm) != null && items.ItemCount(i.id) > 0);
+		if (!farm.IsReady() && seeds.Count == 0) return false;
 		var w = GUIManager.Instance.GetWindow<SowOrHarwestInterface>();
-		w.Seed = seed;
+		w.seeds = seeds;
+		w.Seed = seeds.Count > 0 ? seeds[0] : null;
 		w.Open();
 		return true;
 	}
@@ -35,7 +46,27 @@ public class SowOrHarwestInterface : WindowBase
 	public override void OnShow()
 	{
 		var farms = Player.Current.Entities.GetEntities<EntityFarm>().ConvertAll(f => f.ViewGameObject);
+		farms.Add(gameObject);
 		GameCamera.Allow(this, GameCamera.Restrictions.Clicks, Close, farms.ToArray());
+		List();
+	}
+
+	/// <summary>A button for each seed, with its name and count; a tap chooses it (the chosen one is disabled).</summary>
+	void List()
+	{
+		Seeds.Clear();
+		for (int i = 0; i < seeds.Count; i++)
+		{
+			var s = seeds[i];
+			var b = (UIDialogButton)Seeds.getElement(i);
+			b.Caption.text = s.name + " x" + Player.Current.Items.ItemCount(s.id);
+			b.Button.interactable = s != Seed;
+			b.Button.onClick.AddListener(() =>
+			{
+				Seed = s;
+				List();
+			});
+		}
 	}
 
 	void Update()
@@ -61,6 +92,7 @@ public class SowOrHarwestInterface : WindowBase
 		{
 			items.AddItem(Seed.id, -1, f.ViewGameObject, StatisticTag.Buy, ProcessMethod.Craft);
 			jobs.AddJob(Seed.id, Yield, Seed.GetRecipe(f).Time);
+			List();
 		}
 	}
 

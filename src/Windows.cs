@@ -250,15 +250,8 @@ public class UIOrdersInterface : UIClosableWindow
 		}
 
 		board.complete(order);
-		Airplane.instance.onReturn += Arrive;
 		Airplane.instance.TryCall();
 		OnShow();
-	}
-
-	static void Arrive()
-	{
-		Airplane.instance.onReturn -= Arrive;
-		Player.Current.BoardQuests.OnTransportArrive();
 	}
 }
 

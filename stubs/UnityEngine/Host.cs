@@ -160,15 +160,16 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		public static float time { get; private set; }
+		static double t; // kept as a double, so that long runs of small steps add up
+		public static float time => (float)t;
 		public static float deltaTime { get; private set; }
 		public static int frameCount { get; private set; }
 		internal static void Advance(float dt)
 		{
-			time += deltaTime = dt;
+			t += deltaTime = dt;
 			frameCount++;
 		}
-		internal static void Zero() { time = deltaTime = 0; frameCount = 0; }
+		internal static void Zero() { t = deltaTime = 0; frameCount = 0; }
 	}
 
 	/// The mouse; the host presses it (SetButton, Tap) and each Frame turns that into edges.

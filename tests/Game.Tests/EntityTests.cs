@@ -249,6 +249,26 @@ public class EntityTests : GameTest
 	}
 
 	[Fact]
+	public void TheSowingWindowListsTheHeldSeedsAndATapOnOneChoosesWhatADragSows()
+	{
+		EntityFarm f = null;
+		var p = Start("{\"items\":{\"c\":{\"3\":2,\"4\":1}}}", () => f = Scene.Farm(At));
+		Tap(At);
+		var w = GUIManager.Instance.GetWindow<SowOrHarwestInterface>();
+		var b = w.Seeds.GetComponentsInChildren<UIDialogButton>();
+		Assert.Equal("wheat x2 corn x1", string.Join(" ", b.Select(x => x.Caption.text)));
+		Assert.Equal(Item(3), w.Seed);
+		var at = b[1].Button.transform.position;
+		Input.Tap(at.x, at.y);
+		Frames(0.1f);
+		Assert.Equal(Item(4), w.Seed);
+		Tap(At);
+		Assert.Equal((2, 0), (p.Items.ItemCount(3), p.Items.ItemCount(4)));
+		Assert.Equal(4, f.GetData<ComponentJobQueueData>().GetCurrentJob().ID);
+		Assert.Empty(Errors);
+	}
+
+	[Fact]
 	public void SwipeOverAFarmAddsItsDistanceAndSaves()
 	{
 		Start("{}", () => Scene.Farm(At));

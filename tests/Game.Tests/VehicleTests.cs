@@ -129,6 +129,15 @@ public class VehicleTests : GameTest
 	}
 
 	[Fact]
+	public void AnOrderDoneBeforeAQuitIsPaidWhenThePlaneParksAtLoad()
+	{
+		Start("{\"lvl\":2,\"items\":{\"c\":{\"1\":100}},\"board\":{\"q\":[{\"id\":1,\"l\":1,\"n\":[5,3],\"r\":[1,29]}],\"id\":1}}", () => Scene.Plane());
+		var p = Player.Current;
+		Assert.Equal(129, p.Items.ItemCount(1));
+		Assert.DoesNotContain(p.BoardQuests.ActiveQuests, q => q.id == 1);
+	}
+
+	[Fact]
 	public void PlaneWaitsBelowItsLevel()
 	{
 		var p = Make(Scene.Plane, 1);
