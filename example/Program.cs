@@ -56,12 +56,13 @@ static class Program
 	static void Buttons()
 	{
 		Console.WriteLine("windows: " + string.Join(", ", WindowBase.Opened.Select(x => x.GetType().Name)));
-		foreach (var w in WindowBase.Opened.Concat<Component>(Object.FindObjectsOfType<BubbleDialog>()))
+		var dialogs = Object.FindObjectsOfType<BubbleDialog>();
+		foreach (var w in WindowBase.Opened.Concat<Component>(dialogs))
 		{
 			var texts = w.GetComponentsInChildren<Text>().Where(t => t.text != "" && !t.GetComponentInParent<Button>()).Select(t => t.text);
 			Console.WriteLine($"{(w is BubbleDialog ? "dialog" : w.GetType().Name)} says: {string.Join(" | ", texts)}");
 		}
-		var roots = WindowBase.Opened.Prepend<Component>(UIMainInterface.MainInterface).Concat(Object.FindObjectsOfType<BubbleDialog>());
+		var roots = WindowBase.Opened.Prepend<Component>(UIMainInterface.MainInterface).Concat(dialogs);
 		foreach (var root in roots)
 			foreach (var b in root.GetComponentsInChildren<IPointerClickHandler>().Cast<Component>())
 			{

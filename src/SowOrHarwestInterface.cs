@@ -58,10 +58,7 @@ public class SowOrHarwestInterface : WindowBase
 		for (int i = 0; i < seeds.Count; i++)
 		{
 			var s = seeds[i];
-			var b = (UIDialogButton)Seeds.getElement(i);
-			b.Caption.text = s.name + " x" + Player.Current.Items.ItemCount(s.id);
-			b.Button.interactable = s != Seed;
-			b.Button.onClick.AddListener(() =>
+			UIOrdersInterface.Add(Seeds, i, s.name + " x" + Player.Current.Items.ItemCount(s.id), s != Seed, () =>
 			{
 				Seed = s;
 				List();

@@ -214,7 +214,8 @@ public class UIOrdersInterface : UIClosableWindow
 		}
 	}
 
-	static void Add(GUIList list, int i, string caption, bool interactable, Action onClick)
+	/// <summary>Shows button i of the list with its caption, enabled or not, running onClick.</summary>
+	internal static void Add(GUIList list, int i, string caption, bool interactable, Action onClick)
 	{
 		var b = (UIDialogButton)list.getElement(i);
 		b.Caption.text = caption;
