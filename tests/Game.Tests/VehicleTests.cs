@@ -74,7 +74,8 @@ public class VehicleTests : GameTest
 	[Fact]
 	public void OrdersWindowLoadsAndSendsTheBoatWhoseRewardThePortPaysOnItsReturn()
 	{
-		var b = Make(() => { Scene.Desk(Scene.DeskAt); return Scene.Boat(); }, 3);
+		Boat b = null;
+		Start("{\"lvl\":3,\"items\":{\"c\":{}}}", () => { Scene.Desk(Scene.DeskAt); b = Scene.Boat(); });
 		var p = Player.Current;
 		var q = p.BoatQuests.ActiveQuests.Single();
 		Tap(Scene.DeskAt);
