@@ -9,7 +9,7 @@ using Xunit;
 
 public class VehicleTests : GameTest
 {
-	static readonly Vector3 Port = new Vector3(12, 0, -13), Sea = new Vector3(40, 0, -20);
+	static readonly Vector3 Port = Scene.PortAt, Sea = new Vector3(40, 0, -20);
 
 	T Make<T>(Func<T> make, int lvl)
 	{
