@@ -32,6 +32,12 @@ public class BannerRouterButton:BannerButton {
         Player.OnLevelUp+=OnPlayerUpdate;
     }
 
+    private void OnDestroy() {
+        BannerRouter.Updated -= UpdateIcon;
+        Player.OnLoaded-=OnPlayerUpdate;
+        Player.OnLevelUp-=OnPlayerUpdate;
+    }
+
     void OnEnable() {
         UpdateIcon(true);
     }

@@ -37,9 +37,16 @@ public class Boat : Vehicle
         Player.OnLoaded += OnLoad;
     }
 
+    private void OnDestroy()
+    {
+        Player.OnLoaded -= OnLoad;
+        if (Player.Current) Player.Current.BoatQuests.OnGotReward -= InitBoxes;
+    }
+
     protected void OnLoad(Player player, bool first)
     {
-        // Subscribes on each load, so repeated loads add the handler again.
+        // Removed first, so repeated loads keep one handler.
+        player.BoatQuests.OnGotReward -= InitBoxes;
         player.BoatQuests.OnGotReward += InitBoxes;
 
         if (unlocked)

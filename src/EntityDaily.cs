@@ -169,7 +169,7 @@ public class EntityDaily : EntityBase
 				// A drop count is capped at 255 to fit a byte.
 				drops.Add ( new EntityDrop ( itemLow.Data, ( int ) (byte)System.Math.Min(255,count) ) );
 				
-				flow -= count;
+				flow -= System.Math.Min(255,count);
 			}
 
 			jobs.SetDrop ( drops );
@@ -195,9 +195,9 @@ public class EntityDaily : EntityBase
 		// the bonus table length.
 		if ( Player.IsDateChangedNow )
 		{
-			IsCollected = false;
 			InARow = Player.IsDaily ? InARow + 1 : 0;
 			if ( InARow >= ClickerManager.Instance.DailyBonus.Length ) InARow = 0;
+			IsCollected = false;
 		}
 		obj[ "cl" ] = IsCollected;
 		obj[ "row" ] = InARow;

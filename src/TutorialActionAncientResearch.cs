@@ -22,7 +22,7 @@ public class TutorialActionAncientResearch : Mimenia.SDK.Tutorial.TutorialAction
             return;            
         }
         
-        // Static event, so any ancient being researched completes this step, not only this one.
+        // Static event, so the handler checks that the researched entity is this step's ancient.
         EntityAncient.OnEntityResearched += EntityAncientOnOnEntityResearched;
     }
 
@@ -30,6 +30,7 @@ public class TutorialActionAncientResearch : Mimenia.SDK.Tutorial.TutorialAction
     /// Unsubscribes after Complete so the static event keeps no reference to this step.
     /// </summary>
     private void EntityAncientOnOnEntityResearched(Mimenia.SDK.Entities.EntityBase entityBase) {
+        if (entityBase.EntityData != Ancient) return;
         Complete();
         EntityAncient.OnEntityResearched -= EntityAncientOnOnEntityResearched;
     }

@@ -121,7 +121,7 @@ public class TutorialActionPlayTimeline : Mimenia.SDK.Tutorial.TutorialAction
             var path = sourceTranslator != translator ? sourceTranslator.name : string.Empty;
 
             // Walks up to the director, building a path like "Group/Child".
-            while(sourceTranslator.parent != null && sourceTranslator.parent != translator)
+            while(sourceTranslator != translator && sourceTranslator.parent != null && sourceTranslator.parent != translator)
             {
                 sourceTranslator = sourceTranslator.parent;
                 path = sourceTranslator.name + "/" + path;

@@ -6,7 +6,6 @@ public class TutorialStageDialogClose : Mimenia.SDK.Tutorial.TutorialAction
     public const string Name = "Windows/DialogClose";
     public const string Description = "Скрывает окно диалогов.";
 
-    [System.NonSerialized]
     public bool Weak;
 
     public bool Forced;

@@ -203,6 +203,7 @@ public class UITutorialInterface : WindowBase, IPointerClickHandler
         }
 
         GameCamera.OnClick -= OnClick;
+        GameCamera.OnClickUI -= OnClick;
 
         // Pending callback is cleared before running so a callback that calls Show again starts
         // with an empty OnNext.
@@ -386,6 +387,7 @@ public class UITutorialInterface : WindowBase, IPointerClickHandler
     {
         // Stops any earlier tail-following coroutine before a new target or none is set.
         this.StopCoroutine(ref tailRoutine);
+        tail.gameObject.SetActive(true);
         IsTargetingUI = _target == null;
         if (_target == null)
         {
@@ -443,7 +445,8 @@ public class UITutorialInterface : WindowBase, IPointerClickHandler
             delta = Time.deltaTime;
         }
 
-        // Loop ends when the target is destroyed; the tail is hidden a frame later.
+        // Loop ends when the target is destroyed; the tail is hidden a frame later, until the next
+        // AttachTail.
         yield return null;
         tail.gameObject.SetActive(false);
     }
@@ -616,7 +619,7 @@ public class UITutorialInterface : WindowBase, IPointerClickHandler
         go.transform.localPosition = Vector3.zero;
         // X scale is negated so the GUI copy faces the other way from the prefab.
         go.transform.localScale = new Vector3(-1f * prefab.transform.localScale.x, prefab.transform.localScale.y, prefab.transform.localScale.z);
-        go.transform.rotation = new Quaternion(0f, 0f, 0f, 0f);
+        go.transform.rotation = Quaternion.identity;
         go.SetActive(true);
         allMobs.Add(go);
         if (string.IsNullOrEmpty(animation))

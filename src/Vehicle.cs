@@ -184,8 +184,8 @@ public class Vehicle : MonoBehaviour
         // Turns only around the vertical axis, toward the second node at the vehicle's own height.
         Quaternion targetRotation = Quaternion.LookRotation(new Vector3(p.x, this.transform.position.y, p.z) - this.transform.position);
         Quaternion startRotation = this.transform.rotation;
-        var deltaAngle = Mathf.DeltaAngle(startRotation.eulerAngles.y, targetRotation.eulerAngles.y);
-        // deltaAngle is signed, so a left turn gives a negative time and takes the instant branch.
+        var deltaAngle = Mathf.Abs(Mathf.DeltaAngle(startRotation.eulerAngles.y, targetRotation.eulerAngles.y));
+        // deltaAngle is unsigned, so left and right turns take the same time.
         // Example: 90 degrees over clamp(45, 15, 60) = 45 takes 2 seconds.
         var turnTime = deltaAngle / Mathf.Clamp(deltaAngle * 0.5f, minAngularVelocity, maxAngularVelocity);
         if (turnTime > 0.1f)
@@ -220,9 +220,8 @@ public class Vehicle : MonoBehaviour
         }
 
         float length = 0;
-        // The last segment is left out of the length, so the tween time is based on a slightly
-        // shorter path.
-        for (int i = 1; i < path.Length - 1; i++)
+        // The tween time is the length of every segment of the path over speed.
+        for (int i = 1; i < path.Length; i++)
         {
             length += Vector3.Distance(path[i].position, path[i - 1].position);
         }

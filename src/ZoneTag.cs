@@ -45,7 +45,7 @@ public class ZoneTag : MonoBehaviour
 
     void Apply()
     {
-        if (price != null)
+        if (price != null && owner != null)
             price.text = owner.BasicPrice.ToString();
     }
 }

@@ -30,7 +30,6 @@ public class AdsTests : GameTest
 		var second = Scene.Ads();
 		Frames(4.9f);
 		Assert.False(second);
-		Errors.Clear(); // the removed copy's OnDestroy unsubscribes events it never subscribed (first commit)
 		Assert.False(Ready);
 		Frames(0.2f);
 		Assert.True(Ready);

@@ -191,6 +191,10 @@ public class AreaTests : GameTest
 		Assert.Equal(new[] { true, false, true, false }, tags.Select(t => t.gameObject.activeSelf));
 		for (int i = 0; i < 4; i++)
 			Assert.Equal(M[i + 2].Center, tags[i].transform.parent.position);
+		// A tag with no area yet (the prefab itself, shown) starts without a price.
+		M[2].TagType.transform.parent.gameObject.SetActive(true);
+		Frames(0.1f);
+		Assert.Equal("", M[2].TagType.GetComponentInChildren<Text>().text);
 		Assert.Empty(Errors);
 	}
 }

@@ -144,13 +144,17 @@ public class BannerTests : GameTest
 		if (atLoad) player.Load(SavePath);
 		else Host.Pause(false);
 		Player.FBAvailible = false;
-		Host.Frame();
-		var d = GUIManager.Instance.GetWindow<UIDialog>();
-		d.Buttons.GetComponentsInChildren<UIDialogButton>()[0].Button.onClick.Invoke();
-		Assert.Equal(60, player.Items.ItemCount(2));
-		var w = GUIManager.Instance.GetWindow<UISuperFriendly>();
-		Assert.True(w.IsOpened);
-		w.Close();
+		Host.Pause(false); // checked again before the collect: a second dialog, which pays nothing more
+		for (int i = 0; i < 2; i++)
+		{
+			Frames(1);
+			var d = GUIManager.Instance.GetWindow<UIDialog>();
+			d.Buttons.GetComponentsInChildren<UIDialogButton>()[0].Button.onClick.Invoke();
+			Assert.Equal(60, player.Items.ItemCount(2));
+			var w = GUIManager.Instance.GetWindow<UISuperFriendly>();
+			Assert.True(w.IsOpened);
+			w.Close();
+		}
 		Host.Pause(false);
 		Frames(1);
 		Assert.Empty(WindowBase.Opened);
@@ -193,18 +197,26 @@ public class BannerTests : GameTest
 		Assert.Equal(new[] { "android-app://com.b", Link + "a" }, NativeDevice.OpenedUrls.OrderBy(u => u));
 		Wait(() => Sent.Length > 2);
 		Assert.Contains(text.text == "Game a" ? "6|cb1^7|cb1^" : "6|ca1^8|ca1^", Sent);
+		var icon = text.GetComponentInParent<BannerRouterButton>();
+		UnityEngine.Object.Destroy(icon.gameObject);
+		Host.Frame();
+		Assert.DoesNotContain(BannerRouter.Updated?.GetInvocationList() ?? Array.Empty<Delegate>(), h => h.Target == icon);
 	}
 
-	[Fact]
-	public void StateSavedInTwistIsRestoredWithLogin()
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void StateSavedInTwistIsRestoredWithLogin(bool filesCleared)
 	{
 		Build(5, null, "a1");
 		var twist = PlayerPrefs.GetString("twist");
 		Reset();
 		NativeDevice.InstalledPackages.Add("com.a");
+		if (filesCleared) Directory.Delete(Path.Combine(Dir, "twist"), true); // game a is found installed before its banner is loaded again
 		Build(5, twist, "a1");
 		Assert.Equal(new[] { "2|^" }, Sent);
 		Host.Frame();
 		Assert.True(GUIManager.Instance.GetWindow<UIDialog>().IsOpened);
+		Assert.Empty(Errors);
 	}
 }

@@ -178,11 +178,16 @@ public class EntityTests : GameTest
 		Assert.Equal(collected, t.IsCollected);
 		var s = Saved(p);
 		Assert.Equal((collected, now, 2), (s.Get<bool>("cl"), s.Get<int>("row"), s.Get<int>("state")));
+		string Drops() => string.Join(" ", t.GetData<ComponentJobQueueData>().GetDrop().Select(x => x.ID + ":" + x.Count));
 		for (int d = 1; d <= 2; d++)
 		{
 			Host.Run(Clocks.TillDaily + 1, 60);
 			Saved(p);
 			Assert.Equal(now + d, Saved(p).Get<int>("row"));
+			// The tree offers the new day's reward.
+			var drops = Drops();
+			t.Refresh();
+			Assert.Equal(Drops(), drops);
 		}
 	}
 

@@ -127,9 +127,10 @@ public class TutorialTests : GameTest
 	}
 
 	[Theory]
-	[InlineData(false)]
-	[InlineData(true)]
-	public void DialogCloseClosesTheRootsBubblesAndTheWindow(bool forced)
+	[InlineData(false, false)]
+	[InlineData(true, false)]
+	[InlineData(false, true)]
+	public void DialogCloseClosesTheRootsBubblesAndTheWindow(bool forced, bool weak)
 	{
 		var e = Speakers();
 		Dialog(e[1]).t.Play();
@@ -137,12 +138,15 @@ public class TutorialTests : GameTest
 		t.Stages[0].Targets.Add(e[0]);
 		((TutorialStageDialog)t.Stages[0].Actions[0]).DoNotWait = true;
 		((TutorialStageDialogClose)t.Stages[0].Actions[1]).Forced = forced;
+		((TutorialStageDialogClose)t.Stages[0].Actions[1]).Weak = weak;
+		// A copy, as the steps are loaded from their saved data: a weak hide keeps the window shown in this frame.
+		t = Object.Instantiate(t.gameObject).GetComponent<TutorialController>();
 		UITutorialInterface.Show("x", null);
 		t.Play();
 		Frames(1);
 		Assert.Null(Bubble(e[0]));
 		Assert.Equal(forced, Bubble(e[1]) == null);
-		Assert.False(Window.IsOpened);
+		Assert.Equal(weak, Window.IsOpened);
 		Assert.Equal(2, t.Stages[0].Current);
 		Assert.Empty(Errors);
 	}
@@ -189,6 +193,13 @@ public class TutorialTests : GameTest
 		var tail = (RectTransform)Window.transform.Find("tail");
 		Assert.Equal(70, tail.position.x, 1);
 		Assert.True(tail.sizeDelta.x > 0);
+		// Its target gone, the tail hides, and the next step's target has it again.
+		Object.Destroy(e[1].ViewGameObject);
+		Frames(0.1f);
+		Assert.False(tail.gameObject.activeSelf);
+		UITutorialInterface.Show("d", null, P.Top, TriLogic.Yes, e[0]);
+		Frames(0.1f);
+		Assert.True(tail.gameObject.activeSelf);
 	}
 
 	class Step : TutorialAction
@@ -279,16 +290,20 @@ public class TutorialTests : GameTest
 		var t = Scene.Tutorial(typeof(TutorialActionPlayTimeline), typeof(TutorialActionPause));
 		t.Stages[0].Targets.Add(e);
 		var step = (TutorialActionPlayTimeline)t.Stages[0].Actions[0];
-		var go = Scene.Obj("Director");
+		var cutscenes = Scene.Obj("Cutscenes");
+		var go = Scene.Obj("Director", cutscenes);
 		var marker = Scene.Obj("Hero", Scene.Obj("Actors", go), new Vector3(3, 0, 3));
 		var dir = go.AddComponent<PlayableDirector>();
 		dir.playOnAwake = false;
 		dir.playableAsset = ScriptableObject.CreateInstance<PlayableAsset>();
 		dir.playableAsset.duration = 2;
 		var track = ScriptableObject.CreateInstance<PlayableAsset>();
+		var own = ScriptableObject.CreateInstance<PlayableAsset>();
 		dir.playableAsset.bindings.Add(new PlayableBinding { sourceObject = track });
+		dir.playableAsset.bindings.Add(new PlayableBinding { sourceObject = own });
 		dir.SetGenericBinding(track, marker);
-		go.SetActive(true);
+		dir.SetGenericBinding(own, dir);
+		cutscenes.SetActive(true);
 		step.Target = dir;
 		step.WaitForComplete = wait;
 		step.EndTargetPositions = new[] { "Actors/Hero" };

@@ -199,6 +199,12 @@ public class VehicleTests : GameTest
 		GUIManager.Instance.GetWindow<UISpeedUpPortInterface>().SpeedUpButton.onClick.Invoke();
 		Frames(20);
 		Assert.True(q.ReturnTime == 0 && b.available && b.RewardBox.activeSelf);
+		// A destroyed boat is no longer placed by a later load.
+		b.Send();
+		UnityEngine.Object.Destroy(b.gameObject);
+		Host.Frame();
+		Scene.Load(SavePath);
+		Assert.False(b.available);
 		Assert.Empty(Errors);
 	}
 
@@ -226,6 +232,9 @@ public class VehicleTests : GameTest
 		Assert.False(b.available);
 		b.Summon(null, skip);
 		Assert.Equal(new Vector3(x, 0, z), b.transform.position);
+		// The two nodes left take their length over the speed: no jump to the port.
+		Frames(1);
+		Assert.False(b.available);
 		Frames(20);
 		Assert.True(b.available);
 	}

@@ -270,7 +270,7 @@ namespace Mimenia.SDK.BannerRouter
                     installCount++;
                     _installState[link] = 2;
                     details += "\n"+banners.Find(b => b.link == link)
-                                           .GetValue(FileParam.DESCR);
+                                           ?.GetValue(FileParam.DESCR);
                 } else _installState[link] = 0;
             }
             // Example: two new installs with InstallRewardRubies 50 give one dialog granting 100.
@@ -279,12 +279,15 @@ namespace Mimenia.SDK.BannerRouter
             // States move from 2 to 3 only when the player collects, so a dismissed dialog offers
             // the reward again on the next check.
             UnityEngine.Events.UnityAction action = () => {
+                int collected = 0;
                 foreach(string key in keys) {
-                    if(_installState[key] == 2)
+                    if(_installState[key] == 2) {
                         _installState[key] = 3;
+                        collected++;
+                    }
                 }
                 Player.Current.Items.AddItem(ItemDatabase.instance.bankCurrencyId,
-                    instance.InstallRewardRubies * installCount,
+                    instance.InstallRewardRubies * collected,
                     ent != null ? ent.ViewGameObject : null,
                     StatisticTag.BankQuest,ProcessMethod.Override);
                 GUIManager.Instance.OpenWindow<UISuperFriendly>();
@@ -510,10 +513,14 @@ namespace Mimenia.SDK.BannerRouter
         static IEnumerator send(float waitTime) {
             if(waitTime > 0) yield return new WaitForSeconds(waitTime);
             WWW www = makeRequest();
+            var sent = new Dictionary<RouterEvent,string>(_events);
             yield return www;
             while(!www.isDone&&string.IsNullOrEmpty(www.error)) yield return null;
             if(string.IsNullOrEmpty(www.error)) {
-                _events.Clear();
+                var kept = new Dictionary<RouterEvent,string>();
+                foreach(var pair in _events)
+                    if(!sent.TryGetValue(pair.Key,out var value)||value != pair.Value) kept.Add(pair.Key,pair.Value);
+                _events = kept;
                 // Replies of five characters or fewer are treated as carrying no config; the
                 // events still count as sent.
                 if(!string.IsNullOrEmpty(www.text)&&www.text.Length > 5) {

@@ -74,7 +74,8 @@ namespace Mimenia.SDK.Plugins
 
 		private void OnDestroy()
 		{
-			unSubscibeEvents();
+			// A copy removed in Awake never subscribed.
+			if (rewardBasedVideo != null) unSubscibeEvents();
 		}
 
 		private void SubscribeEvents()
