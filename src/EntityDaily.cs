@@ -55,7 +55,7 @@ public class EntityDaily : EntityBase
 			{
 				if ( CurrentJob != null )
 				{
-					GUIManager.Instanse.OpenWindow < UIMoneyTree > ();
+					GUIManager.Instance.OpenWindow < UIMoneyTree > ();
 					return true;
 				}
 				

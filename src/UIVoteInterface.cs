@@ -64,6 +64,6 @@ public class UIVoteInterface : WindowBase
 
     public static void Show(Action Vote)
     {
-        GUIManager.Instanse.GetWindow<UIVoteInterface>().LoadData(Vote);
+        GUIManager.Instance.GetWindow<UIVoteInterface>().LoadData(Vote);
     }
 }

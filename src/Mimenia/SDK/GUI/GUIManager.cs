@@ -20,7 +20,6 @@ namespace Mimenia.SDK.GUI
 		static readonly Vector2 Cell = new Vector2(200, 30), Step = new Vector2(210, 40);
 
 		public static GUIManager Instance { get; private set; }
-		public static GUIManager Instanse => Instance;
 
 		public Canvas Canvas { get; private set; }
 

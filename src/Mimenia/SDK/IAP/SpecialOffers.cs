@@ -61,9 +61,9 @@ namespace Mimenia.SDK.IAP
 
       // Waits until no such windows are open, then waits 1.5 seconds more and checks again, so the
       // offer only appears once the screen has stayed clear.
-      while (GUIManager.Instanse.AnyWindowsOpened(false, true, true))
+      while (GUIManager.Instance.AnyWindowsOpened(false, true, true))
       {
-        while (GUIManager.Instanse.AnyWindowsOpened(false, true, true))
+        while (GUIManager.Instance.AnyWindowsOpened(false, true, true))
         {
           yield return null;
         }
@@ -77,7 +77,7 @@ namespace Mimenia.SDK.IAP
     {
       if (active)
       {
-        GUIManager.Instanse.GetWindow<UISuperOfferInterface>().Show(Offer);
+        GUIManager.Instance.GetWindow<UISuperOfferInterface>().Show(Offer);
       }
       else
         ReFreshUI();
@@ -196,7 +196,7 @@ namespace Mimenia.SDK.IAP
       // sets it again.
       timeout = -1;
 
-      GUIManager.Instanse.CallInQueue(ShowOffer, false, false, false);
+      GUIManager.Instance.CallInQueue(ShowOffer, false, false, false);
 
       ReFreshUI();
     }
