@@ -415,11 +415,11 @@ public class AreaManager : AreaInfoController
                 else
                 {
                     var allUnlocked = true;
-                    foreach (var border in bords[i].Dependencies)
+                    foreach (var dependency in bords[i].Dependencies)
                     {
                         // The area being unlocked counts as unlocked, because this runs before its
                         // Unlocked flag may be set.
-                        allUnlocked = allUnlocked && (border.Unlocked || border == _area);
+                        allUnlocked = allUnlocked && (dependency.Unlocked || dependency == _area);
                     }
 
                     if (allUnlocked)

@@ -117,11 +117,11 @@ public class Boat : Vehicle
 
     private void InitBoxes()
     {
-        QuestManagerBoat boat = Player.Current.BoatQuests;
+        QuestManagerBoat boatQuests = Player.Current.BoatQuests;
 
         // The reward box shows only when the boat is back, has no completed quest, and has
         // bonuses.
-        RewardBox.SetActive(boat.ReturnTime <= 0 && !boat.HaveCompleteQuest && boat.BonusList.Count > 0);
+        RewardBox.SetActive(boatQuests.ReturnTime <= 0 && !boatQuests.HaveCompleteQuest && boatQuests.BonusList.Count > 0);
     }
 
     private void OnTap()

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 public class ColorChanger : MonoBehaviour {
     public Color[] Colors;
     public int timer;
-    float tm;
+    float colorTimer;
     public Image image;
     public Animation animation;
 
@@ -16,24 +16,24 @@ public class ColorChanger : MonoBehaviour {
     {
       
         
-        tm-=Time.deltaTime;
-        if(tm<0)
+        colorTimer-=Time.deltaTime;
+        if(colorTimer<0)
         {
-            tm=timer;
-                cno++;
-                if(cno>=Colors.Length)cno=0;
-                image.color=Colors[cno];
+            colorTimer=timer;
+                colorIndex++;
+                if(colorIndex>=Colors.Length)colorIndex=0;
+                image.color=Colors[colorIndex];
         
         }
 
-        tm2-=Time.deltaTime;
-        if(tm2<0)
+        animationTimer-=Time.deltaTime;
+        if(animationTimer<0)
         {
-            tm2 = Random.Range(5,30);
+            animationTimer = Random.Range(5,30);
             animation.Play();
         }
     }
 
-    int cno = 0;
-    float tm2;
+    int colorIndex = 0;
+    float animationTimer;
 }

@@ -139,8 +139,8 @@ public class Vehicle : MonoBehaviour
 
             // Keeps the last nodes but never fewer than 2, so the path and the facing below always
             // have two points.
-            int skipped = Mathf.Max(path.nodes.Length - skipPoints, 2);
-            while (points.Count > skipped)
+            int kept = Mathf.Max(path.nodes.Length - skipPoints, 2);
+            while (points.Count > kept)
             {
                 points.RemoveAt(0);
             }
@@ -212,8 +212,7 @@ public class Vehicle : MonoBehaviour
             ToggleTilt(false);
             yield return null;
             
-            var rot = Quaternion.Euler(0, Mathf.LerpAngle(startRotation.eulerAngles.y, targetRotation.eulerAngles.y, 1),0);
-            transform.rotation = rot;
+            transform.rotation = Quaternion.Euler(0, Mathf.LerpAngle(startRotation.eulerAngles.y, targetRotation.eulerAngles.y, 1),0);
             yield return null;
             
             ToggleTilt(true);
@@ -321,9 +320,9 @@ public class Vehicle : MonoBehaviour
         {
             deltaTime = 1f;
         }
-        int num = Mathf.RoundToInt(deltaTime * 1000f);
+        int steps = Mathf.RoundToInt(deltaTime * 1000f);
         deltaTime = 0.001f * strength;
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < steps; i++)
         {
             from = Mathf.Lerp(from, to, deltaTime);
         }

@@ -29,7 +29,7 @@ public class ZoneTag : MonoBehaviour
 
     }
 
-    void OnUnlocked(Area _area, bool _b)
+    void OnUnlocked(Area _area, bool _unlocked)
     {
         // Any unlock anywhere refreshes the price, since the shown price can depend on which areas
         // are open.
