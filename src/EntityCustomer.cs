@@ -203,15 +203,15 @@ public class EntityCustomer : EntityNPC
         if ( !_instant )
         {
             // If already standing on a quest point it arrives at once instead of walking.
-            var exists = questPath.GetOverlapping ( ViewObjectWorldPosition );
-            if ( exists == null )
+            var overlapping = questPath.GetOverlapping ( ViewObjectWorldPosition );
+            if ( overlapping == null )
             {
                 unit.MoveAround ( questPath );
                 isMoving = true;
             }
             else
             {
-                unit.MoveAround ( questPath, exists );
+                unit.MoveAround ( questPath, overlapping );
                 isMoving = false;
                 map.IsClickableReset ( this );
                 onGlobalArrived.Execute ( this );
@@ -221,9 +221,9 @@ public class EntityCustomer : EntityNPC
         else
         {
             // Instant mode teleports to a random point of a random quest point, then arrives.
-            var go = questPath.GetRandom().Point;
-            ViewObjectPosition = go.GetRandomPoint ();
-            unit.MoveAround ( questPath, go );
+            var point = questPath.GetRandom().Point;
+            ViewObjectPosition = point.GetRandomPoint ();
+            unit.MoveAround ( questPath, point );
             isMoving = false;
             map.IsClickableReset ( this );
             onGlobalArrived.Execute ( this );
@@ -265,8 +265,8 @@ public class EntityCustomer : EntityNPC
         {
             // While walking to a quest, arrival fires only once the customer overlaps a quest
             // point; other stops are ignored.
-            var exists = questPath.GetOverlapping ( ViewObjectWorldPosition );
-            if ( exists == null ) return;
+            var overlapping = questPath.GetOverlapping ( ViewObjectWorldPosition );
+            if ( overlapping == null ) return;
 
             isMoving = false;
             map.IsClickableReset ( this );
@@ -316,11 +316,11 @@ public class EntityCustomer : EntityNPC
             {
                 map.IsClickableSet ( this, false, 5 );
 
-                var go = walkPath.GetRandom ().Point;
-                if ( go != null )
+                var point = walkPath.GetRandom ().Point;
+                if ( point != null )
                 {
-                    ViewObjectPosition = go.GetRandomPoint ();
-                    unit.MoveAround ( walkPath, go );
+                    ViewObjectPosition = point.GetRandomPoint ();
+                    unit.MoveAround ( walkPath, point );
                 }
             }
         }
@@ -348,10 +348,10 @@ public class EntityCustomer : EntityNPC
         {
             map.IsClickableSet ( this, false, 5 );
 
-            var go = walkPath.GetRandom ().Point;
-            if ( go != null )
+            var point = walkPath.GetRandom ().Point;
+            if ( point != null )
             {
-                unit.MoveAround ( walkPath, go );
+                unit.MoveAround ( walkPath, point );
             }
         }
     }

@@ -50,7 +50,7 @@ public class EntityDaily : EntityBase
 		{
 			mapData.IsDraggable = false;
 			// Clickable only from level 5, matching NeedLevel.
-			mapData.IsClickableSet ( this, Player.Current.level >= 5, 5 );
+			mapData.IsClickableSet ( this, Player.Current.level >= NeedLevel, 5 );
 			mapData.OnSelectFirst += _b =>
 			{
 				if ( CurrentJob != null )
@@ -167,7 +167,7 @@ public class EntityDaily : EntityBase
 				}
 
 				// A drop count is capped at 255 to fit a byte.
-				drops.Add ( new EntityDrop ( itemLow.Data, ( int ) (byte)System.Math.Min(255,count) ) );
+				drops.Add ( new EntityDrop ( itemLow.Data, (byte)System.Math.Min(255,count) ) );
 				
 				flow -= System.Math.Min(255,count);
 			}

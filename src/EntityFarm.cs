@@ -101,9 +101,9 @@ public class EntityFarm : EntityBase
         ItemData jobItem = ItemDatabase.instance[ jobData.ID ];
         // Growth stage 0 to 3 from remaining time over recipe time; with 30 s of 90 left, 3 -
         // 3*29/90 = 3 - 0 = 3 after integer truncation.
-        int v = 3 - (int) ( 3f * ( jobData.endingTime - Clocks.time - 1 ) / jobItem.GetRecipe(this).Time );
+        int stage = 3 - (int) ( 3f * ( jobData.endingTime - Clocks.time - 1 ) / jobItem.GetRecipe(this).Time );
 
-        anims.SwitchToState("grow_"+jobItem.name+"_" + v);
+        anims.SwitchToState("grow_"+jobItem.name+"_" + stage);
     }
     
     protected virtual void OnHarvest( ComponentJobQueueData _componentJobQueueData, EntityDrop _drop )

@@ -19,10 +19,8 @@ public class Research
 	{
 		var mobId = JSONHelper.Get<int>(_data, "m_id", -1);
 		var ancientID = JSONHelper.Get<ushort>(_data, "a_id", 0);
-		var mob = EntityDatabase.instance[mobId];
-		var ancient = player.Entities.GetEntityByID(ancientID);
-		this.Ancient = ancient;
-		this.Mob = mob;	
+		this.Mob = EntityDatabase.instance[mobId];
+		this.Ancient = player.Entities.GetEntityByID(ancientID);
 	}
 
 

@@ -120,18 +120,18 @@ public static class SwipeDistance
         // Loading replaces everything in memory with the saved data.
         SlideDistance.Clear();
 
-        JsonArray players = _jsonObject.Get<JsonArray>("d");
-        if (players != null)
+        JsonArray entries = _jsonObject.Get<JsonArray>("d");
+        if (entries != null)
         {
-            foreach (JsonObject entory in players)
+            foreach (JsonObject entry in entries)
             {
-                var entityId = entory.Get("i", -1);
+                var entityId = entry.Get("i", -1);
 
                 // Entries without an id (read as -1) or with a negative id are skipped; a
                 // duplicate id would throw on Add.
                 if (entityId >= 0)
                 {
-                    SlideDistance.Add(entityId, entory.Get("v", 0f));
+                    SlideDistance.Add(entityId, entry.Get("v", 0f));
                 }
             }
         }

@@ -207,11 +207,11 @@ public class TaskDatabase : Database
     {
         List<TaskData> taskList = new List<TaskData>();
         // The foreach casts every entry to TaskData, so all entries must be TaskData.
-        foreach (TaskData item in entries)
+        foreach (TaskData task in entries)
         {
-            if (item.RewardList.GetItems().Contains(_item))
+            if (task.RewardList.GetItems().Contains(_item))
             {
-                taskList.Add(item);
+                taskList.Add(task);
             }
         }
         return taskList;
