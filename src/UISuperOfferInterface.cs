@@ -56,19 +56,19 @@ public class UISuperOfferInterface : WindowBase
     buyNowButton.onClick.AddListener(BuyDiamondsNow);
     closeButton.onClick.AddListener(() => { Close(); });
 
-    List<Item> itemsList = new List<Item>();
+    List<Item> items = new List<Item>();
     // The main good comes first in the list, followed by its bonus items.
-    itemsList.Add(new Item(myOffer.myGood.id, myOffer.myGood.amount));
+    items.Add(new Item(myOffer.myGood.id, myOffer.myGood.amount));
 
-    itemsList.AddRange(myOffer.myGood.bonusItems);
+    items.AddRange(myOffer.myGood.bonusItems);
 
     itemList.Clear();
     // Asks the list for one element per item and assumes each is an ItemPrefab, so the cast throws
     // otherwise.
-    for (int i = 0; i < itemsList.Count; i++)
+    for (int i = 0; i < items.Count; i++)
     {
       ItemPrefab item = (ItemPrefab)itemList.getElement(i);
-      item.Init(itemsList[i].id, itemsList[i].Count.ToString());
+      item.Init(items[i].id, items[i].Count.ToString());
     }
 
     oldPrice.text = myOffer.baseGood.price;

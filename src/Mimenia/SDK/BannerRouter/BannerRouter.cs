@@ -323,12 +323,12 @@ namespace Mimenia.SDK.BannerRouter
         }
 
         void Serialize() {
-            JsonObject jb = new JsonObject();
-            jb["list"]=files.Serialize();
-            JsonObject ji = new JsonObject();
-            foreach(var kv in _installState) ji.Add(kv.Key,kv.Value);
-            jb["install"] = ji;
-            PlayerPrefs.SetString("twist",jb.ToJson());
+            JsonObject data = new JsonObject();
+            data["list"]=files.Serialize();
+            JsonObject installs = new JsonObject();
+            foreach(var kv in _installState) installs.Add(kv.Key,kv.Value);
+            data["install"] = installs;
+            PlayerPrefs.SetString("twist",data.ToJson());
             PlayerPrefs.Save();
         }
 
@@ -345,8 +345,8 @@ namespace Mimenia.SDK.BannerRouter
                     if(jo.ContainsKey("list")) files.Deserialize(jo["list"].ToString());
                     if(jo.ContainsKey("install")) {
                         _installState.Clear();
-                        JsonObject jo2 = JsonObject.FromJson(jo["install"].ToString());
-                        foreach(var kv in jo2) _installState[kv.Key] = (int)kv.Value;
+                        JsonObject installs = JsonObject.FromJson(jo["install"].ToString());
+                        foreach(var kv in installs) _installState[kv.Key] = (int)kv.Value;
                     }
                 }
             } catch { }
@@ -394,14 +394,13 @@ namespace Mimenia.SDK.BannerRouter
             // the second, 4 to 5 the third. A zero total always yields the first candidate.
             int random = UnityEngine.Random.Range(0,allWeight);
             int w = 0;
-            LoadedFile ctrf = null;
+            LoadedFile picked = null;
             foreach(LoadedFile lf in fs) {
-                int weight = lf.GetIntValue(FileParam.WEIGHT);
-                w += weight;
-                if(ctrf == null || w > random) ctrf = lf;
+                w += lf.GetIntValue(FileParam.WEIGHT);
+                if(picked == null || w > random) picked = lf;
                 if(w > random) break;
             }
-            return ctrf;
+            return picked;
         }
 
         public static LoadedFile GetRandomBanner(string exclude = "") {

@@ -42,7 +42,7 @@ namespace Mimenia.SDK.IAP
       }
     }
         
-    void OnPlayerLoad(Player pPlayer, bool arg2)
+    void OnPlayerLoad(Player pPlayer, bool pIsNew)
     {
       StartCoroutine(DelayedCheck(pPlayer, 15f));
     }
@@ -227,7 +227,7 @@ namespace Mimenia.SDK.IAP
       }
     }
 
-    public List<OfferType> offers = new List<SDK.IAP.OfferType>();
+    public List<OfferType> offers = new List<OfferType>();
     /// <summary>
     /// Both timers are static and use -1 to mean unset, so they are shared by every instance.
     /// </summary>

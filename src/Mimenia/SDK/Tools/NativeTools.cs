@@ -16,9 +16,9 @@ namespace Mimenia.SDK.Tools
 		public static string BundleFromLink(string link)
 		{
 			int i = link.IndexOf("id=");
-			string b = i < 0 ? link.Substring(link.LastIndexOf('/') + 1) : link.Substring(i + 3);
-			int end = b.IndexOfAny(new[] { '&', '?' });
-			return end < 0 ? b : b.Substring(0, end);
+			string package = i < 0 ? link.Substring(link.LastIndexOf('/') + 1) : link.Substring(i + 3);
+			int end = package.IndexOfAny(new[] { '&', '?' });
+			return end < 0 ? package : package.Substring(0, end);
 		}
 
 		public static void OpenURL(string url)
@@ -29,8 +29,8 @@ namespace Mimenia.SDK.Tools
 		/// <summary>Opens the app when it is installed (its android-app:// link), else its store page.</summary>
 		public static void OpenAppLink(string link)
 		{
-			string b = BundleFromLink(link);
-			OpenURL(CheckPackageAppIsPresent(b) ? "android-app://" + b : link);
+			string package = BundleFromLink(link);
+			OpenURL(CheckPackageAppIsPresent(package) ? "android-app://" + package : link);
 		}
 	}
 }
