@@ -4,24 +4,24 @@ public class BubbleNode : MonoBehaviour {
 
 	void Awake()
 	{
-		UIEventManager.OnUIVisibilityChanged += HideStuff;
+		UIEventManager.OnUIVisibilityChanged += SetVisible;
 		
 		if (UIEventManager.IsUIHidden)
 		{
-			HideStuff(false);
+			SetVisible(false);
 		}
 	}
 
 	void OnDestroy()
 	{
-		UIEventManager.OnUIVisibilityChanged -= HideStuff;
+		UIEventManager.OnUIVisibilityChanged -= SetVisible;
 	}
 	
 	/// <summary>
 	/// Argument is the new visibility: true shows the node, false hides it.
 	/// </summary>
-	void HideStuff(bool _b)
+	void SetVisible(bool _visible)
 	{
-		gameObject.SetActive(_b);
+		gameObject.SetActive(_visible);
 	}
 }

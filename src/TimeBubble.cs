@@ -26,18 +26,18 @@ public class TimeBubble : Bubble
         if (duration <= 0) return;
 
         // Seconds left, floored at 0 once the end time has passed.
-        var elapsedTime = Mathf.Max(0, (int) (endTime - Clocks.time));
+        var remainingTime = Mathf.Max(0, (int) (endTime - Clocks.time));
 
         if (timeText != null)
         {
-            timeText.text = Clocks.SecToTime(elapsedTime);
+            timeText.text = Clocks.SecToTime(remainingTime);
         }
         
         if (progressImage != null)
         {
             // Division is in float because duration is float. For example, 30 of 120 seconds left
             // fills 0.25, or 0.75 when reversed.
-            progressImage.fillAmount = reverseFill ? 1 - Mathf.Clamp01(elapsedTime / duration) : elapsedTime / duration;
+            progressImage.fillAmount = reverseFill ? 1 - Mathf.Clamp01(remainingTime / duration) : remainingTime / duration;
         }
     }
 

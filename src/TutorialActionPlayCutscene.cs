@@ -18,7 +18,7 @@ public class TutorialActionPlayCutscene : Mimenia.SDK.Tutorial.TutorialAction
         // An asset is copied into the scene so the prefab itself is never played or changed.
         if(IsAsset)
         {
-            sceneInstance = ((GameObject)Instantiate(Target.gameObject)).GetComponent<Cutscene>();
+            sceneInstance = Instantiate(Target.gameObject).GetComponent<Cutscene>();
             // Places the copy at the origin of the scene.
             sceneInstance.transform.localPosition = Vector3.zero;
             sceneInstance.CutsceneFinished += OnFinished;

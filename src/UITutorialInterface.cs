@@ -119,10 +119,10 @@ public class UITutorialInterface : WindowBase, IPointerClickHandler
     {
         Close();
 
-        var a = OnNext;
+        var nxt = OnNext;
         OnNext = null;
 
-        a.Execute();
+        nxt.Execute();
     }
 
     protected override void Awake()
@@ -406,7 +406,7 @@ public class UITutorialInterface : WindowBase, IPointerClickHandler
         var tailParent = tail.parent as RectTransform;
         var tailW = tailParent.rect.width;
         var tailHW = tailW * 0.5f;
-        var tailHH = Screen.height * 0.5f;
+        var screenHH = Screen.height * 0.5f;
 
         var panelParent = mainPanel.parent as RectTransform;
 
@@ -431,7 +431,7 @@ public class UITutorialInterface : WindowBase, IPointerClickHandler
                 // Tail size fades as the target moves off-centre or off-screen: xAlpha is 1.5 at
                 // the centre and 0.5 at the edges; products below 0.5 hide the tail.
                 var xAlpha = 1.5f - Mathf.Abs((targetLocalPos.x / tailHW) - 1);
-                var yAlpha = 2f - Mathf.Abs((screenPos.y / tailHH) - 1);
+                var yAlpha = 2f - Mathf.Abs((screenPos.y / screenHH) - 1);
                 var posAlpha = Mathf.Clamp(xAlpha * yAlpha, 0, 1);
                 if (posAlpha < 0.5f)
                 {
@@ -478,14 +478,14 @@ public class UITutorialInterface : WindowBase, IPointerClickHandler
     private Coroutine animationRoutine;
     private System.Collections.Generic.List<GameObject> allMobs = new System.Collections.Generic.List<GameObject>();
 
-    public void ShowMob(GameObject entityCustomer, string animation = "")
+    public void ShowMob(GameObject mob, string animation = "")
     {
-        if (entityCustomer == null)
+        if (mob == null)
         {
-            entityCustomer = defaultMob;
+            mob = defaultMob;
         }
 
-        ShowMobsPrefab(entityCustomer, animation);
+        ShowMobsPrefab(mob, animation);
     }
 
     void HideMobsPrefabs()
