@@ -31,7 +31,7 @@ namespace UnityEngine
 	public class Animator : Behaviour
 	{
 		public RuntimeAnimatorController runtimeAnimatorController;
-		[NonSerialized] Dictionary<int, float> p = new(), lens = new();
+		[NonSerialized] Dictionary<int, float> parameters = new(), lens = new();
 		[NonSerialized] int state;
 
 		public static int StringToHash(string s)
@@ -50,9 +50,9 @@ namespace UnityEngine
 		public void CrossFade(string n, float d, int layer = -1, float normalizedTime = 0) => state = StringToHash(n);
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new() { hash = state, length = lens.TryGetValue(state, out var l) ? l : 1 };
 
-		float P(string n) => p.TryGetValue(StringToHash(n), out var v) ? v : 0;
-		public bool GetBool(string n) => P(n) != 0;
-		public void SetBool(string n, bool v) => p[StringToHash(n)] = v ? 1 : 0;
+		float Parameter(string n) => parameters.TryGetValue(StringToHash(n), out var v) ? v : 0;
+		public bool GetBool(string n) => Parameter(n) != 0;
+		public void SetBool(string n, bool v) => parameters[StringToHash(n)] = v ? 1 : 0;
 		public void SetTrigger(string n) => SetBool(n, true);
 	}
 
@@ -69,24 +69,24 @@ namespace UnityEngine
 	public class Animation : Behaviour
 	{
 		public bool playAutomatically = true;
-		List<AnimationState> S = new();
+		List<AnimationState> states = new();
 
-		public void AddClip(AnimationClip c, string name) => S.Add(new AnimationState { name = name, clip = c });
-		public bool isPlaying => S.Exists(s => s.enabled);
-		public bool Play() => S.Count > 0 && Play(S[0].name);
+		public void AddClip(AnimationClip c, string name) => states.Add(new AnimationState { name = name, clip = c });
+		public bool isPlaying => states.Exists(s => s.enabled);
+		public bool Play() => states.Count > 0 && Play(states[0].name);
 		public bool Play(string n)
 		{
-			var s = S.Find(s => s.name == n);
+			var s = states.Find(s => s.name == n);
 			if (s == null || !isActiveAndEnabled) return false;
 			Stop();
 			s.enabled = true;
 			return true;
 		}
-		public void Stop() { foreach (var s in S) { s.enabled = false; s.time = 0; } }
+		public void Stop() { foreach (var s in states) { s.enabled = false; s.time = 0; } }
 		void Start() { if (playAutomatically) Play(); }
 		void Update()
 		{
-			foreach (var s in S.FindAll(s => s.enabled))
+			foreach (var s in states.FindAll(s => s.enabled))
 			{
 				float a = s.time, b = s.time += Time.deltaTime, l = s.clip.length;
 				foreach (var e in s.clip.events)

@@ -77,8 +77,8 @@ namespace UnityEditor.Events
 	/// The editor's way to wire an event to a method of an object in the scene or prefab.
 	public static class UnityEventTools
 	{
-		public static void AddPersistentListener(UnityEngine.Events.UnityEvent e, UnityEngine.Events.UnityAction a) =>
-			e.calls.Add(new UnityEngine.Events.PersistentCall { target = (UnityEngine.Object)a.Target, method = a.Method });
+		public static void AddPersistentListener(UnityEvent e, UnityAction a) =>
+			e.calls.Add(new PersistentCall { target = (UnityEngine.Object)a.Target, method = a.Method });
 	}
 }
 

@@ -13,7 +13,7 @@ public class GuiTests : GameTest
 {
 	static GUIManager Gui => GUIManager.Instance;
 
-	static Button B(Component w, string name) => w.transform.Find(name).GetComponent<Button>();
+	static Button Button(Component w, string name) => w.transform.Find(name).GetComponent<Button>();
 
 	static void Shade(WindowBase w) => w.GetComponentInChildren<WindowBackground>().Button.onClick.Invoke();
 
@@ -67,19 +67,19 @@ public class GuiTests : GameTest
 		var w = Gui.GetWindow<UIVoteInterface>();
 		Shade(w);
 		Assert.True(w.IsOpened);
-		B(w, "voteButton").onClick.Invoke();
+		Button(w, "voteButton").onClick.Invoke();
 		Assert.Equal(1, votes);
 		Assert.Equal(new[] { BundleManager.AppLink() }, NativeDevice.OpenedUrls);
 		Assert.Equal(new[] { "vote_request", "vote_follow" }, Statistics.Log);
 		Assert.False(w.IsOpened);
-		B(w, "voteButton").onClick.Invoke();
+		Button(w, "voteButton").onClick.Invoke();
 		Assert.Equal(1, votes);
 		UIVoteInterface.Show(null);
-		B(w, "reportButton").onClick.Invoke();
+		Button(w, "reportButton").onClick.Invoke();
 		Assert.IsType<UISettingsInterface>(WindowBase.Opened.Single());
 		Assert.True(Gui.GetWindow<UISettingsInterface>().HelpPage.activeSelf);
 		UIVoteInterface.Show(null);
-		B(w, "closeButton").onClick.Invoke();
+		Button(w, "closeButton").onClick.Invoke();
 		Assert.False(w.IsOpened);
 		Assert.Empty(Errors);
 	}
@@ -89,9 +89,9 @@ public class GuiTests : GameTest
 	{
 		World();
 		var w = Gui.OpenWindow<SampleWindow>();
-		B(w, "someButton").onClick.Invoke();
+		Button(w, "someButton").onClick.Invoke();
 		Assert.Contains("Button click!", Logs);
-		B(w, "closeButton").onClick.Invoke();
+		Button(w, "closeButton").onClick.Invoke();
 		Assert.False(w.IsOpened);
 		UIToursistNeedService.Show();
 		Assert.Empty(WindowBase.Opened);
